@@ -1,0 +1,7 @@
+namespace Pismire.Components
+{
+    public interface IdbComponent
+    {
+        int ID { get; }
+    }
+}

@@ -1,0 +1,50 @@
+namespace Pismire.Helper
+{
+    using Pismire;
+    using Caltenix.Strings;
+    using Pismire.Components;
+
+    /// <summary>
+    /// 验证类
+    /// </summary>
+    public class Validate
+    {
+        #region ImgSrc
+
+        public static void ImgSrc(ref string src, string Name, string DisplayName, bool AllowNullOrEmpty)
+        {
+            FailReasons failReason = FailReasons.Null;
+            FilterType failFilterType = FilterType.Null;
+
+            src = Strings.Filter(src
+                 , string.Empty
+                 , 2
+                 , 255
+                 , FilterType.Html
+                 | FilterType.Script
+                 | FilterType.UnSafeHtml
+                 | FilterType.UnSafeScript
+                 | FilterType.UnSafeString
+                 | FilterType.SystemChar
+                 , AllowNullOrEmpty
+                 , false
+                 , true
+                 , out failReason
+                 , out failFilterType
+                 );
+
+            if (failReason != FailReasons.Null)
+            {
+                throw new Pismire.Exceptions.StringInputError(DisplayName + "(" + Name + ")"
+                       , 2
+                    , 255
+                    , failReason
+                    , failFilterType);
+            }
+
+        }
+
+        #endregion ImgSrc
+
+    }
+}

@@ -1,0 +1,8 @@
+using Pismire.Components;
+
+namespace Pismire.UI
+{
+    public class PismireSucceedPage : PismirePage
+    {
+    }
+}
