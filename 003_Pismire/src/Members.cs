@@ -12,7 +12,6 @@ using System.Text;
 using System.Data;
 using System.IO;
 using System.Security.Cryptography;
-using System.Text.RegularExpressions;
 using System.Web;
 using Caltenix;
 using Pismire.Utils;

@@ -5,7 +5,6 @@ using System.Configuration.Provider;
 using System.Web;
 using Pismire.Components;
 using Pismire.Querys;
-using Pismire.Exceptions.Database;
 using Pismire.Utils;
 using Pismire.Providers;
 using Pismire.Helper.Provider;

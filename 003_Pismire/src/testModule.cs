@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using HeyCacher.Cachers;
 using HeyCacher;
 using Pismire.Events;
 using Pismire.Components;

@@ -39,7 +39,7 @@ namespace Pismire.Components
             Strings.FilterType filterType = default(Strings.FilterType);
             sessionID = Strings.Filter(sessionID,
                 string.Empty, 1, 255, Strings.FilterType.HTMLTag | Strings.FilterType.SqlChar | Strings.FilterType.Label | Strings.FilterType.SubQuery,
-                false, false, false, true, ref failResult, ref filterType);
+                false, false, false, true, out failResult, out filterType);
 
             if (failResult != Strings.FailReasons.None)
             {
@@ -115,7 +115,7 @@ namespace Pismire.Components
             Strings.FilterType filterType = default(Strings.FilterType);
             nickName = Strings.Filter(nickName,
                 string.Empty, 2, 120, Strings.FilterType.HTMLTag | Strings.FilterType.SqlChar | Strings.FilterType.ForumCode | Strings.FilterType.HtmlCode | Strings.FilterType.SubQuery | Strings.FilterType.Label,
-                false, false, false, true, ref failResult, ref filterType);
+                false, false, false, true, out failResult, out filterType);
 
             if (failResult != Strings.FailReasons.None)
             {
@@ -161,7 +161,7 @@ namespace Pismire.Components
             Strings.FilterType filterType = default(Strings.FilterType);
             onlineIcon = Strings.Filter(onlineIcon,
                 string.Empty, 5, 255, Strings.FilterType.HTMLTag | Strings.FilterType.SqlChar | Strings.FilterType.ForumCode | Strings.FilterType.HtmlCode | Strings.FilterType.SubQuery | Strings.FilterType.Label,
-                false, false, false, true, ref failResult, ref filterType);
+                false, false, false, true, out failResult, out filterType);
 
             if (failResult != Strings.FailReasons.None)
             {
@@ -187,7 +187,7 @@ namespace Pismire.Components
             Strings.FilterType filterType = default(Strings.FilterType);
             locationText = Strings.Filter(locationText,
                 string.Empty, 1, 255, Strings.FilterType.HTMLTag | Strings.FilterType.SqlChar | Strings.FilterType.ForumCode | Strings.FilterType.HtmlCode | Strings.FilterType.SubQuery | Strings.FilterType.Label,
-                true, true, false, true, ref failResult, ref filterType);
+                true, true, false, true, out failResult, out filterType);
 
             if (failResult != Strings.FailReasons.None)
             {
@@ -213,7 +213,7 @@ namespace Pismire.Components
             Strings.FilterType filterType = default(Strings.FilterType);
             locationUrl = Strings.Filter(locationUrl,
                 string.Empty, 4, 255, Strings.FilterType.HTMLTag | Strings.FilterType.SqlChar | Strings.FilterType.ForumCode | Strings.FilterType.HtmlCode | Strings.FilterType.SubQuery | Strings.FilterType.Label,
-                false, false, false, true, ref failResult, ref filterType);
+                false, false, false, true, out failResult, out filterType);
 
             if (failResult != Strings.FailReasons.None)
             {
@@ -297,7 +297,7 @@ namespace Pismire.Components
             Strings.FilterType filterType = default(Strings.FilterType);
             os = Strings.Filter(os,
                 string.Empty, 1, 255, Strings.FilterType.HTMLTag | Strings.FilterType.SqlChar | Strings.FilterType.ForumCode | Strings.FilterType.HtmlCode | Strings.FilterType.SubQuery | Strings.FilterType.Label,
-                false, false, false, true, ref failResult, ref filterType);
+                false, false, false, true, out failResult, out filterType);
 
             if (failResult != Strings.FailReasons.None)
             {
@@ -323,7 +323,7 @@ namespace Pismire.Components
             Strings.FilterType filterType = default(Strings.FilterType);
             broswer = Strings.Filter(broswer,
                 string.Empty, 1, 255, Strings.FilterType.HTMLTag | Strings.FilterType.SqlChar | Strings.FilterType.ForumCode | Strings.FilterType.HtmlCode | Strings.FilterType.SubQuery | Strings.FilterType.Label,
-                false, false, false, true, ref failResult, ref filterType);
+                false, false, false, true, out failResult, out filterType);
 
             if (failResult != Strings.FailReasons.None)
             {

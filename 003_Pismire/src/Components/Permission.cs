@@ -214,7 +214,7 @@ namespace Pismire.Components {
 				if(m_ChildPermission == null) {
 					PermissionQuery query = new PermissionQuery();
 					query.ParentID = this.ID;
-					m_ChildPermission = Pismire.Components.Permissions.GetPermissions(query);
+					m_ChildPermission = Pismire.Permissions.GetPermissions(query);
 				}
 				return m_ChildPermission;
 			}
@@ -258,7 +258,7 @@ namespace Pismire.Components {
 		/// 数据列到数据库字段的对应映射
 		/// </summary>
 		[Serializable]
-		public new class DbFieldName : dbComponentBase.DbFieldNameBase {
+		public new class DbFieldName : DbFieldNameBase {
 			public string ParentID = "ParentID";
 			public string ApplicationName = "ApplicationName";
 			public string CheckPosition = "CheckPosition";

@@ -676,10 +676,10 @@ namespace Pismire.Components {
       }
 
       //获取统一存储间隔计数基数
-      this.m_CountSave = Caltenix.Convert.ToInt16(this.m_Configuration.AppSettings.Settings["CountSave"], 1, short.MaxValue, 10);
+      this.m_CountSave = Caltenix.Convert.ToInt16(this.m_Configuration.AppSettings.Settings["CountSave"]?.Value, 1, short.MaxValue, 10);
 
       //获取后台的列表页大小
-      this._AdminDataPageSize = Caltenix.Convert.ToInt32(this.m_Configuration.AppSettings.Settings["AdminDataPageSize"], 1, Int32.MaxValue, 20);
+      this._AdminDataPageSize = Caltenix.Convert.ToInt32(this.m_Configuration.AppSettings.Settings["AdminDataPageSize"]?.Value, 1, Int32.MaxValue, 20);
 
       //获取站点设置名称
       if (this.m_Configuration.AppSettings.Settings["CurrentSiteSettingsName"] != null) {

@@ -4,7 +4,6 @@ namespace Pismire.Components
     using System.Text;
 
     using Pismire;
-    using Pismire.Caches;
     using Pismire.Querys;
     using Pismire.Utils;
     using Caltenix.Strings;

@@ -5,7 +5,6 @@
  */
 using System;
 using System.Data.SqlClient;
-using Pismire.Helper.DB;
 using Pismire.Exceptions;
 using Pismire.Utils;
 

@@ -2,9 +2,7 @@ using System;
 using System.Web;
 
 using Pismire;
-using Pismire.Caches.Http;
 using Pismire.Components;
-using Pismire.Utils.Html;
 using Pismire.Utils;
 
 namespace Pismire.HttpModules

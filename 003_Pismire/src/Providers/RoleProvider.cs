@@ -4,7 +4,6 @@ namespace Pismire.Providers
     using System.Configuration.Provider;
     using System.Web;
 
-    using Pismire.Caches;
     using Pismire.Components;
     using HeyCacher;
     using Pismire.Querys;

@@ -10,6 +10,7 @@ using Pismire.Utils;
 using HeyCacher;
 using HeyCacher.Components;
 using HeyCacher.Components.Expirations;
+using CacheTack = Pismire.Components.CacheTack;
 
 namespace Pismire.Passport.User
 {
