@@ -6,6 +6,11 @@ namespace Caltenix
     public partial class Strings
     {
         #region String 验证过滤
+
+        /// <summary>
+        /// 验证失败时丢弃值的调用者所用的默认值
+        /// </summary>
+        public const string KeepFilterNot = "";
  
         /// <summary>
         /// 验证/过滤 字符串，允许子字符串
@@ -224,7 +229,27 @@ namespace Caltenix
             /// <summary>
             /// 字符串不合法(过滤)
             /// </summary>
-            Filter = 16
+            Filter = 16,
+            /// <summary>
+            /// 成功(Succeed)
+            /// </summary>
+            None = Succeed,
+            /// <summary>
+            /// 成功(Succeed)
+            /// </summary>
+            Okay = Succeed,
+            /// <summary>
+            /// 字符串过短(MixLength)
+            /// </summary>
+            TooShort = MixLength,
+            /// <summary>
+            /// 字符串过长(MaxLength)
+            /// </summary>
+            TooLong = MaxLength,
+            /// <summary>
+            /// 字符串不合法(Filter)
+            /// </summary>
+            UnSafe = Filter
         }
         /// <summary>
         /// 验证过滤条件
@@ -291,7 +316,79 @@ namespace Caltenix
             /// <summary>
             /// 英文和数字(FilterUnSafeString + FilterUnSafeScript + FilterScript + FilterUnSafeHtml + FilterHtml + FilterSystemChar)
             /// </summary>
-            OnlyEnglishAndNumber = FilterUnSafeString + FilterUnSafeScript + FilterScript + FilterUnSafeHtml + FilterHtml + FilterSystemChar
+            OnlyEnglishAndNumber = FilterUnSafeString + FilterUnSafeScript + FilterScript + FilterUnSafeHtml + FilterHtml + FilterSystemChar,
+            /// <summary>
+            /// 不执行任何过滤(NoFilter)
+            /// </summary>
+            None = NoFilter,
+            /// <summary>
+            /// 不执行任何过滤(NoFilter)
+            /// </summary>
+            Null = NoFilter,
+            /// <summary>
+            /// 不安全字符串(FilterUnSafeString)
+            /// </summary>
+            UnSafeString = FilterUnSafeString,
+            /// <summary>
+            /// 不执行危险事件(FilterUnSafeScript)
+            /// </summary>
+            UnSafeScript = FilterUnSafeScript,
+            /// <summary>
+            /// 过滤脚本标签(FilterScript)
+            /// </summary>
+            Script = FilterScript,
+            /// <summary>
+            /// 不和谐的html标签(FilterUnSafeHtml)
+            /// </summary>
+            UnSafeHtml = FilterUnSafeHtml,
+            /// <summary>
+            /// 系统分割符(FilterSystemChar)
+            /// </summary>
+            SystemChar = FilterSystemChar,
+            /// <summary>
+            /// 只允许字母和数字(FilterNoEnglishAndNumber)
+            /// </summary>
+            NoEnglishAndNumber = FilterNoEnglishAndNumber,
+            /// <summary>
+            /// 只允许字母和数字(FilterNoEnglishAndNumber)
+            /// </summary>
+            AllEnglishAndNumber = FilterNoEnglishAndNumber,
+            /// <summary>
+            /// 所有限制(Normal)
+            /// </summary>
+            All = Normal,
+            /// <summary>
+            /// 所有限制(Normal)
+            /// </summary>
+            ALL = Normal,
+            /// <summary>
+            /// 所有限制，但允许字母和数字以外的字符(Normal - FilterNoEnglishAndNumber)
+            /// </summary>
+            Allow_All = Normal - FilterNoEnglishAndNumber,
+            /// <summary>
+            /// 不和谐的html标签(FilterUnSafeHtml)
+            /// </summary>
+            HTMLTag = FilterUnSafeHtml,
+            /// <summary>
+            /// 全部html字符串(FilterHtml)
+            /// </summary>
+            HtmlCode = FilterHtml,
+            /// <summary>
+            /// 脚本标签(FilterScript)
+            /// </summary>
+            Label = FilterScript,
+            /// <summary>
+            /// 脚本事件(FilterUnSafeScript)
+            /// </summary>
+            ForumCode = FilterUnSafeScript,
+            /// <summary>
+            /// 不安全字符串(FilterUnSafeString)
+            /// </summary>
+            SqlChar = FilterUnSafeString,
+            /// <summary>
+            /// 不安全字符串(FilterUnSafeString)
+            /// </summary>
+            SubQuery = FilterUnSafeString
         }
         #endregion
     }

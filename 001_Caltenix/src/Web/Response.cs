@@ -67,7 +67,7 @@ namespace Caltenix.Web
                             {
                                 Context_Response.StatusCode = 206;
                                 Range = Context_Request.Headers["Range"].Split(new char[] { '=', '-' });
-                                StartPos = Convert.ToInt64(Range[1]);
+                                StartPos = System.Convert.ToInt64(Range[1]);
                             }//End
 
                             //添加头部Content-Length 指定内容长度

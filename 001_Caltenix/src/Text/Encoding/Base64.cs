@@ -20,7 +20,7 @@ namespace Caltenix.Text.Encoding
                 Charset = "UTF-8";
             }
             byte[] bytes = System.Text.Encoding.GetEncoding(Charset).GetBytes(Value);  // 把给定的字符串转成一个字节数组
-            return Convert.ToBase64String(bytes); // 返回结果
+            return System.Convert.ToBase64String(bytes); // 返回结果
         }
 
 
@@ -35,7 +35,7 @@ namespace Caltenix.Text.Encoding
             {
                 Charset = "UTF-8";
             }
-            byte[] bytes = Convert.FromBase64String(Value);     // 转成字节
+            byte[] bytes = System.Convert.FromBase64String(Value);     // 转成字节
             return System.Text.Encoding.GetEncoding(Charset).GetString(bytes);            // 转成字符串
         }
     }
