@@ -557,5 +557,12 @@ namespace Pismire.SqlDataProvider
     }
     #endregion
     #endregion
+
+    #region 数据库
+    public override void CreateDataBase(string dbName)
+    {
+      throw new Exception("The method or operation is not implemented.");
+    }
+    #endregion
 	}
 }

@@ -2,7 +2,8 @@ namespace Pismire.Components
 {
     using System;
     using Pismire.Querys;
-    using Caltenix.Strings;
+    using Caltenix;
+    using static Caltenix.Strings;
     using Pismire.Utils;
 
     /// <summary>

@@ -6,7 +6,8 @@ using System.Data;
 using Pismire;
 using Pismire.Querys;
 using Pismire.Exceptions;
-using Caltenix.Strings;
+using Caltenix;
+using static Caltenix.Strings;
 using Pismire.Providers;
 
 namespace Pismire.Components {

@@ -6,7 +6,8 @@ namespace Pismire.Components
     using Pismire;
     using Pismire.Querys;
     using Pismire.Utils;
-    using Caltenix.Strings;
+    using Caltenix;
+    using static Caltenix.Strings;
 
     /// <summary>
     /// Role 角色

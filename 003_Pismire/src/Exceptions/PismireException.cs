@@ -1,5 +1,5 @@
 using System;
-using Caltenix.Strings;
+using static Caltenix.Strings;
 using Pismire.Utils;
 
 namespace Pismire.Exceptions

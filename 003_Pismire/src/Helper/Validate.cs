@@ -1,7 +1,8 @@
 namespace Pismire.Helper
 {
     using Pismire;
-    using Caltenix.Strings;
+    using Caltenix;
+    using static Caltenix.Strings;
     using Pismire.Components;
 
     /// <summary>
