@@ -132,7 +132,7 @@ namespace Pismire.Components
                 );
 
             //验证
-            if (failReason != FailReasons.Null)
+            if (failReason != FailReasons.None)
             {
                 throw new Pismire.Exceptions.StringInputError(ResourceManager.GetString("GroupName") + "(Name)"
                     , 2
@@ -187,7 +187,7 @@ namespace Pismire.Components
                 );
 
             //验证
-            if (failReason != FailReasons.Null)
+            if (failReason != FailReasons.None)
             {
                 throw new Pismire.Exceptions.StringInputError(ResourceManager.GetString("GroupDescription") + "(Description)"
                     , 1
@@ -270,7 +270,7 @@ namespace Pismire.Components
                 );
 
             //验证
-            if (failReason != FailReasons.Null)
+            if (failReason != FailReasons.None)
             {
                 throw new Pismire.Exceptions.StringInputError(ResourceManager.GetString("GroupOnlineIcon") + "(OnlineIcon)"
                     , 1
@@ -329,7 +329,7 @@ namespace Pismire.Components
                 );
 
             //验证
-            if (failReason != FailReasons.Null)
+            if (failReason != FailReasons.None)
             {
                 throw new Pismire.Exceptions.StringInputError(ResourceManager.GetString("GroupUploadFileType") + "(UploadFileType)"
                     , 2

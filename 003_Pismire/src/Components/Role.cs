@@ -136,7 +136,7 @@ namespace Pismire.Components
                 );
 
             //验证
-            if (failReason != FailReasons.Null)
+            if (failReason != FailReasons.None)
             {
                 throw new Pismire.Exceptions.StringInputError(ResourceManager.GetString("RoleName") + "(Name)"
                     , 2
@@ -193,7 +193,7 @@ namespace Pismire.Components
                 );
 
             //验证
-            if (failReason != FailReasons.Null)
+            if (failReason != FailReasons.None)
             {
                 throw new Pismire.Exceptions.StringInputError(ResourceManager.GetString("RoleDisplayName") + "(DisplayName)"
                     , 2

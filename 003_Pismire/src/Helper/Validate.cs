@@ -34,7 +34,7 @@ namespace Pismire.Helper
                  , out failFilterType
                  );
 
-            if (failReason != FailReasons.Null)
+            if (failReason != FailReasons.None)
             {
                 throw new Pismire.Exceptions.StringInputError(DisplayName + "(" + Name + ")"
                        , 2

@@ -11,7 +11,7 @@ namespace Pismire.Querys
     {
         public override string Key
         {
-            get { return string.Format("MemberQuery_NN{0}GI{1}SX{2}WL{3}ADS{4}ADE{5}SB{6}OD{7}", NickName,GroupID, Sex, Wedlock, AddDateStart,AddDateEnd, SortBy,Order); }
+            get { return string.Format("MemberQuery_NN{0}NNI{8}GI{1}SX{2}WL{3}ADS{4}ADE{5}SB{6}OD{7}", NickName,GroupID, Sex, Wedlock, AddDateStart,AddDateEnd, SortBy,Order, NickNameIsLike); }
         }
 
         #region Properties

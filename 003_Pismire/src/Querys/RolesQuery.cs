@@ -77,10 +77,11 @@ namespace Pismire.Querys
             get
             {
                 // For ParentID 3, SortBy AddTime and Order Descending, this gives
-                // RolesQuery_PID3SBAddTimeODDescending. The paging fields are left out.
+                // RolesQuery_PID3SBAddTimeODDescending; with no parent filter it gives
+                // RolesQuery_PIDSBAddTimeODDescending. The paging fields are left out.
                 return string.Format(
                 "RolesQuery_PID{0}SB{1}OD{2}"
-                , this.ParentID
+                , this.HasParentID ? this.ParentID.ToString() : string.Empty
                 , this.SortBy
                 , this.Order
                 );
