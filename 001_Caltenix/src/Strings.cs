@@ -137,6 +137,7 @@ namespace Caltenix
                 if (value != tempValue)
                 {
                     failFilterType |= FilterType.FilterUnSafeScript;
+                    tempValue = value;
                 }
             }
             //过滤脚本标签
@@ -149,6 +150,7 @@ namespace Caltenix
                 if (value != tempValue)
                 {
                     failFilterType |= FilterType.FilterScript;
+                    tempValue = value;
                 }
                 #endregion
             }
@@ -166,6 +168,7 @@ namespace Caltenix
                 if (value != tempValue)
                 {
                     failFilterType |= FilterType.FilterUnSafeHtml;
+                    tempValue = value;
                 }
                 #endregion
             }
@@ -176,6 +179,7 @@ namespace Caltenix
                 if (value != tempValue)
                 {
                     failFilterType |= FilterType.FilterHtml;
+                    tempValue = value;
                 }
             }
             //过滤|符
@@ -185,6 +189,7 @@ namespace Caltenix
                 if (value != tempValue)
                 {
                     failFilterType |= FilterType.FilterSystemChar;
+                    tempValue = value;
                 }
             }
             //只允许字母和数字
@@ -196,6 +201,7 @@ namespace Caltenix
                 if (value != tempValue)
                 {
                     failFilterType |= FilterType.FilterNoEnglishAndNumber;
+                    tempValue = value;
                 }
             }
             return value;

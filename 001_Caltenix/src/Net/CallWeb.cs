@@ -19,7 +19,7 @@ namespace Caltenix.Net
         private string proxyDomain = null;
         private string _Method;
         private string[] _PostData;
-        private Encoding _MyEncoding;
+        private Encoding _MyEncoding = Encoding.UTF8;
 
         public string Url
         {
@@ -98,7 +98,6 @@ namespace Caltenix.Net
                 if (proxyPort == null) ProxyPort = "80";
 
                 WebProxy proxy = new WebProxy();
-                proxy = (WebProxy)request.Proxy;
                 proxy.Address = new Uri(ProxyAddress + ":" + ProxyPort);
                 proxy.Credentials = new NetworkCredential(proxyAccount, proxyPassword, ProxyDomain);
                 request.Proxy = proxy;
@@ -114,7 +113,8 @@ namespace Caltenix.Net
 
                 postData = postData.TrimEnd(new char[] { '&' });
 
-                byte[] data = MyEncoding.GetBytes("?" + postData);
+                byte[] data = MyEncoding.GetBytes(postData);
+                request.ContentType = "application/x-www-form-urlencoded";
                 Stream stream = request.GetRequestStream();
                 stream.Write(data, 0, data.Length);
                 stream.Close();

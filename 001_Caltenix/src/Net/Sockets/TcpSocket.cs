@@ -338,9 +338,15 @@ namespace Caltenix.Net.Sockets {
 		public byte[] ReceiveByte()
 		{
 			NetworkStream netStream =new NetworkStream(_socket);
-			byte[] received = new byte[netStream.Length];
-			netStream.Read(received, 0, (int)netStream.Length);
-			return received;
+			MemoryStream received = new MemoryStream();
+			byte[] buffer = new byte[_receiveBufferSize];
+			do
+			{
+				int length = AsyncReceive(ref buffer);
+				if (length == 0) break;
+				received.Write(buffer, 0, length);
+			} while (netStream.DataAvailable);
+			return received.ToArray();
 		}
 		////////////////////////////////////////////////////////////////////////////
         public string SendCommand(string Command)

@@ -54,8 +54,7 @@ namespace Caltenix.Security.Cryptography
 				}
 
 				//加密成功后，返回给客户端的是二进制数组 ， 我们需要把它转换为前台JavaScript能够识别的加密信息
-				string resultInfo = Encoding.Unicode.GetString(ms.ToArray());
-				byte[] encryptStrByte = System.Text.Encoding.Unicode.GetBytes(resultInfo);
+				byte[] encryptStrByte = ms.ToArray();
 				string encryptString = "";
 				for(int i = 0; i < encryptStrByte.Length; i++)
 				{
@@ -110,8 +109,7 @@ namespace Caltenix.Security.Cryptography
 			}
 
 
-			Source=System.Text.Encoding.Unicode.GetString(resultbyte, 0, resultbyte.Length);//这句话一定要在此位置
-			byte[] bytIn = System.Text.Encoding.Unicode.GetBytes(Source);
+			byte[] bytIn = resultbyte;
 			MemoryStream ms = new MemoryStream(bytIn, 0, bytIn.Length);
 			TripleDESCryptoServiceProvider des=new TripleDESCryptoServiceProvider();
 			//为解密设置密钥和向量

@@ -10,18 +10,19 @@ namespace Caltenix.Web.HttpModule
     *<configuration>
     *    <configSections>
     *        <section
-    *          name="TextReplaceConfig"
-    *          type="Caltenix.Web.HttpModule.TextReplaceSerializerSectionHandler, Caltenix.web"
+    *          name="UrlTransmitConfig"
+    *          type="Caltenix.Web.HttpModule.UrlTransmitSerializerSectionHandler, Caltenix"
     *        />
     *    </configSections>
-    *    <TextReplaceConfig>
-    *        <Rules LookFor="123" SendTo="aaa" />
-    *        <Rules LookFor="456" SendTo="bbb" />
-    *    </TextReplaceConfig>
+    *    <UrlTransmitConfig>
+    *        <Rules>
+    *            <UrlTransmitRules><LookFor>123</LookFor><SendTo>aaa</SendTo></UrlTransmitRules>
+    *        </Rules>
+    *    </UrlTransmitConfig>
     *
     *    <system.web>
     *        <httpModules>
-    *            <add name="UrlTransmit" type="Caltenix.Web.HttpModule.UrlTransmit, Caltenix.web" />
+    *            <add name="UrlTransmit" type="Caltenix.Web.HttpModule.UrlTransmit, Caltenix" />
     *        </httpModules>
     *    </system.web>
     *</configuration>
@@ -43,7 +44,7 @@ namespace Caltenix.Web.HttpModule
             HttpContext context = app.Context;
 
             //获取当前请求的URL
-            string url = context.Request.Url.AbsoluteUri + context.Request.Path;
+            string url = context.Request.Url.AbsoluteUri;
 
             //查看匹配的地方
             IEnumerator node = UrlTransmitConfiguration.GetConfig().Rules.GetEnumerator();
