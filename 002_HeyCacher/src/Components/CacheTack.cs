@@ -25,7 +25,7 @@ namespace HeyCacher.Components
             get { return m_SavePath; }
             set
             {
-                m_SavePath = null;
+                m_SavePath = value;
             }
         }
 
@@ -38,7 +38,7 @@ namespace HeyCacher.Components
             get { return m_PolicyNames; }
             set
             {
-                m_PolicyNames = null;
+                m_PolicyNames = value;
             }
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
-using Microsoft.Practices.EnterpriseLibrary.Caching;
 using System.IO;
 using HeyCacher.Components.Expirations;
 using System.Runtime.CompilerServices;
@@ -154,9 +153,8 @@ namespace HeyCacher.Components
                 value);
 
             this._properties.Add(prop);
-            this[prop] = value;
 
-            string tpName = "HeyCacher.Components.Expirations." + name + ", HeyCacher.Components";
+            string tpName = "HeyCacher.Components.Expirations." + name + ", HeyCacher";
             string[] invokeArrs = value.Split(',');
 
             Type t = Type.GetType(tpName);

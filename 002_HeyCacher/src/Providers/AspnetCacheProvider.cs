@@ -63,7 +63,7 @@ namespace HeyCacher.Providers
             // Later entries overwrite earlier ones of the same kind. NeverExpired and other types
             // leave the no-expiration defaults. Cache.Insert throws ArgumentException when both an
             // absolute and a sliding expiration are set.
-            for(int i = 0; i<ci.Expirations.Length; i++)
+            for(int i = 0; ci.Expirations != null && i<ci.Expirations.Length; i++)
             {
                 if (ci.Expirations[i] == null) continue;
 

@@ -244,6 +244,7 @@ namespace HeyCacher.Providers
                     ExpirationItemTable.Remove(Key);
                     // at this point we still have the expiration lock, and record was found to have expired
                     realRemove(Key, cacheTack);
+                    System.Threading.Monitor.Exit(eitem);
                     return null;
                 }
             }
@@ -580,7 +581,7 @@ namespace HeyCacher.Providers
         /// </summary>
         private bool WriteFile(string filename, byte[] Context)
         {
-            if (!Caltenix.IO.Directory.Exists(Path.GetDirectoryName(filename), true)) return false;
+            if (!Caltenix.IO.Directory.Exists(Path.GetDirectoryName(filename.Replace('\\', Path.DirectorySeparatorChar)), true)) return false;
 
             bool brd = false;
             FileStream fs;
@@ -618,7 +619,7 @@ namespace HeyCacher.Providers
         /// </summary>
         private bool DeleteFile(string filename)
         {
-            if (!Caltenix.IO.Directory.Exists(Path.GetDirectoryName(filename), false))
+            if (!Caltenix.IO.Directory.Exists(Path.GetDirectoryName(filename.Replace('\\', Path.DirectorySeparatorChar)), false))
             {
                 Caches.log.Error("文件路径无法找到(自动创建目录已打开)，文件路径为：" + filename);
                 return false;
@@ -661,7 +662,7 @@ namespace HeyCacher.Providers
 
             bool brd = false;
 
-            string tmpName = Guid.NewGuid().ToString();
+            string tmpName = Path.Combine(Path.GetDirectoryName(directoryName.TrimEnd('\\', '/')), Guid.NewGuid().ToString());
             do
             {
                 try

@@ -191,6 +191,7 @@ namespace HeyCacher.Providers
                     expirationItem.TouchedByUserAction(true);
                     ExpirationItemTable.Remove(Key);
                     realRemove(Key, cacheTack);
+                    Monitor.Exit(expirationItem);
                     return null;
                 }
             }
@@ -424,9 +425,15 @@ namespace HeyCacher.Providers
 
         public override void Flush()
         {
-            String response = base.Encoding.GetString(pool.Get().SendString("Flush", null, null, base.XmlSerialize, false));
-            if (response[0] == '1')
-            { }
+            NetClient netClient = pool.Get();
+            try
+            {
+                netClient.Send("Flush", null, null, base.XmlSerialize, false);
+            }
+            finally
+            {
+                pool.FreeObject(netClient);
+            }
             ExpirationItemTable = Hashtable.Synchronized(new Hashtable());
         }
 
@@ -550,7 +557,8 @@ namespace HeyCacher.Providers
 
             public void Release()
             {
-                networkStream.Flush();
+                if (networkStream != null)
+                    networkStream.Flush();
             }
 
             #endregion

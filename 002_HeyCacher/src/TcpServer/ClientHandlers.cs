@@ -86,6 +86,8 @@ namespace HeyCacher.TcpServer
             int FirstLeftSize = 0;
             int SecondLeftSize = 0;
             int ThirdLeftSize = 0;
+            // 客户端断开或发送quit后结束处理
+            bool ClientClosed = false;
 
             byte[] ReadBytes;
             byte[] regToClient;
@@ -96,7 +98,7 @@ namespace HeyCacher.TcpServer
             {
                 ns = Client.GetStream();
 
-                while (ContinueProcess)
+                while (ContinueProcess && !ClientClosed)
                 {
                     try
                     {
@@ -108,6 +110,7 @@ namespace HeyCacher.TcpServer
 
                                 if (ReadSize <= 0)
                                 {
+                                    ClientClosed = true;
                                     break;
                                 }
 
@@ -198,6 +201,7 @@ namespace HeyCacher.TcpServer
                                 if (Cmd == CmdType.Quit)
                                 {
                                     Caches.log.Info("接到quit命令，退出处理");
+                                    ClientClosed = true;
                                     break;
                                 }
 
@@ -229,6 +233,7 @@ namespace HeyCacher.TcpServer
 
                                 if (ReadSize <= 0)
                                 {
+                                    ClientClosed = true;
                                     break;
                                 }
 
@@ -273,6 +278,7 @@ namespace HeyCacher.TcpServer
 
                                 if (ReadSize <= 0)
                                 {
+                                    ClientClosed = true;
                                     break;
                                 }
 
