@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Web;
 using Pismire.Components;
 using Pismire.Exceptions;
 using Pismire.Passport;
@@ -14,7 +12,7 @@ namespace Pismire.Tests
     {
         public ValidatorTests()
         {
-            HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(TextWriter.Null));
+            Site.Enter();
         }
 
         [Fact]
