@@ -126,6 +126,8 @@ namespace Pismire.UI
             }
 
             Onlines.SetOnline(new Online(this.Session.SessionID, Member.ID, this.CurrentLocation, this.CurrentUrl));
+
+            base.OnLoad(e);
         }
 
         protected override void OnPreInit(EventArgs e)
@@ -156,6 +158,8 @@ namespace Pismire.UI
             {
                 PismireRuntime.Error(new PismireException(Pismire.Utils.ResourceManager.GetString( "PageIsMemberOnly")));
             }
+
+            base.OnPreInit(e);
         }
 
         private bool IsLocalRedirectUrl(string url)

@@ -19,6 +19,8 @@ namespace Pismire.UI
             {
                 PismireRuntime.Error(new Pismire.Exceptions.PismireException (Pismire.Utils.ResourceManager.GetString ("UserControlNotInPismirePage")));
             }
+
+            base.OnInit(e);
         }
     }
 }

@@ -13,9 +13,22 @@ namespace Pismire.Utils {
 		/// <param name="name">资源名称</param>
 		/// <returns>资源内容</returns>
 		public static string GetString(string name) {
-			string language = PismireContext.Current.Member.User.Language;
+			// 读取会员时出错的提示也要取资源: 这时用默认语言, 不再读会员
+			if (s_ReadingLanguage) {
+				return ResourceManager.GetString(name, PismireRuntime.Application.DefaultLanguage, "Resources.xml", false);
+			}
+			string language;
+			s_ReadingLanguage = true;
+			try {
+				language = PismireContext.Current.Member.User.Language;
+			} finally {
+				s_ReadingLanguage = false;
+			}
 			return ResourceManager.GetString(name, language, "Resources.xml", false);
 		}
+
+		[ThreadStatic]
+		private static bool s_ReadingLanguage;
 
 		/// <summary>
 		/// 获取指定语言资源中的指定资源内容

@@ -267,7 +267,8 @@ namespace Pismire.Passport.Authentication
 				}
 			}
 
-			if (SessionSupported && HttpContext.Current.Session[IdentityName] != null)
+			// BeginRequest (PismireHttpModule) and handlers without session state have no Session yet.
+			if (SessionSupported && HttpContext.Current.Session != null && HttpContext.Current.Session[IdentityName] != null)
 			{
 				identity = (Identity)HttpContext.Current.Session[IdentityName];
 				if (identity == null)
@@ -309,7 +310,7 @@ namespace Pismire.Passport.Authentication
 				setUserName(ref identity, FormsTicket.Name);
 
 
-				if (SessionSupported)
+				if (SessionSupported && HttpContext.Current.Session != null)
 				{
 					// Caching the rebuilt Identity lets the next request take the session early
 					// return instead of decrypting again.
