@@ -72,9 +72,9 @@ namespace Pismire.Components
                         string Prefix = Files[i].Substring(Files[i].LastIndexOf('.')).ToLower();
                         if (Prefix == ".gif" || Prefix == ".png" || Prefix == ".jpg")
                         {
-                            if (-1 != Files[i].LastIndexOf('\\'))
+                            if (-1 != Files[i].LastIndexOf(System.IO.Path.DirectorySeparatorChar))
                             {
-                                string Name = Files[i].Substring(Files[i].LastIndexOf('\\') + 1);
+                                string Name = Files[i].Substring(Files[i].LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
                                 // Key and value are both the bare file name. GetFiles lists each
                                 // file in one folder once, so Add never meets a duplicate key.
                                 _Faces.Add(Name,Name);

@@ -45,9 +45,9 @@ namespace Pismire.Components
                         if (extName == ".gif" || extName == ".png" || extName == ".jpg")
                         {
                             //取得名称
-                            if (array[i].LastIndexOf('\\') > -1)
+                            if (array[i].LastIndexOf(System.IO.Path.DirectorySeparatorChar) > -1)
                             {
-                                string name = array[i].Substring(array[i].LastIndexOf('\\') + 1);
+                                string name = array[i].Substring(array[i].LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
 
                                 res.Add(name, name);
                             }

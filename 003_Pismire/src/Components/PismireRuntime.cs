@@ -31,7 +31,8 @@ namespace Pismire.Components
         /// </summary>
         public static PismireApplication Application 
         {
-            get { return m_Application; }
+            // 系统重置后重新读取配置
+            get { return m_Application = PismireApplication.Instance(); }
         }
 
         /// <summary>
@@ -78,7 +79,7 @@ namespace Pismire.Components
 
             //监听主配置文件发生改变时
             m_MasterConfigWatcher = new FileSystemWatcher(
-                ConfigPath,
+                ConfigPath.Replace('\\', Path.DirectorySeparatorChar),
                 "*.config"
             );
             m_MasterConfigWatcher.Changed += new FileSystemEventHandler(ApplicationSettingWatcher_Run);
