@@ -163,6 +163,15 @@ namespace Pismire
         /// </summary>
         public static void SetOnline(Online online)
         {
+            // 已知会话的页面访问更新其原有记录
+            Online known = online.ID < 1 ? GetOnline(online.SessionID) : null;
+            if (known != null)
+            {
+                online.ChangeID(known.ID);
+                online.SignTime = known.SignTime;
+                online.IsHidden = known.IsHidden;
+            }
+
             online.CheckMe();
 
             ObjectState state;

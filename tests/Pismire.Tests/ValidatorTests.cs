@@ -89,7 +89,7 @@ namespace Pismire.Tests
             member.GroupID = 0;
             Assert.Throws<Int32InputError>(() => member.CheckMe());
             member.GroupID = 1;
-            member.Birthday = DateTime.MinValue;
+            member.Birthday = new DateTime(1700, 1, 1);
             Assert.Throws<DateTimeInputError>(() => member.CheckMe());
         }
 

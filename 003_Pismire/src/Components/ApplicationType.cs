@@ -163,6 +163,8 @@ namespace Pismire.Components
         public static void Reload()
         {
             ApplicationList = Hashtable.Synchronized(new Hashtable());
+            ApplicationList["Unknown"] = Unknown;
+            ApplicationList["All"] = All;
         }
 
         //获取配置文件

@@ -241,7 +241,7 @@ namespace Pismire.Components
         }
         public static void Phone_Validate(ref string phone)
         {
-            if (!string.IsNullOrEmpty(phone) && Strings.IsPhone(phone))
+            if (!string.IsNullOrEmpty(phone) && !Strings.IsPhone(phone))
             {
                 throw new PismireException(ResourceManager.GetString("MemberPhoneError"));
             }
@@ -256,7 +256,7 @@ namespace Pismire.Components
         }
         public static void Mobile_Validate(ref string mobile)
         {
-            if (!string.IsNullOrEmpty(mobile) && Strings.IsPhone(mobile))
+            if (!string.IsNullOrEmpty(mobile) && !Strings.IsPhone(mobile))
             {
                 throw new PismireException(ResourceManager.GetString("MemberMobileError"));
             }
@@ -389,7 +389,7 @@ namespace Pismire.Components
         }
         public static void Birthday_Validate(DateTime birthday)
         {
-            if (birthday < Caltenix.Convert.MixDateTime || birthday > Caltenix.Convert.MaxDateTime)
+            if (birthday != DateTime.MinValue && birthday < Caltenix.Convert.MixDateTime || birthday > Caltenix.Convert.MaxDateTime)
             {
                 throw new DateTimeInputError(ResourceManager.GetString("MemberBirthday") + "(Birthday)", birthday, Caltenix.Convert.MixDateTime, Caltenix.Convert.MaxDateTime);
             }
@@ -455,7 +455,7 @@ namespace Pismire.Components
         }
         public override void CheckMe()
         {
-            User_Validate(ref m_User);
+            if (m_User != null) User_Validate(ref m_User);
             UserProviderKey_Validate(ref m_UserProviderKey);
             NickName_Validate(ref m_NickName);
             GroupID_Validate(m_GroupID);

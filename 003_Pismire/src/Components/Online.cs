@@ -388,7 +388,15 @@ namespace Pismire.Components
             this.m_MemberID = memberID;
             this.m_LocationText = locationText;
             this.m_LocationUrl = locationUrl;
-            this.m_OnlineIcon = this.Member.Group.OnlineIcon;
+            Member member = this.Member;
+            this.m_OnlineIcon = member.Group.OnlineIcon;
+            this.m_NickName = member.NickName;
+            this.m_IsAnonymous = memberID < 1;
+            this.m_SignTime = this.m_LastActivityTime = DateTime.Now;
+            System.Web.HttpRequest request = System.Web.HttpContext.Current.Request;
+            this.m_SignIP = request.UserHostAddress;
+            this.m_Os = request.Browser.Platform;
+            this.m_Broswer = request.Browser.Browser;
         }
 
         #endregion

@@ -227,6 +227,11 @@ namespace Pismire.Components
 
         public static void Permissions_Validate(int rolesID, ref Dictionary<string, RolesPermissions> permissions)
         {
+            if (permissions == null)
+            {
+                return;
+            }
+
             foreach (KeyValuePair<string, RolesPermissions> item in permissions)
             {
                 if (!(item.Value.RolesID == 0 || item.Value.RolesID == rolesID))
@@ -254,6 +259,7 @@ namespace Pismire.Components
                 if (m_ChildRoles == null)
                 {
                     RolesQuery query = new RolesQuery();
+                    query.ParentID = this.ID;
                     m_ChildRoles = Roles.GetRoles(query);
                 }
 

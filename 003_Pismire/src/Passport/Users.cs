@@ -30,7 +30,7 @@ namespace Pismire.Passport
         /// </summary>
         public static GenericProviderCollection<UserProviderBase> Providers
         {
-            get { return m_Providers; }
+            get { Initialize(); return m_Providers; }
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace Pismire.Passport
         /// </summary>
         public static UserProviderBase Provider
         {
-            get { return m_Provider; }
+            get { Initialize(); return m_Provider; }
         }
 
         //静态构造函数

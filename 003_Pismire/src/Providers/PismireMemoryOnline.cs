@@ -63,14 +63,8 @@ namespace Pismire.Providers {
 				if(query.ReadRecordCount) {
 					recordCount = drs.Length;
 				}
-				if(recordCount > query.MaxResults) {//自定义数据读取环境
-					for(int i = query.FirstResult; i < recordCount && i < (query.FirstResult + query.MaxResults); i++) {
-						items.Add(PopulateOnline(drs[i]));
-					}
-				} else {//通用数据读取环境
-					for(int i = query.FirstResult; i < (query.FirstResult + recordCount) && i < (query.FirstResult + query.MaxResults); i++) {
-						items.Add(PopulateOnline(drs[i]));
-					}
+				for(int i = query.FirstResult; i < drs.Length && i - query.FirstResult < query.MaxResults; i++) {
+					items.Add(PopulateOnline(drs[i]));
 				}
 			}
 			return items;
@@ -257,7 +251,7 @@ namespace Pismire.Providers {
 		/// <param name="query"></param>
 		/// <returns>SQL语句</returns>
 		private static string GetOrderSql(OnileQuery query) {
-			string order = query.SortBy + " " + query.Order;
+			string order = query.SortBy + (query.Order == SortOrder.Descending ? " DESC" : " ASC");
 			return order;
 		}
 	}

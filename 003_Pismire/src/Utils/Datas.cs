@@ -80,21 +80,11 @@ namespace Pismire.Utils {
 
 				//取记录缓存
 				Dictionary<int, int> dbIDs = new Dictionary<int, int>();
-				if(indexIDs.Count > query.MaxResults) {//自定义数据读取环境
-					for(int i = query.FirstResult; i < indexIDs.Count && i < (query.FirstResult + query.MaxResults); i++) {
-						DataType data = getCache(indexIDs[i]);
-						items.Add(data);
-						if(data == null) {
-							dbIDs.Add(indexIDs[i], i - query.FirstResult);//需要从数据库查询
-						}
-					}
-				} else {//通用数据读取环境
-					for(int i = query.FirstResult; i < (query.FirstResult + indexIDs.Count) && i < (query.FirstResult + query.MaxResults); i++) {
-						DataType data = getCache(indexIDs[i - query.FirstResult]);
-						items.Add(data);
-						if(data == null) {
-							dbIDs.Add(indexIDs[i - query.FirstResult], i - query.FirstResult);//需要从数据库查询
-						}
+				for(int i = query.FirstResult; i < indexIDs.Count && i - query.FirstResult < query.MaxResults; i++) {
+					DataType data = getCache(indexIDs[i]);
+					items.Add(data);
+					if(data == null) {
+						dbIDs.Add(indexIDs[i], i - query.FirstResult);//需要从数据库查询
 					}
 				}
 

@@ -1,0 +1,33 @@
+using System;
+using Pismire.Components;
+using Xunit;
+
+namespace Members.Tests
+{
+    public class ApplicationTypeTests
+    {
+        public ApplicationTypeTests() { Site.Enter(); }
+
+        [Fact]
+        public void ApplicationTypes()
+        {
+            Assert.Equal("Boards and posts", ApplicationType.Get("Forum").Description);
+            Assert.Null(ApplicationType.Get("Blog"));
+
+            ApplicationType blog = new ApplicationType();
+            blog.ApplicationName = "Blog";
+            blog.DisplayName = "Blog";
+            blog.Description = "Posts";
+            blog.AddTime = new DateTime(2021, 2, 3);
+            blog.Save();
+            ApplicationType.Reload();
+            Assert.Equal(new DateTime(2021, 2, 3), ApplicationType.Get("Blog").AddTime);
+
+            // Remove reloads the list; the predefined types stay.
+            ApplicationType.Remove("Blog");
+            Assert.Null(ApplicationType.Get("Blog"));
+            Assert.Same(ApplicationType.All, ApplicationType.Get("All"));
+            Assert.NotNull(ApplicationType.Get("Forum"));
+        }
+    }
+}

@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using Pismire;
+using Pismire.Components;
+using Pismire.Exceptions;
+using Pismire.Providers;
+using Pismire.Querys;
+using Xunit;
+
+namespace Members.Tests
+{
+    public class OnlineTests
+    {
+        public OnlineTests()
+        {
+            Site.Enter();
+            PismireRuntime.CurrentSiteSettings.AnonymousNickName = "Guest";
+            Group anonymous = new Group();
+            anonymous.OnlineIcon = "guest.gif";
+            PismireGroup.Cache.Set(anonymous);
+        }
+
+        static Online View(string session, string location)
+        {
+            Online online = new Online(session, location, "/" + location + ".aspx");
+            Onlines.SetOnline(online);
+            return online;
+        }
+
+        [Fact]
+        public void MemoryOnlines()
+        {
+            Online first = View("mem-a", "Home");
+            Assert.Equal("Guest", first.NickName);
+            Assert.Equal("127.0.0.1", first.SignIP);
+            Assert.True(Onlines.SetHiddenState("mem-a", true));
+            Assert.True(Onlines.SetOnlineLocation("mem-a", "Board", "/board.aspx"));
+            Assert.False(Onlines.SetHiddenState("mem-none", true));
+
+            // A page view of a known session updates its row and keeps its hidden state.
+            Online again = View("mem-a", "List");
+            Assert.Equal(first.ID, again.ID);
+            Online read = Onlines.GetOnline(first.ID);
+            Assert.Equal("List", read.LocationText);
+            Assert.True(read.IsHidden);
+            Assert.Equal(first.ID, Onlines.GetOnline("mem-a").ID);
+
+            Online member = new Online("mem-b", "Home", "/home.aspx");
+            member.MemberID = 42;
+            Onlines.SetOnline(member);
+            Assert.Equal("mem-b", Onlines.GetOnlineByMemberID(42).SessionID);
+            Assert.True(Onlines.IsOnline(42));
+
+            OnileQuery query = new OnileQuery();
+            query.IsAnonymous = QueryBoolComparison.True;
+            int count = Onlines.RecordCount(query);
+            member.LastActivityTime = DateTime.Now.AddMinutes(-21);
+            Onlines.SetOnline(member);
+            Onlines.Clear();
+            Assert.Null(Onlines.GetOnline("mem-b"));
+            Assert.NotNull(Onlines.GetOnline("mem-a"));
+            Assert.Equal(count - 1, Onlines.RecordCount(query));
+
+            first.SignIP = "127.0.0";
+            Assert.Throws<PismireException>(() => Onlines.SetOnline(first));
+        }
+
+        [Fact]
+        public void MemoryOnlinesPage()
+        {
+            for (int i = 1; i <= 3; i++)
+            {
+                Online online = new Online("page-" + i, "Home", "/home.aspx");
+                online.IsAnonymous = false;
+                online.LastActivityTime = DateTime.Now.AddMinutes(i);
+                Onlines.SetOnline(online);
+            }
+            OnileQuery query = new OnileQuery();
+            query.FirstResult = 1;
+            query.MaxResults = 5;
+            List<Online> page = Onlines.GetOnlines(query);
+            Assert.Equal(new[] { "page-2", "page-1" }, page.ConvertAll(o => o.SessionID));
+
+            query.ReadRecordCount = true;
+            query.Order = SortOrder.Ascending;
+            query.MaxResults = 1;
+            int recordCount;
+            page = Onlines.GetOnlines(query, out recordCount);
+            Assert.Equal(3, recordCount);
+            Assert.Equal("page-2", page[0].SessionID);
+            Assert.Equal(3, Onlines.RecordCount(query));
+        }
+    }
+}
