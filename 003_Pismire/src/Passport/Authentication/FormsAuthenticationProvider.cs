@@ -95,6 +95,7 @@ namespace Pismire.Passport.Authentication
 			setIssueDate(ref identity, DateTime.Now);
 			setUserName(ref identity, UserName);
 			setTimeout(ref identity, Timeout);
+			setIsAuthenticated(ref identity, true);
 
 			//创建Session
 			if (SessionSupported)
@@ -288,12 +289,18 @@ namespace Pismire.Passport.Authentication
 				System.Web.Security.FormsAuthenticationTicket FormsTicket = null;
 				try
 				{
-					// A cookie that fails to decrypt is treated as a bad ticket. SignOut clears
+					// A cookie that fails to decrypt (Mono's Decrypt returns null for it rather than
+					// throwing) is treated as a bad ticket. SignOut clears
 					// both the session entry and the cookie, and the caller gets no identity.
 					FormsTicket =
 						System.Web.Security.FormsAuthentication.Decrypt(ticket);
 				}
 				catch
+				{
+					this.SignOut();
+					return null;
+				}
+				if (FormsTicket == null)
 				{
 					this.SignOut();
 					return null;
@@ -307,6 +314,7 @@ namespace Pismire.Passport.Authentication
 				setExpires(ref identity, FormsTicket.Expiration);
 				setIssueDate(ref identity, FormsTicket.IssueDate);
 				setUserName(ref identity, FormsTicket.Name);
+				setIsAuthenticated(ref identity, true);
 
 
 				if (SessionSupported)

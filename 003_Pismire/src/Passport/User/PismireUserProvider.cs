@@ -143,7 +143,7 @@ namespace Pismire.Passport.User
 
             user = PismireDataProvider.Instance().CreateUser(user);
 
-            IndexCacheManage<object>.ClearIndex("PismireUser");
+            IndexCacheManage<int>.ClearIndex(typeof(Pismire.Components.User).ToString());
 
             return user;
         }
@@ -166,7 +166,7 @@ namespace Pismire.Passport.User
 
                 List<string> UpdateFieldList = new List<string>(UpdateFields);
 
-                if (!UpdateFieldList.Contains(DbFieldName.LastPasswordChangedDate))
+                if (UpdateFieldList.Count > 0 && !UpdateFieldList.Contains(DbFieldName.LastPasswordChangedDate))
                 {
                     UpdateFieldList.Add(DbFieldName.LastPasswordChangedDate);
                 }
@@ -182,7 +182,7 @@ namespace Pismire.Passport.User
 
             Cache.Set(user);
 
-            IndexCacheManage<object>.ClearIndex("PismireUser");
+            IndexCacheManage<int>.ClearIndex(typeof(Pismire.Components.User).ToString());
 
             user = PismireDataProvider.Instance().UpdateUser(user, UpdateFields);
 
@@ -198,7 +198,7 @@ namespace Pismire.Passport.User
         {
             Cache.Remove(user.ProviderName, user.ProviderUserKey);
 
-            IndexCacheManage<object>.ClearIndex("PismireUser");
+            IndexCacheManage<int>.ClearIndex(typeof(Pismire.Components.User).ToString());
 
             PismireDataProvider.Instance().DeleteUser(user, deleteAllRelatedData);
         }
@@ -544,7 +544,7 @@ namespace Pismire.Passport.User
 
                     string keyByProviderUserKey = string.Format(Pismire.Components.User.UserKeyFormat, user.ProviderName, user.ProviderUserKey);
                     string keyByUserName = string.Format(Pismire.Components.User.UserNameFormat, user.ProviderName, user.UserName);
-                    string keyByEmail = string.Format(Pismire.Components.User.EmailFormat, user.ProviderName, user.UserName);
+                    string keyByEmail = string.Format(Pismire.Components.User.EmailFormat, user.ProviderName, user.Email);
 
                     Caches.Set(keyByProviderUserKey, user, CacheTack.Normal, new ICacheItemExpiration[] { });
 
