@@ -2,8 +2,9 @@ using System;
 using Pismire.Components;
 using Xunit;
 
-namespace Members.Tests
+namespace MembersTests
 {
+    [Collection("site")]
     public class ApplicationTypeTests
     {
         public ApplicationTypeTests() { Site.Enter(); }

@@ -7,8 +7,9 @@ using Pismire.Providers;
 using Pismire.Querys;
 using Xunit;
 
-namespace Members.Tests
+namespace MembersTests
 {
+    [Collection("site")]
     public class OnlineTests
     {
         public OnlineTests()

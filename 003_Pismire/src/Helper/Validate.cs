@@ -28,7 +28,7 @@ namespace Pismire.Helper
                  | FilterType.UnSafeString
                  | FilterType.SystemChar
                  , AllowNullOrEmpty
-                 , false
+                 , AllowNullOrEmpty
                  , true
                  , out failReason
                  , out failFilterType

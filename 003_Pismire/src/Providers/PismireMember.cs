@@ -195,9 +195,12 @@ namespace Pismire.Providers
             Update(member, DbFieldName.UploadOnToday, DbFieldName.UpdateTime);
         }
 
+        /// <summary>
+        /// 会员的任一角色有此权限即有权限
+        /// </summary>
         public override bool PermissionCheck(Member member, PermissionCheckQuery query)
         {
-            return PismireDataProvider.Instance().PermissionCheck(member, query);
+            return member.Roles.Exists(delegate(Role role) { return Roles.PermissionCheck(role, query); });
         }
 
         internal override List<Role> GetRolesInMember(int memberID, bool isAnonymous)
@@ -206,7 +209,9 @@ namespace Pismire.Providers
             {
                 return Roles.GetRoles(PismireRuntime.CurrentSiteSettings.AnonymousRolesID);
             }
-            return Roles.GetRoles(PismireDataProvider.Instance().GetRolesIDsInMember(memberID).ToArray());
+            // 没有角色的会员取站点的默认角色, 如同没有用户组时取默认用户组
+            List<int> roleIDs = PismireDataProvider.Instance().GetRolesIDsInMember(memberID);
+            return Roles.GetRoles(roleIDs.Count > 0 ? roleIDs.ToArray() : PismireRuntime.CurrentSiteSettings.DefaultRolesID);
         }
     }
 }
