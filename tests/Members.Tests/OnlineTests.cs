@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Pismire;
 using Pismire.Components;
 using Pismire.Exceptions;
@@ -64,6 +65,43 @@ namespace MembersTests
 
             first.SignIP = "127.0.0";
             Assert.Throws<PismireException>(() => Onlines.SetOnline(first));
+        }
+
+        [Fact]
+        public void DbOnlines()
+        {
+            PismireDbOnline db = new PismireDbOnline();
+            db.Initialize("db", new System.Collections.Specialized.NameValueCollection { { "TimeOut", "20" } });
+            Online a = db.SetOnline(new Online("db-a", "Home", "/home.aspx"));
+            Online b = new Online("db-b", "Home", "/home.aspx");
+            b.MemberID = 7;
+            b.IsAnonymous = false;
+            db.SetOnline(b);
+            a.LocationText = "Board";
+            a.IsHidden = true;
+            db.SetOnline(a);
+            Online read = db.GetOnline(a.ID);
+            Assert.Equal("Board", read.LocationText);
+            Assert.True(read.IsHidden);
+            Assert.Equal(a.ID, db.GetOnline("db-a").ID);
+            Assert.Equal(b.ID, db.GetOnlineByMemberID(7).ID);
+
+            OnileQuery query = new OnileQuery();
+            query.IsAnonymous = QueryBoolComparison.Any;
+            query.Order = SortOrder.Ascending;
+            query.SortBy = SortOnlineBy.SignTime;
+            query.FirstResult = 1;
+            query.ReadRecordCount = true;
+            int recordCount;
+            Assert.Equal(b.ID, db.GetOnlines(query, out recordCount).Single().ID);
+            Assert.Equal(2, recordCount);
+            Assert.Equal(2, db.RecordCount(query));
+
+            a.LastActivityTime = DateTime.Now.AddMinutes(-21);
+            db.SetOnline(a);
+            db.Clear();
+            Assert.Null(db.GetOnline(a.ID));
+            Assert.Equal(1, db.RecordCount(query));
         }
 
         [Fact]

@@ -74,8 +74,7 @@ namespace Pismire.Providers
 
         public override List<PermissionOperate> GetPermissionOperates(int permissionID)
         {
-            string preKeyFormat = string.Format(Pismire.Components.Permission.IDKeyFormat, permissionID);
-            string keyFormat = string.Format("{0}_PermissionOperates_Key{1}", PismireRuntime.Application.CacheName, preKeyFormat);
+            string keyFormat = OperatesKey(permissionID);
             
             List<PermissionOperate> ops = Caches.Get(keyFormat, CacheTack.Normal) as List<PermissionOperate>;
             if (ops == null)
@@ -90,6 +89,12 @@ namespace Pismire.Providers
             return ops;
         }
 
+        private static string OperatesKey(int permissionID)
+        {
+            string preKeyFormat = string.Format(Pismire.Components.Permission.IDKeyFormat, permissionID);
+            return string.Format("{0}_PermissionOperates_Key{1}", PismireRuntime.Application.CacheName, preKeyFormat);
+        }
+
         public override Permission Create(Permission permission)
         {
             permission = PismireDataProvider.Instance().CreatePermission(permission);
@@ -101,6 +106,7 @@ namespace Pismire.Providers
         public override Permission Update(Permission permission, params string[] updateFields)
         {
             Cache.Set(permission);
+            Caches.Remove(OperatesKey(permission.ID), CacheTack.Normal);
             IndexCacheManage<int>.ClearIndex(typeof(Permission).ToString());
             permission = PismireDataProvider.Instance().UpdatePermission(permission, updateFields);
 
@@ -109,7 +115,16 @@ namespace Pismire.Providers
 
         public override void Delete(Permission permission, bool deleteChildPermissions)
         {
+            // 子权限随之删除时, 其缓存也一并清除
+            if (deleteChildPermissions)
+            {
+                foreach (Permission child in permission.ChildPermissions)
+                {
+                    Delete(child, true);
+                }
+            }
             Cache.Remove(permission.ID);
+            Caches.Remove(OperatesKey(permission.ID), CacheTack.Normal);
             IndexCacheManage<int>.ClearIndex(typeof(Permission).ToString());
             PismireDataProvider.Instance().DeletePermission(permission, deleteChildPermissions);
         }

@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Pismire;
+using Pismire.Components;
+using Pismire.Exceptions;
+using Pismire.Providers;
+using Pismire.Querys;
+using Xunit;
+using SortOrder = Pismire.Components.SortOrder;
+
+namespace MembersTests
+{
+    [Collection("site")]
+    public class GroupRoleTests
+    {
+        public GroupRoleTests() { Site.Enter(); }
+
+        internal static Role NewRole(string name, int parentID)
+        {
+            Role role = new Role();
+            role.Name = name;
+            role.DisplayName = name;
+            role.ParentID = parentID;
+            return role;
+        }
+
+        [Fact]
+        public void Groups_()
+        {
+            Group staff = MemberTests.NewGroup("Staff"), guests = MemberTests.NewGroup("Guests");
+            Groups.Create(staff);
+            Groups.Create(guests);
+            Assert.Equal("Staff", Groups.GetGroup(staff.ID).Name);
+            GroupQuery query = new GroupQuery();
+            query.ReadRecordCount = true;
+            int recordCount;
+            List<Group> all = Groups.GetGroups(query, out recordCount);
+            Assert.Equal(all.Count, recordCount);
+            Assert.Contains(staff.ID, all.Select(g => g.ID));
+            Assert.Contains(guests.ID, all.Select(g => g.ID));
+
+            guests.Description = "Visitors";
+            Groups.Update(guests);
+            PismireGroup.Cache.Remove(guests.ID);
+            Assert.Equal("Visitors", Groups.GetGroup(guests.ID).Description);
+
+            Member member = Members.Create(MemberTests.NewMember("Stan", MemberTests.NewUser("stan"), staff.ID), true);
+            Groups.Delete(staff, guests);
+            Assert.Null(Groups.GetGroup(staff.ID));
+            PismireMember.Cache.Remove(member.ID);
+            Assert.Equal(guests.ID, Members.GetMember(member.ID).GroupID);
+            Assert.Throws<StringInputError>(() => Groups.Create(MemberTests.NewGroup("G")));
+        }
+
+        [Fact]
+        public void Roles_()
+        {
+            Role editors = Roles.Create(NewRole("Editors", 0));
+            Role juniors = Roles.Create(NewRole("Juniors", editors.ID));
+            Assert.Equal("Editors", Roles.GetRole(editors.ID).Name);
+            Assert.Equal(juniors.ID, Roles.GetRole("Juniors").ID);
+            Assert.Equal(new[] { editors.ID, juniors.ID }, Roles.GetRoles(editors.ID, juniors.ID).Select(r => r.ID));
+            Assert.Equal(juniors.ID, Roles.GetRole(editors.ID).ChildRoles.Single().ID);
+            RolesQuery query = new RolesQuery();
+            query.ParentID = 0;
+            Assert.Contains(editors.ID, Roles.GetRoles(query).Select(r => r.ID));
+            Assert.DoesNotContain(juniors.ID, Roles.GetRoles(query).Select(r => r.ID));
+
+            editors.DisplayName = "Chiefs";
+            editors.ParentID = 9;
+            Roles.Update(editors, PismireDataProvider.Instance().RoleDbFieldNames.DisplayName);
+            PismireRole.Cache.Remove(editors.ID);
+            Role read = Roles.GetRole(editors.ID);
+            Assert.Equal("Chiefs", read.DisplayName);
+            Assert.Equal(0, read.ParentID);
+
+            // A member without roles has the site's default roles; the anonymous member its own.
+            PismireRuntime.CurrentSiteSettings.DefaultRolesID = new[] { juniors.ID };
+            PismireRuntime.CurrentSiteSettings.AnonymousRolesID = new[] { editors.ID };
+            Member member = Members.Create(MemberTests.NewMember("Rita", MemberTests.NewUser("rita"), 1), true);
+            Assert.Equal(juniors.ID, Members.GetMember(member.ID).Roles.Single().ID);
+            Assert.Equal(editors.ID, Members.GetAnonymousMember().Roles.Single().ID);
+            PismireRuntime.CurrentSiteSettings.AnonymousRolesID = null;
+
+            Roles.Delete(juniors);
+            Assert.Null(Roles.GetRole(juniors.ID));
+            Assert.Throws<StringInputError>(() => Roles.Create(NewRole("Ju niors", 0)));
+        }
+    }
+}
