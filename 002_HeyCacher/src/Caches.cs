@@ -1140,7 +1140,7 @@ namespace HeyCacher
             {
                 foreach (string name in aliasNames)
                 {
-                    AliasNameTable.Add(name, hostCacheKey);
+                    AliasNameTable[name] = hostCacheKey;
 
                 }
             }
