@@ -17,7 +17,6 @@ namespace Passport.Tests
 
         static User NewUser(string name, string password)
         {
-            Users.GetUser("nobody");
             User user = new User(Users.Provider.Name, null);
             user.UserName = name;
             user.Password = password;
@@ -38,7 +37,6 @@ namespace Passport.Tests
             query.IsApproved = QueryBoolComparison.True;
             query.ReadRecordCount = true;
             int before, count;
-            Users.GetUser("nobody");
             Users.GetUsers(query, out before);
 
             User ann = NewUser("ann", "annpass1");
