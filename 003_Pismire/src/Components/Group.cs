@@ -2,7 +2,8 @@ namespace Pismire.Components
 {
     using System;
     using Pismire.Querys;
-    using Caltenix.Strings;
+    using Caltenix;
+    using static Caltenix.Strings;
     using Pismire.Utils;
 
     /// <summary>
@@ -131,7 +132,7 @@ namespace Pismire.Components
                 );
 
             //验证
-            if (failReason != FailReasons.Null)
+            if (failReason != FailReasons.None)
             {
                 throw new Pismire.Exceptions.StringInputError(ResourceManager.GetString("GroupName") + "(Name)"
                     , 2
@@ -186,7 +187,7 @@ namespace Pismire.Components
                 );
 
             //验证
-            if (failReason != FailReasons.Null)
+            if (failReason != FailReasons.None)
             {
                 throw new Pismire.Exceptions.StringInputError(ResourceManager.GetString("GroupDescription") + "(Description)"
                     , 1
@@ -269,7 +270,7 @@ namespace Pismire.Components
                 );
 
             //验证
-            if (failReason != FailReasons.Null)
+            if (failReason != FailReasons.None)
             {
                 throw new Pismire.Exceptions.StringInputError(ResourceManager.GetString("GroupOnlineIcon") + "(OnlineIcon)"
                     , 1
@@ -328,7 +329,7 @@ namespace Pismire.Components
                 );
 
             //验证
-            if (failReason != FailReasons.Null)
+            if (failReason != FailReasons.None)
             {
                 throw new Pismire.Exceptions.StringInputError(ResourceManager.GetString("GroupUploadFileType") + "(UploadFileType)"
                     , 2

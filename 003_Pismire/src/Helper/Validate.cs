@@ -1,7 +1,8 @@
 namespace Pismire.Helper
 {
     using Pismire;
-    using Caltenix.Strings;
+    using Caltenix;
+    using static Caltenix.Strings;
     using Pismire.Components;
 
     /// <summary>
@@ -33,7 +34,7 @@ namespace Pismire.Helper
                  , out failFilterType
                  );
 
-            if (failReason != FailReasons.Null)
+            if (failReason != FailReasons.None)
             {
                 throw new Pismire.Exceptions.StringInputError(DisplayName + "(" + Name + ")"
                        , 2
