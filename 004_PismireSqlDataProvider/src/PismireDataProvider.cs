@@ -1230,7 +1230,7 @@ namespace Pismire.SqlDataProvider
     {
       List<string> w = new List<string>();
       if (query.HasParentID) AddCondition(cmd, w, "ParentID", "=", SqlDbType.Int, query.ParentID);
-      if (!string.IsNullOrEmpty(query.ApplicationName)) AddCondition(cmd, w, "ApplicationName", "=", SqlDbType.NVarChar, query.ApplicationName);
+      if (query.HasApplicationName) AddCondition(cmd, w, "ApplicationName", "=", SqlDbType.NVarChar, query.ApplicationName);
       return Where(w);
     }
 
@@ -1340,13 +1340,6 @@ namespace Pismire.SqlDataProvider
       });
     }
     #endregion
-    #endregion
-
-    #region 数据库
-    public override void CreateDataBase(string dbName)
-    {
-      throw new Exception("The method or operation is not implemented.");
-    }
     #endregion
 	}
 }
