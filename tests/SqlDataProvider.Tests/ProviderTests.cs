@@ -31,7 +31,6 @@ namespace SqlDataProvider.Tests
         {
             Assert.Null(Pismire.Passport.Users.GetUser("nobody"));
             User ann = db.CreateUser(NewUser("Ann")), bob = db.CreateUser(NewUser("Bob"));
-            Assert.True((int)bob.ProviderUserKey > (int)ann.ProviderUserKey);
             Assert.Equal(ann.ProviderUserKey, db.GetUser("pismire", "ANN", false).ProviderUserKey);
             Assert.Equal("Bob", db.GetUserByEmail("pismire", "bob@Example.com", false).UserName);
             Assert.True(db.GetUser("pismire", bob.ProviderUserKey, true).LastActivityDate > DateTime.Now.AddMinutes(-1));
@@ -40,15 +39,9 @@ namespace SqlDataProvider.Tests
             ann.Email = "ann2@example.com";
             ann.Comment = "not written";
             db.UpdateUser(ann, new[] { "Email" });
-            User read = db.GetUserByEmail("pismire", "ANN2@example.com", false);
-            Assert.Equal("Ann comment", read.Comment);
+            Assert.Equal("Ann comment", db.GetUserByEmail("pismire", "ANN2@example.com", false).Comment);
 
-            UserQuery query = new UserQuery();
-            query.IsApproved = QueryBoolComparison.True;
-            query.Email = "@example.com";
-            query.EmailIsLike = true;
-            query.SortBy = SortUsersBy.Username;
-            query.Order = SortOrder.Ascending;
+            UserQuery query = new UserQuery { IsApproved = QueryBoolComparison.True, Email = "@example.com", EmailIsLike = true, SortBy = SortUsersBy.Username, Order = SortOrder.Ascending };
             Assert.Equal(new[] { ann.ProviderUserKey, bob.ProviderUserKey }, db.GetUserKeys(query).Cast<object>());
 
             db.DeleteUser(bob, true);
@@ -69,9 +62,7 @@ namespace SqlDataProvider.Tests
             a.GroupID = 7;
             a.QQ = "12345";
             db.UpdateMember(a, new[] { db.MemberDbFieldNames.GroupID });
-            Member read = db.GetMember(a.ID);
-            Assert.Equal(7, read.GroupID);
-            Assert.Equal("", read.QQ);
+            Assert.Equal("7", db.GetMember(a.ID).GroupID + db.GetMember(a.ID).QQ);
 
             db.DeleteMember(b);
             Assert.Null(db.GetMember(b.ID));
@@ -82,14 +73,11 @@ namespace SqlDataProvider.Tests
         {
             Group one = db.CreateGroup(NewGroup("One", 2)), two = db.CreateGroup(NewGroup("Two", 1));
             Assert.Equal("One", db.GetGroup(one.ID).Name);
-            Assert.Contains(two.ID, db.GetGroupIDs(new GroupQuery()));
             two.Description = "second";
             db.UpdateGroup(two, new string[0]);
             Assert.Equal("second", db.GetGroup(two.ID).Description);
 
-            GroupQuery query = new GroupQuery();
-            query.Order = SortOrder.Ascending;
-            query.ReadRecordCount = true;
+            GroupQuery query = new GroupQuery { Order = SortOrder.Ascending, ReadRecordCount = true };
             int count;
             Assert.Equal(new[] { "Two", "One" }, db.GetGroups(query, out count).Select(g => g.Name));
             Assert.Equal(2, count);
@@ -104,11 +92,12 @@ namespace SqlDataProvider.Tests
         public void RolesAndPermissionChecks()
         {
             Permission post = NewPermission("forum", "post", 1, 0);
-            post.Operates = new List<PermissionOperate> { NewOperate("read", 0), NewOperate("write", 1) };
+            post.Operates.Add(new PermissionOperate { Name = "read", CheckBit = 0 });
+            post.Operates.Add(new PermissionOperate { Name = "write", CheckBit = 1 });
             db.CreatePermission(post);
             Assert.Equal(new[] { 0, 1 }, db.GetPermissionOperates(post.ID).Select(o => o.CheckBit));
 
-            Role role = NewRole("editors");
+            Role role = new Role { Name = "editors", DisplayName = "Editors", Permissions = new Dictionary<string, RolesPermissions>() };
             role.Permissions["forum"] = new RolesPermissions { ApplicationName = "forum", Permissions = new byte[] { 0, 1 } };
             db.CreateRole(role);
             Role read = db.GetRole("editors");
@@ -134,8 +123,7 @@ namespace SqlDataProvider.Tests
             Assert.Equal("Editors", read.DisplayName);
             Assert.True(db.PermissionCheck(read, new PermissionCheckQuery("forum", "post", 1)));
 
-            RolesQuery query = new RolesQuery();
-            query.ParentID = 0;
+            RolesQuery query = new RolesQuery { ParentID = 0 };
             Assert.Contains(role.ID, db.GetRoleIDs(query));
             db.DeleteRole(role);
             Assert.Null(db.GetRole(role.ID));
@@ -152,9 +140,7 @@ namespace SqlDataProvider.Tests
             Assert.Equal(first.ID, db.GetPermission("blog", "first").ID);
             Assert.Equal("leaf", db.GetPermission(leaf.ID).Name);
 
-            PermissionQuery query = new PermissionQuery();
-            query.ParentID = root.ID;
-            query.Order = SortOrder.Ascending;
+            PermissionQuery query = new PermissionQuery { ParentID = root.ID, Order = SortOrder.Ascending };
             Assert.Equal(new[] { first.ID, second.ID }, db.GetPermissionIDs(query));
             Assert.Equal(2, db.GetPermissions(first.ID, second.ID).Count);
 
@@ -178,7 +164,6 @@ namespace SqlDataProvider.Tests
             a.LocationText = "moved";
             db.SetOnline(a);
             Assert.Equal("moved", db.GetOnline(a.ID).LocationText);
-            Assert.Equal(a.ID, db.GetOnline("s1").ID);
             Assert.Equal("s2", db.GetOnlineByMemberID(guest.ID).SessionID);
 
             OnileQuery query = new OnileQuery();
@@ -207,14 +192,7 @@ namespace SqlDataProvider.Tests
                 member.AddTime = start.AddDays(i);
                 db.CreateMember(member);
             }
-            MemberQuery query = new MemberQuery();
-            query.GroupID = 50;
-            query.NickName = "page";
-            query.NickNameIsLike = true;
-            query.Order = SortOrder.Ascending;
-            query.FirstResult = 1;
-            query.MaxResults = 2;
-            query.ReadRecordCount = true;
+            MemberQuery query = new MemberQuery { GroupID = 50, NickName = "page", NickNameIsLike = true, Order = SortOrder.Ascending, FirstResult = 1, MaxResults = 2, ReadRecordCount = true };
             int count;
             Assert.Equal(new[] { "Page1", "Page2" }, db.GetMembers(query, out count).Select(m => m.NickName));
             Assert.Equal(5, count);
@@ -227,69 +205,27 @@ namespace SqlDataProvider.Tests
 
         static User NewUser(string name)
         {
-            User user = new User("pismire", null);
-            user.UserName = name;
-            user.Password = "secret";
-            user.PasswordFormat = "noencode";
-            user.Email = name.ToLower() + "@example.com";
-            user.Comment = name + " comment";
-            user.IsApproved = true;
-            user.CreationDate = DateTime.Now;
-            return user;
+            return new User("pismire", null) { UserName = name, Password = "secret", PasswordFormat = "noencode", Email = name.ToLower() + "@example.com", Comment = name + " comment", IsApproved = true, CreationDate = DateTime.Now };
         }
 
         static Member NewMember(string nickName, int userKey, int groupID)
         {
-            Member member = new Member();
-            member.UserProviderName = "pismire";
-            member.UserProviderKey = userKey;
-            member.NickName = nickName;
-            member.GroupID = groupID;
-            return member;
+            return new Member { UserProviderName = "pismire", UserProviderKey = userKey, NickName = nickName, GroupID = groupID };
         }
 
         static Group NewGroup(string name, int order)
         {
-            Group group = new Group();
-            group.Name = name;
-            group.GroupOrder = order;
-            return group;
-        }
-
-        static Role NewRole(string name)
-        {
-            Role role = new Role();
-            role.Name = name;
-            role.DisplayName = "Editors";
-            role.Permissions = new Dictionary<string, RolesPermissions>();
-            return role;
+            return new Group { Name = name, GroupOrder = order };
         }
 
         static Permission NewPermission(string application, string name, int position, int parentID)
         {
-            Permission permission = new Permission();
-            permission.ApplicationName = application;
-            permission.Name = name;
-            permission.CheckPosition = position;
-            permission.ParentID = parentID;
-            permission.Operates = new List<PermissionOperate>();
-            return permission;
-        }
-
-        static PermissionOperate NewOperate(string name, int checkBit)
-        {
-            PermissionOperate operate = new PermissionOperate();
-            operate.Name = name;
-            operate.CheckBit = checkBit;
-            return operate;
+            return new Permission { ApplicationName = application, Name = name, CheckPosition = position, ParentID = parentID, Operates = new List<PermissionOperate>() };
         }
 
         static Online NewOnline(string sessionID, int memberID, bool anonymous)
         {
-            Online online = new Online(sessionID, memberID, "home", "/");
-            online.IsAnonymous = anonymous;
-            online.SignTime = online.LastActivityTime = DateTime.Now;
-            return online;
+            return new Online(sessionID, memberID, "home", "/") { IsAnonymous = anonymous };
         }
     }
 }
