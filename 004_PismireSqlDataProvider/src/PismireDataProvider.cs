@@ -39,7 +39,7 @@ namespace Pismire.SqlDataProvider
 
     // Column lists of the reads; the Populate helpers read these names.
     private const string UserColumns = "ProviderUserKey,UserName,Password,PasswordFormat,Email,PasswordQuestion,PasswordAnswer,Comment,IsSystem,IsApproved,IsLockedOut,IsAnswerLocked,FailedPasswordAttemptCount,FailedPasswordAnswerAttemptCount,LastLoginIP,CreationDate,LastLoginDate,LastActivityDate,LastPasswordChangedDate,LastLockoutDate,LastAnswerLockDate";
-    private const string MemberColumns = "ID,ProviderName,ProviderUserKey,NickName,GroupID,UploadSize,UploadOnToday,Sex,Wedlock,Work,Address,RealName,Phone,Mobile,MSN,QQ,Photo,Signature,MyLike,Birthday,Score,AddTime,UpdateTime";
+    private const string MemberColumns = "ID,ProviderName,ProviderUserKey,NickName,GroupID,UploadSize,UploadOnToday,Sex,Wedlock,Work,Address,RealName,Phone,Mobile,MSN,QQ,Face,Photo,Signature,MyLike,Intro,Birthday,Score,AddTime,UpdateTime";
     private const string GroupColumns = "ID,Name,Description,OnlineShow,OnlineIcon,UploadFileType,UploadMaxSize,UploadMaxNumOfDay,EditTimeOut,EditShowTimeOut,GroupOrder,IsSystem,AddTime,UpdateTime";
     private const string RoleColumns = "ID,ParentID,Name,DisplayName,AddTime,UpdateTime";
     private const string PermissionColumns = "ID,ParentID,ApplicationName,CheckPosition,Name,Description,AddTime,UpdateTime";

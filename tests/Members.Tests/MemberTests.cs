@@ -81,10 +81,12 @@ namespace MembersTests
             // Only the named fields are written.
             Member read = Load(bob.ID);
             read.Phone = "010-12345678";
+            read.Face = "faces/1.gif";
             read.Score = 5;
-            Members.Update(read, PismireDataProvider.Instance().MemberDbFieldNames.Phone);
+            Members.Update(read, PismireDataProvider.Instance().MemberDbFieldNames.Phone, PismireDataProvider.Instance().MemberDbFieldNames.Face);
             read = Load(bob.ID);
             Assert.Equal("010-12345678", read.Phone);
+            Assert.Equal("faces/1.gif", read.Face);
             Assert.Equal(0, read.Score);
             read.NickName = "B";
             Assert.Throws<StringInputError>(() => Members.Update(read, PismireDataProvider.Instance().MemberDbFieldNames.NickName));

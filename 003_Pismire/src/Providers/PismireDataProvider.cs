@@ -325,9 +325,11 @@ namespace Pismire.Providers
                 model.Mobile = (string)reader["Mobile"];
                 model.MSN = (string)reader["MSN"];
                 model.QQ = (string)reader["QQ"];
+                model.Face = (string)reader["Face"];
                 model.Photo = (string)reader["Photo"];
                 model.Signature = (string)reader["Signature"];
                 model.Like = (string)reader["MyLike"];
+                model.Intro = (string)reader["Intro"];
                 model.Birthday = reader["Birthday"] != DBNull.Value ? Convert.ToDateTime(reader["Birthday"]) : DateTime.MinValue;
                 model.Score = (int)reader["Score"];
                 model.AddTime = Convert.ToDateTime(reader["AddTime"]);
