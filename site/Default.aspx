@@ -14,4 +14,5 @@
 <p>会员: <pismire:Member runat="server" /> <pismire:Login runat="server" /></p>
 <p>站点设置: <span class="settings"><%= PismireRuntime.CurrentSiteSettings.SiteSettingName %></span></p>
 <p>文章: <span class="article"><%= Server.HtmlEncode(Request.QueryString["Article"]) %></span></p>
+<p>在线: <span class="online"><%= Server.HtmlEncode(Pismire.Onlines.GetOnline(Session.SessionID).LocationUrl) %></span> 返回: <span class="redirect"><%= Server.HtmlEncode(RedirectUrl) %></span></p>
 </form></body></html>

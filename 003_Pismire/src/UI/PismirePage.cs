@@ -171,7 +171,8 @@ namespace Pismire.UI
             }
 
             Uri uri;
-            if (Uri.TryCreate(url, UriKind.Absolute, out uri))
+            // Mono takes "/path" for an absolute file URI: such a URL is checked as a path below
+            if (Uri.TryCreate(url, UriKind.Absolute, out uri) && !uri.IsFile)
             {
                 if (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
                     return false;
