@@ -1,0 +1,138 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace Pismire.Tests
+{
+    /// <summary>The site started by its start script (nginx, fastcgi-mono-server4, SQL Server stand-in) on free ports.</summary>
+    public class SiteHost : IDisposable
+    {
+        static readonly string Start = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../site/start"));
+        public readonly string Url;
+        readonly int port;
+
+        public SiteHost()
+        {
+            do
+            {
+                TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+                l.Start();
+                port = ((IPEndPoint)l.LocalEndpoint).Port;
+                l.Stop();
+            } while (port > 65000);
+            Assert.True(Run("") == 0, Start);
+            Url = "http://127.0.0.1:" + port;
+        }
+
+        int Run(string args)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("bash", Start + " " + args);
+            info.UseShellExecute = false;
+            info.EnvironmentVariables["PORT"] = port.ToString();
+            info.EnvironmentVariables["NOBUILD"] = "1";
+            using (Process p = Process.Start(info))
+            {
+                p.WaitForExit();
+                return p.ExitCode;
+            }
+        }
+
+        public void Dispose()
+        {
+            Run("stop");
+        }
+    }
+
+    public class HostTests : IClassFixture<SiteHost>
+    {
+        readonly string url;
+        readonly CookieContainer cookies = new CookieContainer();
+
+        public HostTests(SiteHost host)
+        {
+            url = host.Url;
+        }
+
+        HttpWebResponse Get(string path, string range = null)
+        {
+            HttpWebRequest request = (HttpWebRequest)System.Net.WebRequest.Create(url + path);
+            request.AllowAutoRedirect = false;
+            request.CookieContainer = cookies;
+            if (range != null) request.AddRange(int.Parse(range));
+            try { return (HttpWebResponse)request.GetResponse(); }
+            catch (WebException e) { return (HttpWebResponse)e.Response; }
+        }
+
+        string Body(string path)
+        {
+            using (HttpWebResponse r = Get(path))
+                return new StreamReader(r.GetResponseStream()).ReadToEnd();
+        }
+
+        [Fact]
+        public void P1_EveryRequestPassesThePismireModule()
+        {
+            using (HttpWebResponse r = Get("/Article/abc.aspx"))
+                Assert.Equal("1.0", r.Headers["Pismire"]);
+            string page = Body("/Article/abc.aspx");
+            Assert.Contains("<span class=\"article\">abc</span>", page);
+            Assert.Contains("<span class=\"member\">游客</span>", page);
+        }
+
+        [Fact]
+        public void P2_LoginServiceAndLoginControl()
+        {
+            Assert.Equal("Hello World", Body("/Member/LoginService.ashx"));
+            Assert.Contains("href=\"/Member/LoginService.ashx\"", Body("/"));
+        }
+
+        [Fact]
+        public void P3_ErrorAndSucceedPages()
+        {
+            using (HttpWebResponse r = Get("/Member/Default.aspx"))
+                Assert.Equal("/Error.aspx", r.Headers["Location"]);
+            string page = Body("/Error.aspx");
+            Assert.Contains("<p class=\"error\">本页只供会员访问, 请先登录</p>", page);
+            Assert.Contains("href=\"/Member/Default.aspx\"", page);
+
+            using (HttpWebResponse r = Get("/Default.aspx?Succeed=done"))
+                Assert.Equal("/Succeed.aspx", r.Headers["Location"]);
+            Assert.Contains("<p class=\"succeed\">done</p>", Body("/Succeed.aspx"));
+        }
+
+        [Fact]
+        public void P4_PageAndUserControl()
+        {
+            string page = Body("/Default.aspx?Redirect=/Member/Default.aspx");
+            Assert.Contains("action=\"" + url + "/Default.aspx?Redirect=/Member/Default.aspx\"", page);
+            Assert.Contains("<span class=\"online\">" + url + "/Default.aspx?Redirect=/Member/Default.aspx</span>", page);
+            Assert.Contains("<span class=\"redirect\">/Member/Default.aspx</span>", page);
+            Assert.Contains("<span class=\"redirect\">" + url + "</span>", Body("/Default.aspx?Redirect=//elsewhere.example/"));
+        }
+
+        [Fact]
+        public void C18_DownloadResumesFromARange()
+        {
+            using (HttpWebResponse r = Get("/Download.ashx?name=readme.txt", "12000"))
+            {
+                Assert.Equal(HttpStatusCode.PartialContent, r.StatusCode);
+                Assert.Equal("bytes 12000-12799/12800", r.Headers["Content-Range"].Trim());
+                string text = new StreamReader(r.GetResponseStream()).ReadToEnd();
+                Assert.Equal(800, text.Length);
+                Assert.StartsWith("0375 Pismire", text);
+            }
+            using (HttpWebResponse r = Get("/Download.ashx?name=none.txt"))
+                Assert.Equal(HttpStatusCode.NotFound, r.StatusCode);
+        }
+
+        [Fact]
+        public void C20_UrlTransmitRedirects()
+        {
+            using (HttpWebResponse r = Get("/Old/Default.aspx"))
+                Assert.Equal(url + "/Default.aspx", r.Headers["Location"]);
+        }
+    }
+}
