@@ -38,7 +38,7 @@ namespace MembersTests
             List<Group> all = Groups.GetGroups(query, out recordCount);
             Assert.Equal(all.Count, recordCount);
             Assert.Contains(staff.ID, all.Select(g => g.ID));
-            Assert.Contains(guests.ID, all.Select(g => g.ID));
+            Assert.Equal("Guests.gif", all.Single(g => g.ID == guests.ID).OnlineIcon);
 
             guests.Description = "Visitors";
             Groups.Update(guests);

@@ -14,7 +14,7 @@ namespace Pismire.Providers
 
         Datas<Group, GroupQuery>.GetIDsHandler GetIDsHandler = new Datas<Group, GroupQuery>.GetIDsHandler(PismireDataProvider.Instance().GetGroupIDs);
 
-        Datas<Group, GroupQuery>.GetDatasByIDsHandler GetDatasByIDsHandler = new Datas<Group, GroupQuery>.GetDatasByIDsHandler(PismireDataProvider.Instance().GetGroups);
+        Datas<Group, GroupQuery>.GetDatasByIDsHandler GetDatasByIDsHandler = new Datas<Group, GroupQuery>.GetDatasByIDsHandler(GetGroupsByIDs);
 
         Datas<Group, GroupQuery>.GetDatasByDbHandler GetDatasByDbHandler = new Datas<Group, GroupQuery>.GetDatasByDbHandler(PismireDataProvider.Instance().GetGroups);
 
@@ -71,6 +71,14 @@ namespace Pismire.Providers
                 Cache.Set(group);
             }
             return group;
+        }
+
+        /// <summary>
+        /// 列表中的用户组逐个读取完整记录再缓存: 数据层按编号批量读取时只取编号和名称
+        /// </summary>
+        private static List<Group> GetGroupsByIDs(params int[] groupIDs)
+        {
+            return new List<int>(groupIDs).ConvertAll(PismireDataProvider.Instance().GetGroup).FindAll(delegate(Group group) { return group != null; });
         }
 
         public override List<Group> GetGroups(GroupQuery query, out int recordCount)
