@@ -43,7 +43,7 @@ namespace Pismire.SqlDataProvider
     private const string GroupColumns = "ID,Name,Description,OnlineShow,OnlineIcon,UploadFileType,UploadMaxSize,UploadMaxNumOfDay,EditTimeOut,EditShowTimeOut,GroupOrder,IsSystem,AddTime,UpdateTime";
     private const string RoleColumns = "ID,ParentID,Name,DisplayName,AddTime,UpdateTime";
     private const string PermissionColumns = "ID,ParentID,ApplicationName,CheckPosition,Name,Description,AddTime,UpdateTime";
-    private const string OnlineColumns = "ID,SessionID,MemberID,IsHidden,IsAnonymous,OnlineIcon,LocationText,LocationUrl,SignIP,SignTime,LastActivityTime,Os,Broswer";
+    private const string OnlineColumns = "ID,SessionID,MemberID,NickName,IsHidden,IsAnonymous,OnlineIcon,LocationText,LocationUrl,SignIP,SignTime,LastActivityTime,Os,Broswer";
 
     #region Constructor
     /// <summary>

@@ -82,6 +82,7 @@ namespace MembersTests
             db.SetOnline(a);
             Online read = db.GetOnline(a.ID);
             Assert.Equal("Board", read.LocationText);
+            Assert.Equal("Guest", read.NickName);
             Assert.True(read.IsHidden);
             Assert.Equal(a.ID, db.GetOnline("db-a").ID);
             Assert.Equal(b.ID, db.GetOnlineByMemberID(7).ID);

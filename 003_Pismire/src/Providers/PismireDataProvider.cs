@@ -451,6 +451,7 @@ namespace Pismire.Providers
                 model.ID = (int)reader["ID"];
                 model.SessionID = (string)reader["SessionID"];
                 model.MemberID = (int)reader["MemberID"];
+                model.NickName = (string)reader["NickName"];
                 model.IsHidden = (bool)reader["IsHidden"];
                 model.IsAnonymous = (bool)reader["IsAnonymous"];
                 model.OnlineIcon = (string)reader["OnlineIcon"];
