@@ -32,7 +32,7 @@ namespace HeyCacher
             log4net.Config.XmlConfigurator.Configure(new System.IO.FileInfo(appBasePath + "\\log4net.config"));
             log = log4net.LogManager.GetLogger("HeyCacher.Caches");
             System.Configuration.ExeConfigurationFileMap configFileMap = new System.Configuration.ExeConfigurationFileMap();
-            configFileMap.ExeConfigFilename = appBasePath + "HeyCacher.config";
+            configFileMap.ExeConfigFilename = System.IO.Path.Combine(appBasePath, "HeyCacher.config");
             config = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(configFileMap, ConfigurationUserLevel.None);
 
             Events.CacheRefresh += new CacheRefreshHandler(RemoveDependenceCache);

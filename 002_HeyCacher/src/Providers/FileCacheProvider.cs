@@ -98,6 +98,11 @@ namespace HeyCacher.Providers
                         //如果路径为相对路径的话
                         m_RootPath = HttpContext.Current.Server.MapPath(m_RootPath);
                     }
+                    else if (!string.IsNullOrEmpty(m_RootPath))
+                    {
+                        // 相对路径按当前目录取得完整路径（Mono只在完整路径中接受反斜杠）
+                        m_RootPath = Path.GetFullPath(m_RootPath);
+                    }
                 }
 
                 #endregion

@@ -51,7 +51,11 @@ namespace HeyCacher.TcpServer
         {
             ContinueProcess = false;
             if (ClientThread != null && ClientThread.IsAlive)
+            {
+                // 关闭连接，使阻塞中的读取返回
+                Client.Close();
                 ClientThread.Join();
+            }
         }
 
         /// <summary>

@@ -1,0 +1,118 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using HeyCacher;
+using HeyCacher.Components.Expirations;
+using Xunit;
+
+// H6/H7: the server program on a free loopback port; the client runs in its own AppDomain whose
+// HeyCacher.config puts TcpCacheProvider (pointed at that port) behind the default policy.
+public class ServerTests : IDisposable
+{
+    readonly int port;
+    readonly Process server;
+
+    public ServerTests()
+    {
+        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        string exe = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory + "/../../../../002_HeyCacher/Server/bin/Debug/HeyCacher.Server.exe");
+        server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+        server.OutputDataReceived += delegate { };
+        server.BeginOutputReadLine();
+        for (int i = 0; ; i++)
+        {
+            try { Raw("Count"); break; }
+            catch (SocketException) { if (i > 100) throw; Thread.Sleep(100); }
+        }
+    }
+
+    public void Dispose()
+    {
+        server.StandardInput.Close();
+        if (!server.WaitForExit(10000)) server.Kill();
+    }
+
+    [Fact]
+    public void H7_TcpCacheProviderThroughCaches()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "heycacher-client-" + port);
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "HeyCacher.config"), @"<configuration><configSections>
+<section name='HeyCacheProvider' type='HeyCacher.Providers.Common.ProviderSectionHandler, HeyCacher'/>
+<section name='HeyCachePolicy' type='HeyCacher.Components.PolicySectionHandler, HeyCacher'/></configSections>
+<appSettings><add key='Mark' value='RealStore'/></appSettings>
+<HeyCacheProvider defaultProvider='tcp'><providers><add name='tcp' type='HeyCacher.Providers.TcpCacheProvider, HeyCacher' ServerAddress='127.0.0.1' Port='" + port + @"'/></providers></HeyCacheProvider>
+<HeyCachePolicy defaultPolicy='Memory'><PolicySettings><add name='Memory' cacheProvider='tcp'/></PolicySettings></HeyCachePolicy></configuration>");
+        File.WriteAllText(Path.Combine(dir, "app.config"), "<configuration><appSettings><add key='HeyCacherConfigPath' value='" + dir + "'/></appSettings></configuration>");
+        AppDomain client = AppDomain.CreateDomain("client", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = Path.Combine(dir, "app.config") });
+        ((Client)client.CreateInstanceAndUnwrap(typeof(Client).Assembly.FullName, typeof(Client).FullName)).Run();
+        AppDomain.Unload(client);
+    }
+
+    public class Client : MarshalByRefObject
+    {
+        public void Run()
+        {
+            Assert.True(Caches.Set("k", "v"));
+            Assert.Null(Caches.Add("k", "w"));
+            Assert.Equal("v", Caches.Get("k"));
+            Assert.True(Caches.Contains("k"));
+            Assert.Equal(1, Caches.Count());
+            Assert.True(Caches.Remove("k"));
+            Assert.False(Caches.Contains("k"));
+            Caches.Set("e", (object)"v", new AbsoluteTime(TimeSpan.FromSeconds(1)));
+            Assert.Equal("v", Caches.Get("e"));
+            Thread.Sleep(1500);
+            Assert.Null(Caches.Get("e"));
+            Caches.Set("f", "v");
+            Caches.Flush();
+            Assert.Equal(0, Caches.Count());
+        }
+    }
+
+    [Fact]
+    public void H6_ClientsThatDisconnectOrQuitFreeTheirHandlers()
+    {
+        // more clients than the server's 10 handler threads: each must give its slot back
+        for (int i = 0; i < 12; i++)
+        {
+            using (TcpClient c = new TcpClient("127.0.0.1", port))
+            {
+                if (i % 2 == 0) c.GetStream().Write(Frame("Quit"), 0, 40);
+            }
+        }
+        Thread.Sleep(500);
+        Assert.Equal("0", Raw("Count"));
+    }
+
+    static byte[] Frame(string cmd)
+    {
+        byte[] f = new byte[36 + cmd.Length];
+        Encoding.ASCII.GetBytes(cmd.Length.ToString()).CopyTo(f, 0);
+        f[12] = f[24] = (byte)'0';
+        Encoding.ASCII.GetBytes(cmd).CopyTo(f, 36);
+        return f;
+    }
+
+    string Raw(string cmd)
+    {
+        using (TcpClient c = new TcpClient("127.0.0.1", port))
+        {
+            c.ReceiveTimeout = 5000;
+            NetworkStream s = c.GetStream();
+            s.Write(Frame(cmd), 0, 36 + cmd.Length);
+            byte[] buf = new byte[64];
+            int n = 0;
+            while (n < 12 || n < 12 + int.Parse(Encoding.ASCII.GetString(buf, 0, 12).TrimEnd('\0')))
+                n += s.Read(buf, n, buf.Length - n);
+            return Encoding.UTF8.GetString(buf, 12, n - 12);
+        }
+    }
+}
