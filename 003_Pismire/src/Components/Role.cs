@@ -4,10 +4,10 @@ namespace Pismire.Components
     using System.Text;
 
     using Pismire;
-    using Pismire.Caches;
     using Pismire.Querys;
     using Pismire.Utils;
-    using Caltenix.Strings;
+    using Caltenix;
+    using static Caltenix.Strings;
 
     /// <summary>
     /// Role 角色
@@ -136,7 +136,7 @@ namespace Pismire.Components
                 );
 
             //验证
-            if (failReason != FailReasons.Null)
+            if (failReason != FailReasons.None)
             {
                 throw new Pismire.Exceptions.StringInputError(ResourceManager.GetString("RoleName") + "(Name)"
                     , 2
@@ -193,7 +193,7 @@ namespace Pismire.Components
                 );
 
             //验证
-            if (failReason != FailReasons.Null)
+            if (failReason != FailReasons.None)
             {
                 throw new Pismire.Exceptions.StringInputError(ResourceManager.GetString("RoleDisplayName") + "(DisplayName)"
                     , 2
@@ -227,6 +227,11 @@ namespace Pismire.Components
 
         public static void Permissions_Validate(int rolesID, ref Dictionary<string, RolesPermissions> permissions)
         {
+            if (permissions == null)
+            {
+                return;
+            }
+
             foreach (KeyValuePair<string, RolesPermissions> item in permissions)
             {
                 if (!(item.Value.RolesID == 0 || item.Value.RolesID == rolesID))
@@ -254,6 +259,7 @@ namespace Pismire.Components
                 if (m_ChildRoles == null)
                 {
                     RolesQuery query = new RolesQuery();
+                    query.ParentID = this.ID;
                     m_ChildRoles = Roles.GetRoles(query);
                 }
 

@@ -1,7 +1,8 @@
 namespace Pismire.Helper
 {
     using Pismire;
-    using Caltenix.Strings;
+    using Caltenix;
+    using static Caltenix.Strings;
     using Pismire.Components;
 
     /// <summary>
@@ -27,13 +28,13 @@ namespace Pismire.Helper
                  | FilterType.UnSafeString
                  | FilterType.SystemChar
                  , AllowNullOrEmpty
-                 , false
+                 , AllowNullOrEmpty
                  , true
                  , out failReason
                  , out failFilterType
                  );
 
-            if (failReason != FailReasons.Null)
+            if (failReason != FailReasons.None)
             {
                 throw new Pismire.Exceptions.StringInputError(DisplayName + "(" + Name + ")"
                        , 2

@@ -1,0 +1,21 @@
+using System.IO;
+using System.Web;
+using System.Web.Hosting;
+using SqlDataProvider.Tests;
+using Xunit;
+
+namespace MembersTests
+{
+    /// <summary>
+    /// Pismire hosted in the test domain over the SQL Server stand-in (SqlDataProvider.Tests'
+    /// StandIn); each test runs in a request from 127.0.0.1.
+    /// </summary>
+    [CollectionDefinition("site")]
+    public class Site : ICollectionFixture<StandIn>
+    {
+        public static void Enter()
+        {
+            HttpContext.Current = new HttpContext(new SimpleWorkerRequest("index.aspx", "", TextWriter.Null));
+        }
+    }
+}
