@@ -16,10 +16,12 @@ namespace MembersTests
         public OnlineTests()
         {
             Site.Enter();
-            PismireRuntime.CurrentSiteSettings.AnonymousNickName = "Guest";
-            Group anonymous = new Group();
-            anonymous.OnlineIcon = "guest.gif";
-            PismireGroup.Cache.Set(anonymous);
+            SiteSettings settings = PismireRuntime.CurrentSiteSettings;
+            settings.AnonymousNickName = "Guest";
+            if (settings.AnonymousGroupID < 1)
+            {
+                settings.AnonymousGroupID = Groups.Create(MemberTests.NewGroup("Guests")).ID;
+            }
         }
 
         static Online View(string session, string location)
@@ -34,6 +36,7 @@ namespace MembersTests
         {
             Online first = View("mem-a", "Home");
             Assert.Equal("Guest", first.NickName);
+            Assert.Equal("Guests.gif", first.OnlineIcon);
             Assert.Equal("127.0.0.1", first.SignIP);
             Assert.True(Onlines.SetHiddenState("mem-a", true));
             Assert.True(Onlines.SetOnlineLocation("mem-a", "Board", "/board.aspx"));
