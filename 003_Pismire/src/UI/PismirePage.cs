@@ -126,6 +126,8 @@ namespace Pismire.UI
             }
 
             Onlines.SetOnline(new Online(this.Session.SessionID, Member.ID, this.CurrentLocation, this.CurrentUrl));
+
+            base.OnLoad(e);
         }
 
         protected override void OnPreInit(EventArgs e)
@@ -156,6 +158,8 @@ namespace Pismire.UI
             {
                 PismireRuntime.Error(new PismireException(Pismire.Utils.ResourceManager.GetString( "PageIsMemberOnly")));
             }
+
+            base.OnPreInit(e);
         }
 
         private bool IsLocalRedirectUrl(string url)
@@ -167,7 +171,8 @@ namespace Pismire.UI
             }
 
             Uri uri;
-            if (Uri.TryCreate(url, UriKind.Absolute, out uri))
+            // Mono takes "/path" for an absolute file URI: such a URL is checked as a path below
+            if (Uri.TryCreate(url, UriKind.Absolute, out uri) && !uri.IsFile)
             {
                 if (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
                     return false;
