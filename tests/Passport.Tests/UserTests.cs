@@ -119,7 +119,7 @@ namespace Passport.Tests
         [Fact]
         public void NamesAndPasswordsAreChecked()
         {
-            Assert.Throws<StringInputError>(() => NewUser("", "emmapass1"));
+            Assert.NotEmpty(Assert.Throws<StringInputError>(() => NewUser("", "emmapass1")).Message);
             Assert.Throws<StringInputError>(() => NewUser("emma", "short"));
             Assert.Throws<StringInputError>(() => Users.ValidateUser("", "emmapass1"));
             Assert.Throws<StringInputError>(() => Users.ValidateUser("emma", "short"));

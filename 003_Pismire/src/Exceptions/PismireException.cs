@@ -269,7 +269,7 @@ namespace Pismire.Exceptions
         {
             string errorString = string.Empty;
 
-            if ((reasons & FailReasons.Null) > 0)
+            if ((reasons & (FailReasons.Null | FailReasons.Empty)) > 0)
             {
                 errorString = string.Format(ResourceManager.GetString("StringInputError1"), inputDataName);
             }
