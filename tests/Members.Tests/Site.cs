@@ -1,24 +1,18 @@
-using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Web;
 using System.Web.Hosting;
+using SqlDataProvider.Tests;
+using Xunit;
 
-namespace Members.Tests
+namespace MembersTests
 {
     /// <summary>
-    /// Hosts Pismire in the test domain as ASP.NET would (see tests/Pismire.Tests/Site.cs); each test
-    /// runs in a request from 127.0.0.1.
+    /// Pismire hosted in the test domain over the SQL Server stand-in (SqlDataProvider.Tests'
+    /// StandIn); each test runs in a request from 127.0.0.1.
     /// </summary>
-    static class Site
+    [CollectionDefinition("site")]
+    public class Site : ICollectionFixture<StandIn>
     {
-        static Site()
-        {
-            RuntimeHelpers.RunClassConstructor(typeof(HeyCacher.Caches).TypeHandle);
-            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/");
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-        }
-
         public static void Enter()
         {
             HttpContext.Current = new HttpContext(new SimpleWorkerRequest("index.aspx", "", TextWriter.Null));
