@@ -6,6 +6,7 @@ using Xunit;
 
 namespace Passport.Tests
 {
+    [Collection("passport")]
     public class AuthenticationTests
     {
         static string Name { get { return System.Web.Security.FormsAuthentication.FormsCookieName; } }

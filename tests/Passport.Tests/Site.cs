@@ -1,26 +1,19 @@
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Web;
 using System.Web.SessionState;
+using Xunit;
 
 namespace Passport.Tests
 {
     /// <summary>
-    /// Hosts Pismire in the test domain as ASP.NET would (as in Pismire.Tests): HeyCacher reads its
-    /// config path from App.config, the application path is the test folder (web.config,
-    /// HeyCacher.config, PismireConfig). Request gives each step a request of one browser: the
-    /// cookies it kept and its session.
+    /// Pismire hosted in the test domain over the SQL Server stand-in (SqlDataProvider.Tests'
+    /// StandIn). Request gives each step a request of one browser: the cookies it kept and its
+    /// session.
     /// </summary>
-    static class Site
+    [CollectionDefinition("passport")]
+    public class Site : ICollectionFixture<SqlDataProvider.Tests.StandIn>
     {
-        static Site()
-        {
-            RuntimeHelpers.RunClassConstructor(typeof(HeyCacher.Caches).TypeHandle);
-            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/");
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-        }
-
         public static HttpContext Request(HttpCookieCollection cookies, HttpSessionStateContainer session)
         {
             HttpContext context = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(TextWriter.Null));

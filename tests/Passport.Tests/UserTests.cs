@@ -8,9 +8,10 @@ using Xunit;
 
 namespace Passport.Tests
 {
-    public class UserTests : IClassFixture<Database>
+    [Collection("passport")]
+    public class UserTests
     {
-        public UserTests(Database database)
+        public UserTests()
         {
             Site.Request(null, Site.NewSession());
         }
