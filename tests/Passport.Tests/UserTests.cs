@@ -8,9 +8,10 @@ using Xunit;
 
 namespace Passport.Tests
 {
-    public class UserTests : IClassFixture<Database>
+    [Collection("passport")]
+    public class UserTests
     {
-        public UserTests(Database database)
+        public UserTests()
         {
             Site.Request(null, Site.NewSession());
         }
@@ -119,7 +120,7 @@ namespace Passport.Tests
         [Fact]
         public void NamesAndPasswordsAreChecked()
         {
-            Assert.Throws<StringInputError>(() => NewUser("", "emmapass1"));
+            Assert.NotEmpty(Assert.Throws<StringInputError>(() => NewUser("", "emmapass1")).Message);
             Assert.Throws<StringInputError>(() => NewUser("emma", "short"));
             Assert.Throws<StringInputError>(() => Users.ValidateUser("", "emmapass1"));
             Assert.Throws<StringInputError>(() => Users.ValidateUser("emma", "short"));
