@@ -1,0 +1,123 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace Passport.Tests
+{
+    /// <summary>
+    /// The site started by site/start on free ports with the test page site/Passport.aspx laid in
+    /// for the run; one browser (a cookie container) calls Users and Authentications through it.
+    /// </summary>
+    public class PassportSite : IDisposable
+    {
+        static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+        static readonly string Page = Path.GetFullPath(Path.Combine(Bin, "../../../../site/Passport.aspx"));
+        public readonly string Url;
+        readonly int port;
+
+        public PassportSite()
+        {
+            File.Copy(Path.Combine(Bin, "../../site/Passport.aspx"), Page, true);
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            port = ((IPEndPoint)free.LocalEndpoint).Port % 60000 + 1024;
+            free.Stop();
+            Assert.Equal(0, Run(""));
+            Url = "http://127.0.0.1:" + port + "/Passport.aspx?do=";
+        }
+
+        int Run(string args)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("bash", Path.GetDirectoryName(Page) + "/start " + args) { UseShellExecute = false };
+            info.EnvironmentVariables["PORT"] = port.ToString();
+            info.EnvironmentVariables["NOBUILD"] = "1";
+            using (Process p = Process.Start(info))
+            {
+                p.WaitForExit();
+                return p.ExitCode;
+            }
+        }
+
+        public void Dispose()
+        {
+            Run("stop");
+            File.Delete(Page);
+        }
+    }
+
+    public class SiteTests : IClassFixture<PassportSite>
+    {
+        readonly string url;
+        readonly CookieContainer browser = new CookieContainer();
+        readonly string n = "u" + DateTime.Now.Ticks % 100000000;
+
+        public SiteTests(PassportSite site)
+        {
+            url = site.Url;
+        }
+
+        string Do(string query)
+        {
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url + query);
+            request.CookieContainer = browser;
+            using (WebResponse response = request.GetResponse())
+                return new StreamReader(response.GetResponseStream()).ReadToEnd();
+        }
+
+        [Fact]
+        public void P5_SignedInUntilSignedOut()
+        {
+            Do("create&member=1&name=" + n + "&password=pass" + n);
+            Assert.StartsWith("False", Do("whoami"));
+            Assert.Equal("refused", Do("signin&name=" + n + "&password=wrongpass"));
+            Assert.Equal("signed in", Do("signin&name=" + n + "&password=pass" + n));
+            Assert.Equal("True " + n + " " + n, Do("whoami"));
+            Assert.Equal("renewed", Do("renew"));
+            Assert.Equal("True " + n + " " + n, Do("whoami"));
+            Assert.Equal("signed out", Do("signout"));
+            Assert.StartsWith("False", Do("whoami"));
+        }
+
+        [Fact]
+        public void P6_UsersInTheSite()
+        {
+            string a = n + "a", b = n + "b";
+            string keyA = Do("create&name=" + a + "&password=pass" + a).Split(' ')[0];
+            string keyB = Do("create&name=" + b + "&password=pass" + b).Split(' ')[0];
+            Assert.NotEqual(keyA, keyB);
+            Assert.StartsWith(keyA + " " + a + " " + a + "@example.com", Do("key&key=" + keyA));
+            Assert.StartsWith(keyB + " " + b, Do("get&name=" + b));
+            Assert.StartsWith(keyA + " " + a, Do("email&email=" + a + "@example.com"));
+            Assert.Contains(a + "," + b, Do("list"));
+            Assert.StartsWith(keyB + " " + b + " x" + b + "@example.com changed", Do("update&name=" + b + "&email=x" + b + "@example.com&comment=changed"));
+            Assert.StartsWith(keyB + " ", Do("email&email=x" + b + "@example.com"));
+            Assert.Equal("deleted", Do("delete&name=" + b));
+            Assert.Equal("none", Do("get&name=" + b));
+            Assert.DoesNotContain(b, Do("list"));
+
+            // MaxInvalidPasswordAttempts is 5 in the site: the sixth wrong password locks.
+            for (int i = 0; i < 6; i++)
+                Assert.Equal("invalid", Do("validate&name=" + a + "&password=wrongpass"));
+            Assert.EndsWith("failed=5 locked=True", Do("get&name=" + a));
+            Assert.Equal("invalid", Do("validate&name=" + a + "&password=pass" + a));
+            Assert.EndsWith("failed=0 locked=False", Do("unlock&name=" + a));
+            Assert.Equal("valid", Do("validate&name=" + a + "&password=pass" + a));
+
+            Assert.StartsWith("error", Do("password&name=" + a + "&old=wrongpass&new=next" + a));
+            Assert.Equal("changed", Do("password&name=" + a + "&old=pass" + a + "&new=next" + a));
+            Assert.Equal("changed", Do("question&name=" + a + "&password=next" + a + "&question=Town&answer=Oslo"));
+            Assert.StartsWith("error", Do("getpassword&name=" + a + "&answer=Tom"));
+            Assert.Equal("next" + a, Do("getpassword&name=" + a + "&answer=Oslo"));
+            string reset = Do("reset&name=" + a + "&answer=Oslo");
+            Assert.Equal("invalid", Do("validate&name=" + a + "&password=next" + a));
+            Assert.Equal("valid", Do("validate&name=" + a + "&password=" + Uri.EscapeDataString(reset)));
+
+            Assert.Equal("error StringInputError 用户名(UserName) 不能为空", Do("create&name=&password=pass" + a));
+            Assert.StartsWith("error StringInputError 用户密码(Password)", Do("create&name=" + n + "c&password=short"));
+            Assert.Equal("none", Do("get&name=" + n + "c"));
+        }
+    }
+}
