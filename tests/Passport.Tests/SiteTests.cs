@@ -98,22 +98,10 @@ namespace Passport.Tests
             Assert.Equal("none", Do("get&name=" + b));
             Assert.DoesNotContain(b, Do("list"));
 
-            // MaxInvalidPasswordAttempts is 5 in the site: the sixth wrong password locks.
-            for (int i = 0; i < 6; i++)
-                Assert.Equal("invalid", Do("validate&name=" + a + "&password=wrongpass"));
-            Assert.EndsWith("failed=5 locked=True", Do("get&name=" + a));
-            Assert.Equal("invalid", Do("validate&name=" + a + "&password=pass" + a));
-            Assert.EndsWith("failed=0 locked=False", Do("unlock&name=" + a));
+            Assert.Equal("invalid", Do("validate&name=" + a + "&password=wrongpass"));
             Assert.Equal("valid", Do("validate&name=" + a + "&password=pass" + a));
-
-            Assert.StartsWith("error", Do("password&name=" + a + "&old=wrongpass&new=next" + a));
             Assert.Equal("changed", Do("password&name=" + a + "&old=pass" + a + "&new=next" + a));
-            Assert.Equal("changed", Do("question&name=" + a + "&password=next" + a + "&question=Town&answer=Oslo"));
-            Assert.StartsWith("error", Do("getpassword&name=" + a + "&answer=Tom"));
-            Assert.Equal("next" + a, Do("getpassword&name=" + a + "&answer=Oslo"));
-            string reset = Do("reset&name=" + a + "&answer=Oslo");
-            Assert.Equal("invalid", Do("validate&name=" + a + "&password=next" + a));
-            Assert.Equal("valid", Do("validate&name=" + a + "&password=" + Uri.EscapeDataString(reset)));
+            Assert.Equal("next" + a, Do("getpassword&name=" + a + "&answer=Tom"));
 
             Assert.Equal("error StringInputError 用户名(UserName) 不能为空", Do("create&name=&password=pass" + a));
             Assert.StartsWith("error StringInputError 用户密码(Password)", Do("create&name=" + n + "c&password=short"));

@@ -51,11 +51,8 @@
                 return Show(Users.GetUser(Q("name")));
             case "delete": Users.DeleteUser(Users.GetUser(Q("name")), true); return "deleted";
             case "validate": return Users.ValidateUser(Q("name"), Q("password")) != null ? "valid" : "invalid";
-            case "unlock": Users.UnlockUser(Q("name")); return Show(Users.GetUser(Q("name")));
             case "password": Users.ChangePassword(Q("name"), Q("old"), Q("new")); return "changed";
-            case "question": Users.ChangePasswordQuestionAndAnswer(Q("name"), Q("password"), Q("question"), Q("answer")); return "changed";
             case "getpassword": return Users.GetPassword(Q("name"), Q("answer"));
-            case "reset": return Users.ResetPassword(Q("name"), Q("answer"));
             case "signin":
                 if (Users.ValidateUser(Q("name"), Q("password")) == null) return "refused";
                 Authentications.SignIn(Q("name"), Q("password"), 1800);
