@@ -8,14 +8,12 @@
  *
  * The T-SQL it takes:
  * - statements separated by ';' (a batch may hold several and return several result sets);
- *   -- and block comments; @name parameters; [bracketed] names; N'...' literals; dbo. prefixes
+ *   -- and block comments; @name parameters; [bracketed] names
  * - CREATE TABLE with `int IDENTITY(1,1) PRIMARY KEY` (the key declared on the identity column) and
- *   the types int, bigint, smallint, tinyint, bit, datetime, float, uniqueidentifier, nvarchar(n|max),
+ *   the types int, bigint, smallint, tinyint, bit, datetime, float, nvarchar(n|max),
  *   nchar, varchar, char, ntext, text, varbinary(n|max), binary, image; text columns compare without
  *   case, as under SQL Server's default collation
- * - SELECT TOP n / TOP (n) / TOP (@n), SCOPE_IDENTITY(), @@IDENTITY, GETDATE(), ISNULL(
- * - SET NOCOUNT ON|OFF; IF <condition> <one statement>, e.g. IF NOT EXISTS (SELECT ...) INSERT ...;
- *   sysobjects (name, xtype 'U') lists the tables
+ * - SCOPE_IDENTITY(), GETDATE()
  * - the rest as SQLite runs it: ROW_NUMBER() OVER (ORDER BY ...), COUNT(*), joins, subqueries, CAST
  * Not taken: DECLARE and variables, BEGIN ... END blocks, stored procedures, output parameters,
  * decimal and money, + between strings, CREATE DATABASE and USE (the database is the file named at the
@@ -83,7 +81,6 @@ namespace SqlServerStandIn
         SqliteConnection db;
         MemoryStream o = new MemoryStream();
         int packetSize = 4096;
-        bool nocount;
         long transaction;
 
         public Session(TcpClient client, string path)
@@ -99,7 +96,6 @@ namespace SqlServerStandIn
             {
                 db.Open();
                 Exec("PRAGMA busy_timeout=10000");
-                Exec("CREATE TEMP VIEW sysobjects AS SELECT name, 'U' AS xtype FROM sqlite_master WHERE type = 'table'");
                 int type, status;
                 byte[] message;
                 while ((message = Receive(out type, out status)) != null)
@@ -223,7 +219,6 @@ namespace SqlServerStandIn
 
         void Reset()
         {
-            nocount = false;
             if (transaction != 0)
                 End("ROLLBACK");
         }
@@ -355,26 +350,6 @@ namespace SqlServerStandIn
 
         void Statement(string sql, List<KeyValuePair<string, object>> parameters, byte done)
         {
-            Match m = Regex.Match(sql, @"^\s*SET\s+NOCOUNT\s+(ON|OFF)\s*$", I);
-            if (m.Success)
-            {
-                nocount = m.Groups[1].Value.ToUpperInvariant() == "ON";
-                Done(done, More, 0, 0);
-                return;
-            }
-            m = Regex.Match(sql, @"^\s*IF\s", I);
-            if (m.Success)
-            {
-                int body = Body(sql, m.Length);
-                using (SqliteCommand test = Command("SELECT CASE WHEN " + sql.Substring(m.Length, body - m.Length) + " THEN 1 ELSE 0 END", parameters))
-                {
-                    if (Convert.ToInt64(test.ExecuteScalar()) == 1)
-                        Statement(sql.Substring(body), parameters, done);
-                    else
-                        Done(done, More, 0, 0);
-                }
-                return;
-            }
             string verb = Regex.Match(sql, @"^\s*(\w*)").Groups[1].Value.ToUpperInvariant();
             bool gate = transaction == 0 && verb != "SELECT";
             if (gate)
@@ -397,7 +372,7 @@ namespace SqlServerStandIn
             if (cur != 0)
             {
                 int n = command.ExecuteNonQuery();
-                Done(done, More | (nocount ? 0 : Count), cur, n);
+                Done(done, More | Count, cur, n);
                 return;
             }
             using (SqliteDataReader r = command.ExecuteReader())
@@ -421,7 +396,7 @@ namespace SqlServerStandIn
                 ColumnMetadata(columns);
                 foreach (object[] row in rows)
                     Row(columns, row);
-                Done(done, More | (nocount ? 0 : Count), 0xC1, rows.Count);
+                Done(done, More | Count, 0xC1, rows.Count);
             }
         }
 
@@ -444,24 +419,8 @@ namespace SqlServerStandIn
                 sql = Regex.Replace(sql, @"(?<=[\]\w""]\s+)(n?(var)?char\s*\(\s*(\d+|max)\s*\)|n?text\b)", "$0 COLLATE NOCASE", I);
             }
             sql = Regex.Replace(sql, @"\(\s*max\s*\)", "(-1)", I);
-            sql = Regex.Replace(sql, @"\bSCOPE_IDENTITY\s*\(\s*\)|@@IDENTITY\b", "last_insert_rowid()", I);
+            sql = Regex.Replace(sql, @"\bSCOPE_IDENTITY\s*\(\s*\)", "last_insert_rowid()", I);
             sql = Regex.Replace(sql, @"\bGETDATE\s*\(\s*\)", "strftime('%Y-%m-%d %H:%M:%f','now','localtime')", I);
-            sql = Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL(", I);
-            sql = Regex.Replace(sql, @"\bN'", "'", I);
-            sql = Regex.Replace(sql, @"(\[dbo\]|\bdbo)\.", "", I);
-            // SELECT TOP n ... becomes SELECT ... LIMIT n, the LIMIT closing the (sub)query that holds the TOP
-            Match m;
-            while ((m = Regex.Match(sql, @"\bSELECT(\s+DISTINCT)?\s+TOP\s*(\(\s*)?(@\w+|\d+)(\s*\))?", I)).Success)
-            {
-                int end = m.Index + m.Length, depth = 0;
-                for (; end < sql.Length; end++)
-                    if (sql[end] == '(')
-                        depth++;
-                    else if (sql[end] == ')' && --depth < 0)
-                        break;
-                sql = sql.Substring(0, m.Index) + "SELECT" + m.Groups[1].Value + " " + sql.Substring(m.Index + m.Length, end - m.Index - m.Length)
-                    + " LIMIT " + m.Groups[3].Value + sql.Substring(end);
-            }
             return sql;
         }
 
@@ -497,24 +456,6 @@ namespace SqlServerStandIn
             return list.FindAll(s => s.Trim().Length > 0);
         }
 
-        /// <summary>Where the statement that an IF governs starts: the first statement word outside parentheses.</summary>
-        static int Body(string sql, int start)
-        {
-            var word = new Regex(@"\G(SELECT|INSERT|UPDATE|DELETE|CREATE|DROP|ALTER|SET|IF)\b", I);
-            for (int i = start, depth = 0; i < sql.Length; i++)
-            {
-                char c = sql[i];
-                if (c == '\'')
-                    i = sql.IndexOf('\'', i + 1) < 0 ? sql.Length : sql.IndexOf('\'', i + 1);
-                else if (c == '(')
-                    depth++;
-                else if (c == ')')
-                    depth--;
-                else if (depth == 0 && !char.IsLetterOrDigit(sql[i - 1]) && sql[i - 1] != '_' && sql[i - 1] != '@' && word.Match(sql, i).Success)
-                    return i;
-            }
-            throw new NotSupportedException("IF without a statement to run");
-        }
         #endregion
 
         #region values
@@ -531,13 +472,11 @@ namespace SqlServerStandIn
                 case 0x7F: return r.I64();
                 case 0x3E: return BitConverter.Int64BitsToDouble(r.I64());
                 case 0x3D: return Stamp(ToDate(r.I32(), r.I32()));
-                case 0x26: case 0x68: case 0x6D: case 0x6F: case 0x24: // INTN, BITN, FLTN, DATETIMN, GUID
+                case 0x26: case 0x68: case 0x6D: case 0x6F: // INTN, BITN, FLTN, DATETIMN
                     r.U8();
                     size = r.U8();
                     if (size == 0)
                         return DBNull.Value;
-                    if (type == 0x24)
-                        return new Guid(r.Bytes(16)).ToString();
                     if (type == 0x6F)
                         return Stamp(size == 4 ? Epoch.AddDays(r.U16()).AddMinutes(r.U16()) : ToDate(r.I32(), r.I32()));
                     if (type == 0x6D)
@@ -608,7 +547,6 @@ namespace SqlServerStandIn
                     case "bit": Type = 0x68; Size = 1; break;
                     case "datetime": case "smalldatetime": case "date": Type = 0x6F; Size = 8; break;
                     case "float": case "real": case "double": Type = 0x6D; Size = 8; break;
-                    case "uniqueidentifier": Type = 0x24; Size = 16; break;
                     case "binary": case "varbinary": case "image": case "blob": Type = 0xA5; Size = type == "image" || n < 0 || n > 8000 ? 0xFFFF : n; break;
                     default: Type = 0xE7; Size = n < 0 || n > 4000 ? 0xFFFF : n * 2; break;
                 }
@@ -671,8 +609,6 @@ namespace SqlServerStandIn
                     o.WriteByte((byte)(Convert.ToInt64(v, Inv) != 0 ? 1 : 0));
                 else if (c.Type == 0x6D)
                     W64(BitConverter.DoubleToInt64Bits(Convert.ToDouble(v, Inv)));
-                else if (c.Type == 0x24)
-                    o.Write((v is Guid ? (Guid)v : v is byte[] ? new Guid((byte[])v) : new Guid(v.ToString())).ToByteArray(), 0, 16);
                 else
                 {
                     DateTime d = v is DateTime ? (DateTime)v : DateTime.Parse(Convert.ToString(v, Inv), Inv);
