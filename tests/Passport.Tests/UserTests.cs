@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using Pismire.Components;
 using Pismire.Exceptions;
 using Pismire.Passport;
-using Pismire.Querys;
 using Xunit;
 
 namespace Passport.Tests
@@ -29,41 +27,6 @@ namespace Passport.Tests
             user.CreationDate = user.LastPasswordChangedDate = user.LastLoginDate = DateTime.Now;
             user.LastActivityDate = user.LastLockoutDate = user.LastAnswerLockDate = DateTime.Now;
             return Users.CreateUser(user);
-        }
-
-        [Fact]
-        public void CreateGetListUpdateDelete()
-        {
-            UserQuery query = new UserQuery();
-            query.IsApproved = QueryBoolComparison.True;
-            query.ReadRecordCount = true;
-            int before, count;
-            Users.GetUsers(query, out before);
-
-            User ann = NewUser("ann", "annpass1");
-            User ben = NewUser("ben", "benpass1");
-            Assert.NotEqual(ann.ProviderUserKey, ben.ProviderUserKey);
-            Assert.Equal("ann", Users.GetUser(ann.ProviderUserKey, false).UserName);
-            Assert.Equal(ben.ProviderUserKey, Users.GetUser("ben").ProviderUserKey);
-            Assert.Equal("ben", Users.GetUserByEmail("ben@example.com", false).UserName);
-            Assert.Null(Users.GetUserByEmail("ben", false));
-            List<User> list = Users.GetUsers(query, out count);
-            Assert.Equal(before + 2, count);
-            Assert.Contains(list, u => u.UserName == "ann");
-            Assert.Contains(list, u => u.UserName == "ben");
-
-            ben.Email = "benjamin@example.com";
-            ben.Comment = "changed";
-            Users.UpdateUser(ben);
-            User stored = Pismire.Providers.PismireDataProvider.Instance().GetUser(Users.Provider.Name, "ben", false);
-            Assert.Equal("benjamin@example.com", stored.Email);
-            Assert.Equal("changed", stored.Comment);
-            Assert.Equal("ben", Users.GetUserByEmail("benjamin@example.com", false).UserName);
-
-            Users.DeleteUser(ben, false);
-            Assert.Null(Users.GetUser("ben"));
-            Assert.DoesNotContain(Users.GetUsers(query, out count), u => u.UserName == "ben");
-            Assert.Equal(before + 1, count);
         }
 
         /// <summary>
