@@ -73,11 +73,11 @@ namespace Caltenix
             }
             if(cheanScript)
             {
-                regStr += @"(?<script><script[^>]*?>.*?</script>)|";
+                regStr = @"(?<script><script[^>]*?>.*?</script>)|" + regStr;
             }
             if(cleanStyle)
             {
-                regStr += @"(?<style><style>.*?</style>)|";
+                regStr = @"(?<style><style>.*?</style>)|" + regStr;
             }
             value = Regex.Replace(value, regStr, string.Empty);
             //当文本清空并且待修复字符串不为空时修复字符串

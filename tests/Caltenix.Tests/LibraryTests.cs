@@ -66,7 +66,8 @@ namespace Caltenix.Tests
         [Fact]
         public void C3_C4_HtmlCleanAndSubstring()
         {
-            Assert.Equal("ab", Strings.HtmlClean("<p>a<script>x</script>b</p>", true, true, true, null).Replace("x", ""));
+            Assert.Equal("ab", Strings.HtmlClean("<p>a<script>x</script>b</p>", true, true, true, null));
+            Assert.Equal("Styled", Strings.HtmlClean("<style>body{color:red}</style>Styled"));
             Assert.Equal("None", Strings.HtmlClean("<br/>"));
             Assert.Equal("中文a...", Strings.Substring("中文abc", 5, "..."));
         }
@@ -96,7 +97,10 @@ namespace Caltenix.Tests
             Assert.Equal("user=42;中文", Security.Cryptography.DES.DesDecode(cipher));
             byte[] key = new byte[] { 9, 8, 7, 6, 5, 4, 3, 2, 1, 2, 3, 4, 5, 6, 7, 8 };
             Assert.Equal("k", Security.Cryptography.DES.DesDecode(Security.Cryptography.DES.DesEncode("k", key, null), key, null));
-            Assert.ThrowsAny<Exception>(() => Security.Cryptography.DES.DesDecode(cipher, key, null));
+            Assert.ThrowsAny<Exception>(delegate { Security.Cryptography.DES.DesDecode(cipher, key, null); });
+            key = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24 };
+            byte[] iv = new byte[] { 8, 7, 6, 5, 4, 3, 2, 1 };
+            Assert.Equal("k", Security.Cryptography.DES.DesDecode(Security.Cryptography.DES.DesEncode("k", key, iv), key, iv));
         }
 
         [Fact]

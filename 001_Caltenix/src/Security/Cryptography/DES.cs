@@ -46,7 +46,7 @@ namespace Caltenix.Security.Cryptography
 
 				TripleDESCryptoServiceProvider des = new TripleDESCryptoServiceProvider();
 
-				ICryptoTransform desEncrypt = des.CreateEncryptor(rgbIV,rgbKey);
+				ICryptoTransform desEncrypt = des.CreateEncryptor(rgbKey,rgbIV);
 				using(CryptoStream cs = new CryptoStream(ms,desEncrypt,CryptoStreamMode.Write))
 				{
 					cs.Write(bytIn, 0, bytIn.Length);
@@ -113,7 +113,7 @@ namespace Caltenix.Security.Cryptography
 			MemoryStream ms = new MemoryStream(bytIn, 0, bytIn.Length);
 			TripleDESCryptoServiceProvider des=new TripleDESCryptoServiceProvider();
 			//为解密设置密钥和向量
-			ICryptoTransform desDecrypt= des.CreateDecryptor(rgbIV,rgbKey);
+			ICryptoTransform desDecrypt= des.CreateDecryptor(rgbKey,rgbIV);
 			CryptoStream cs = new CryptoStream(ms,desDecrypt,CryptoStreamMode.Read);
 			//主要记忆这句话 思路： 前面用ms bytIn 等把加密信息传进来 ， 在用这里的StreamReader 读取解密后的信息。
 			StreamReader sr = new StreamReader(cs,new UnicodeEncoding());
