@@ -28,7 +28,7 @@ namespace Caltenix.Tests
         // Serves one HTTP request, answers "<method> <target>|<body>" and returns the same text.
         static Task<string> ServeHttp(TcpListener listener)
         {
-            return Task.Run(() =>
+            return Task.Run(delegate
             {
                 using (TcpClient client = listener.AcceptTcpClient())
                 using (StreamReader reader = new StreamReader(client.GetStream(), Encoding.ASCII))
@@ -83,13 +83,12 @@ namespace Caltenix.Tests
             {
                 DnsMx.DnsServer = "127.0.0.1";
                 DnsMx.DnsPort = dnsPort;
-                DnsMx.Timeout = 500;
                 string[] mx = null;
                 for (int i = 0; i < 20 && mx == null; i++)
                     try { mx = DnsMx.GetMXRecords("caltenix.test"); } catch (SocketException) { }
                 Assert.Equal(new[] { "127.0.0.1", "backup.caltenix.test" }, mx);
 
-                Task<string> received = Task.Run(() =>
+                Task<string> received = Task.Run(delegate
                 {
                     using (TcpClient client = smtp.AcceptTcpClient())
                     using (StreamReader reader = new StreamReader(client.GetStream(), Encoding.ASCII))
@@ -138,7 +137,7 @@ namespace Caltenix.Tests
             TcpListener listener = Listen();
             try
             {
-                Task peer = Task.Run(() =>
+                Task peer = Task.Run(delegate
                 {
                     using (TcpClient client = listener.AcceptTcpClient())
                     using (StreamReader reader = new StreamReader(client.GetStream(), Encoding.ASCII))
@@ -157,7 +156,7 @@ namespace Caltenix.Tests
                 System.Threading.Thread.Sleep(200);
                 Assert.Equal(300, socket.ReceiveByte().Length);
                 socket.ReceiveTimeout = 300;
-                Assert.Throws<OperationTimeoutException>(() => socket.ReceiveByte());
+                Assert.Throws<OperationTimeoutException>(delegate { socket.ReceiveByte(); });
                 socket.SendData("bye\r\n");
                 peer.Wait();
                 socket.Close();
@@ -178,7 +177,7 @@ namespace Caltenix.Tests
                 peer.Send(Encoding.ASCII.GetBytes("pong"), 4, from);
                 Assert.Equal("pong", Encoding.ASCII.GetString(socket.Receive()));
                 socket.ReceiveTimeout = 300;
-                Assert.Throws<OperationTimeoutException>(() => socket.Receive());
+                Assert.Throws<OperationTimeoutException>(delegate { socket.Receive(); });
             }
         }
     }

@@ -32,16 +32,6 @@ namespace Caltenix.Net.DnsQuery
             set { _DnsPort = value; }
         }
 
-        private static int _Timeout = 5000;
-        /// <summary>
-        /// 查询超时(毫秒)
-        /// </summary>
-        public static int Timeout
-        {
-            get { return _Timeout; }
-            set { _Timeout = value; }
-        }
-
         /// <summary>
         /// 系统的DNS服务器
         /// </summary>
@@ -79,7 +69,7 @@ namespace Caltenix.Net.DnsQuery
             byte[] response;
             using (UdpClient udp = new UdpClient(server.AddressFamily))
             {
-                udp.Client.ReceiveTimeout = Timeout;
+                udp.Client.ReceiveTimeout = 5000;
                 udp.Send(query.ToArray(), query.Count, new IPEndPoint(server, DnsPort));
                 IPEndPoint remote = null;
                 do
