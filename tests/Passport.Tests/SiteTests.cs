@@ -1,49 +1,29 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 namespace Passport.Tests
 {
     /// <summary>
-    /// The site started by site/start on free ports with the test page site/Passport.aspx laid in
-    /// for the run; one browser (a cookie container) calls Users and Authentications through it.
+    /// The site (Site.Tests' SiteHost) with the test page site/Passport.aspx laid in for the run;
+    /// one browser (a cookie container) calls Users and Authentications through it.
     /// </summary>
-    public class PassportSite : IDisposable
+    public class PassportSite : Pismire.Tests.SiteHost
     {
         static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
         static readonly string Page = Path.GetFullPath(Path.Combine(Bin, "../../../../site/Passport.aspx"));
-        public readonly string Url;
-        readonly int port;
+        public new readonly string Url;
 
         public PassportSite()
         {
             File.Copy(Path.Combine(Bin, "../../site/Passport.aspx"), Page, true);
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            port = ((IPEndPoint)free.LocalEndpoint).Port % 60000 + 1024;
-            free.Stop();
-            Assert.Equal(0, Run(""));
-            Url = "http://127.0.0.1:" + port + "/Passport.aspx?do=";
+            Url = base.Url + "/Passport.aspx?do=";
         }
 
-        int Run(string args)
+        public override void Dispose()
         {
-            ProcessStartInfo info = new ProcessStartInfo("bash", Path.GetDirectoryName(Page) + "/start " + args) { UseShellExecute = false };
-            info.EnvironmentVariables["PORT"] = port.ToString();
-            info.EnvironmentVariables["NOBUILD"] = "1";
-            using (Process p = Process.Start(info))
-            {
-                p.WaitForExit();
-                return p.ExitCode;
-            }
-        }
-
-        public void Dispose()
-        {
-            Run("stop");
+            base.Dispose();
             File.Delete(Page);
         }
     }
