@@ -32,7 +32,10 @@ namespace SqlDataProvider.Tests
             free.Start();
             int port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
-            server = Process.Start(new ProcessStartInfo("mono", root + "/stubs/SqlServer/bin/Debug/SqlServer.exe " + port + " " + file) { UseShellExecute = false, RedirectStandardOutput = true });
+            ProcessStartInfo info = new ProcessStartInfo("mono", root + "/stubs/SqlServer/bin/Debug/SqlServer.exe " + port + " " + file);
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            server = Process.Start(info);
             server.StandardOutput.ReadLine();
             string config = Path.Combine(bin, "PismireConfig/ApplicationSetting.config");
             File.WriteAllText(config, Regex.Replace(File.ReadAllText(config), @"127\.0\.0\.1,\d+", "127.0.0.1," + port));
