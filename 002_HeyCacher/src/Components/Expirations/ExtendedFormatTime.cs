@@ -14,11 +14,6 @@ namespace HeyCacher.Components.Expirations
 
         public ExtendedFormatTime() { }
 
-        public ExtendedFormatTime(string timeFormat)
-        {
-            this.Create(timeFormat);
-        }
-
         /// <summary>
         /// 时间格式
         /// </summary>
