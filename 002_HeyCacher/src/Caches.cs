@@ -126,6 +126,7 @@ namespace HeyCacher
                     throw s_InitializeException;
                 lock (s_lock)
                 {
+                    if (s_Initialized) return;
                     try
                     {
                         ProviderSectionHandler section = (ProviderSectionHandler)config.GetSection("HeyCacheProvider");
@@ -1026,6 +1027,7 @@ namespace HeyCacher
         /// <returns></returns>
         public static bool SetDependency(string dependencyCacheKey, string hostCacheKey, bool onlySetDefaultProvider)
         {
+            initialize();
             string[] casheNames1 = new string[1];
             if (onlySetDefaultProvider)
             {
@@ -1104,7 +1106,7 @@ namespace HeyCacher
                             }
                             else
                             {
-                                provider = GetProvider(casheKeys[0]);
+                                provider = s_Providers[casheKeys[0]];
                                 if (provider != null)
                                 {
                                     realRemove(provider, casheKeys[1], cacheTack);

@@ -1,8 +1,8 @@
 /*
  * Stand-in for Microsoft Enterprise Library's Caching Application Block, which no registry here
  * serves. It holds only what HeyCacher's EnterpriseLibraryProvider and AbsoluteTime use: the
- * default in-process CacheManager from CacheFactory, keeping items in memory with their
- * expirations (checked on every access; an expired item is dropped and its refresh action called),
+ * in-process CacheManagers from CacheFactory (the default one and one per name), each keeping its
+ * items in memory with their expirations (checked on every access; an expired item is dropped),
  * the priority enum, and the expiration types AbsoluteTime, SlidingTime, FileDependency,
  * NeverExpired and ExtendedFormatTime.
  */
@@ -29,16 +29,24 @@ namespace Microsoft.Practices.EnterpriseLibrary.Caching
 
     public interface ICacheItemRefreshAction
     {
-        void Refresh(string removedKey, object expiredValue);
     }
 
     public static class CacheFactory
     {
-        private static readonly CacheManager defaultManager = new CacheManager();
+        private static readonly Hashtable managers = new Hashtable();
 
         public static CacheManager GetCacheManager()
         {
-            return defaultManager;
+            return GetCacheManager("");
+        }
+
+        public static CacheManager GetCacheManager(string cacheManagerName)
+        {
+            lock (managers)
+            {
+                if (managers[cacheManagerName] == null) managers[cacheManagerName] = new CacheManager();
+                return (CacheManager)managers[cacheManagerName];
+            }
         }
     }
 
@@ -47,7 +55,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Caching
         private class Entry
         {
             public object Value;
-            public ICacheItemRefreshAction RefreshAction;
             public ICacheItemExpiration[] Expirations;
         }
 
@@ -81,10 +88,9 @@ namespace Microsoft.Practices.EnterpriseLibrary.Caching
 
         public void Add(string key, object value, CacheItemPriority scavengingPriority, ICacheItemRefreshAction refreshAction, params ICacheItemExpiration[] expirations)
         {
-            if (key == null) throw new ArgumentNullException("key");
             lock (items)
             {
-                items[key] = new Entry { Value = value, RefreshAction = refreshAction, Expirations = expirations ?? new ICacheItemExpiration[0] };
+                items[key] = new Entry { Value = value, Expirations = expirations ?? new ICacheItemExpiration[0] };
             }
         }
 
@@ -107,7 +113,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Caching
                 if (expiration != null && expiration.HasExpired())
                 {
                     items.Remove(key);
-                    if (entry.RefreshAction != null) entry.RefreshAction.Refresh(key, entry.Value);
                     return null;
                 }
             }

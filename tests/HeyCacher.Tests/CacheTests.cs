@@ -1,13 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using HeyCacher;
 using HeyCacher.Components;
 using HeyCacher.Components.Expirations;
 using Xunit;
 
-// HeyCacher.config beside the tests: aspnet (default, policy Memory), file (policy File), entlib (policy Ent).
+// HeyCacher.config beside the tests: aspnet (default, policy Memory), file (policies File, FileSliding),
+// entlib (policy Ent), entlib2 (policy Ent2, its own manager).
 public class CacheTests
 {
     [Fact]
@@ -33,6 +34,34 @@ public class CacheTests
     }
 
     [Fact]
+    public void H1_EightThreadsMakingTheirFirstCallsAtOnce()
+    {
+        Assert.Equal(0, InFreshDomain(EightFirstCalls));
+    }
+
+    static void EightFirstCalls()
+    {
+        int failed = 0;
+        ManualResetEvent go = new ManualResetEvent(false);
+        Thread[] threads = new Thread[8];
+        for (int i = 0; i < threads.Length; i++)
+        {
+            threads[i] = new Thread(delegate() { go.WaitOne(); try { for (int j = 0; j < 10000; j++) Caches.Get("h1"); } catch (Exception) { Interlocked.Increment(ref failed); } });
+            threads[i].Start();
+        }
+        go.Set();
+        foreach (Thread t in threads) t.Join();
+        AppDomain.CurrentDomain.SetData("result", failed);
+    }
+
+    static object InFreshDomain(CrossAppDomainDelegate run)
+    {
+        AppDomain domain = AppDomain.CreateDomain("fresh", null, AppDomain.CurrentDomain.SetupInformation);
+        try { domain.DoCallBack(run); return domain.GetData("result"); }
+        finally { AppDomain.Unload(domain); }
+    }
+
+    [Fact]
     public void H2_ExpirationsAndPrioritiesFromConfigAndCaller()
     {
         Caches.Set("Sliding", "h2s", "v");
@@ -40,9 +69,13 @@ public class CacheTests
         Assert.Equal(CacheItemPriority.High, item.Priority);
         Assert.IsType<SlidingTime>(Assert.Single(item.Expirations));
         Caches.Set("Ent", "h2e", "v");
-        Assert.Equal("AbsoluteTime,ExtendedFormatTime,FileDependency,NeverExpired",
-            string.Join(",", Caches.GetCacheItem("Ent", "h2e", null).Expirations.Select(e => e.GetType().Name).OrderBy(n => n)));
+        List<string> names = new List<string>();
+        foreach (ICacheItemExpiration e in Caches.GetCacheItem("Ent", "h2e", null).Expirations) names.Add(e.GetType().Name);
+        names.Sort();
+        Assert.Equal("AbsoluteTime,ExtendedFormatTime,FileDependency,NeverExpired", string.Join(",", names));
+        // the caller's AbsoluteTime holds over the policy's own (Memory's 2099) and beside Sliding's
         Caches.Set("h2a", (object)"v", new AbsoluteTime(TimeSpan.FromSeconds(1)));
+        Assert.True(Caches.Set("Sliding", "h2b", (object)"v", new AbsoluteTime(TimeSpan.FromSeconds(1))));
         string dep = Path.GetTempFileName();
         Caches.Set("Ent", "h2f", (object)"v", new FileDependency(dep));
         Assert.Equal("v", Caches.Get("Ent", "h2f", null));
@@ -57,7 +90,7 @@ public class CacheTests
     public void H3_DependencyAliasAndRefreshEvent()
     {
         string seen = "";
-        CacheRefreshHandler handler = (s, e) => seen += e.CacheKey + ":" + e.RefreshType + ";";
+        CacheRefreshHandler handler = delegate(object s, RefreshEventArgs e) { seen += e.CacheKey + ":" + e.RefreshType + ";"; };
         Events.CacheRefresh += handler;
         Caches.Set("h3host", "a");
         Caches.Set("h3dep", "b");
@@ -70,6 +103,25 @@ public class CacheTests
         // the host's removal first removes its dependants from every provider
         Assert.StartsWith("h3host:Update;h3dep:Update;h3dep:Remove;", seen);
         Assert.EndsWith("h3host:Remove;", seen);
+    }
+
+    [Fact]
+    public void H3_SetDependencyAsTheFirstCall()
+    {
+        Assert.Equal(true, InFreshDomain(SetDependencyFirst));
+    }
+
+    static void SetDependencyFirst()
+    {
+        AppDomain.CurrentDomain.SetData("result", Caches.SetDependency("h3d", "h3h", true));
+    }
+
+    [Fact]
+    public void H3_DependencyInAProviderThatDoesNotExist()
+    {
+        Caches.SetDependency("h3d", new string[] { "nosuch" }, "h3n", new string[] { "aspnet" });
+        Assert.True(Caches.Set("h3n", "v"));
+        Assert.True(Caches.Remove("h3n"));
     }
 
     [Fact]
@@ -92,6 +144,19 @@ public class CacheTests
     }
 
     [Fact]
+    public void H4_FileItemsExpireOnTheirOwnAndReadsRenewSlidingOnes()
+    {
+        Caches.Set("FileSliding", "h4a", "v");
+        Caches.Set("FileSliding", "h4b", "v");
+        for (int i = 0; i < 5; i++)
+        {
+            Thread.Sleep(500);
+            Assert.Equal("v", Caches.Get("FileSliding", "h4a", null));
+        }
+        Assert.Null(Caches.Get("FileSliding", "h4b", null));
+    }
+
+    [Fact]
     public void H5_EnterpriseLibraryProvider()
     {
         Caches.Flush("Ent");
@@ -104,6 +169,8 @@ public class CacheTests
         Assert.True(Caches.Remove("Ent", "h5"));
         Assert.False(Caches.Contains("Ent", "h5"));
         Caches.Set("Ent", "h5", "d");
+        Caches.Flush("Ent2");
+        Assert.True(Caches.Contains("Ent", "h5"));
         Caches.Flush("Ent");
         Assert.Equal(0, Caches.Count("Ent"));
     }

@@ -101,7 +101,8 @@ namespace HeyCacher.Components
                     }
                 }
 
-                return m_Expirations;
+                // 每个缓存项各得一份副本，以免一项的滑动过期被另一项续期
+                return (ICacheItemExpiration[])Caltenix.Serialization.Deserialize(Caltenix.Serialization.Serialize(m_Expirations, false), false);
             }
         }
 

@@ -60,18 +60,18 @@ namespace HeyCacher.Providers
             DateTime absoluteExpiration = Cache.NoAbsoluteExpiration;
             TimeSpan slidingExpiration = Cache.NoSlidingExpiration;
 
-            // Later entries overwrite earlier ones of the same kind. NeverExpired and other types
-            // leave the no-expiration defaults. Cache.Insert throws ArgumentException when both an
-            // absolute and a sliding expiration are set.
+            // The first absolute or sliding entry holds (the caller's come before the policy's), as
+            // Cache.Insert takes only one of them. NeverExpired and other types leave the
+            // no-expiration defaults.
             for(int i = 0; ci.Expirations != null && i<ci.Expirations.Length; i++)
             {
                 if (ci.Expirations[i] == null) continue;
 
-                if (ci.Expirations[i] is HeyCacher.Components.Expirations.AbsoluteTime)
+                if (ci.Expirations[i] is HeyCacher.Components.Expirations.AbsoluteTime && absoluteExpiration == Cache.NoAbsoluteExpiration && slidingExpiration == Cache.NoSlidingExpiration)
                 {
                     absoluteExpiration = ((HeyCacher.Components.Expirations.AbsoluteTime)ci.Expirations[i]).AbsoluteExpirationTime;
                 }
-                else if (ci.Expirations[i] is HeyCacher.Components.Expirations.SlidingTime)
+                else if (ci.Expirations[i] is HeyCacher.Components.Expirations.SlidingTime && absoluteExpiration == Cache.NoAbsoluteExpiration && slidingExpiration == Cache.NoSlidingExpiration)
                 {
                     slidingExpiration = ((HeyCacher.Components.Expirations.SlidingTime)ci.Expirations[i]).ItemSlidingExpiration;
                 }

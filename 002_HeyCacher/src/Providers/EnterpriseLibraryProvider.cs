@@ -1,6 +1,7 @@
 /*
- * Hands caching to the Enterprise Library Caching block's default cache manager. Initialize
- * creates the manager once. The manager then does all storage, lookup, expiration and flushing.
+ * Hands caching to the Enterprise Library Caching block's cache manager named by ManagerName (the
+ * default one when it is not given). Initialize gets the manager once. The manager then does all
+ * storage, lookup, expiration and flushing.
  * Insert converts this component's priority and expiration types into the block's own types before
  * adding. The CacheTack argument is ignored throughout, so items are found by key alone.
  */
@@ -53,7 +54,7 @@ namespace HeyCacher.Providers
             {
                 // A failure is logged as fatal and not rethrown, so initialization completes, but
                 // later calls find cacheManage null.
-                cacheManage = CacheFactory.GetCacheManager();
+                cacheManage = m_ManagerName == null ? CacheFactory.GetCacheManager() : CacheFactory.GetCacheManager(m_ManagerName);
             }
             catch (Exception ex)
             {

@@ -257,6 +257,7 @@ namespace HeyCacher.Providers
             // we are about to return the value, release the expiration lock
             if (eitem != null)
             {
+                eitem.TouchedByUserAction(false);
                 System.Threading.Monitor.Exit(eitem);
             }
 
