@@ -15,15 +15,12 @@ public class ServerTests : IDisposable
 {
     readonly int port;
     readonly Process server;
+    AppDomain client;
 
     public ServerTests()
     {
-        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        port = ((IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
-        string exe = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory + "/../../../../002_HeyCacher/Server/bin/Debug/HeyCacher.Server.exe");
-        server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+        port = FreePort();
+        server = Start(port);
         server.OutputDataReceived += delegate { };
         server.BeginOutputReadLine();
         for (int i = 0; ; i++)
@@ -37,27 +34,109 @@ public class ServerTests : IDisposable
     {
         server.StandardInput.Close();
         if (!server.WaitForExit(10000)) server.Kill();
+        if (client != null) AppDomain.Unload(client);
+    }
+
+    static int FreePort()
+    {
+        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int p = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        return p;
+    }
+
+    static Process Start(int port)
+    {
+        string exe = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory + "/../../../../002_HeyCacher/Server/bin/Debug/HeyCacher.Server.exe");
+        return Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+    }
+
+    [Fact]
+    public void H6_ASecondServerOnAPortInUseEnds()
+    {
+        Process second = Start(port);
+        try
+        {
+            Assert.True(second.WaitForExit(10000));
+            Assert.NotEqual(0, second.ExitCode);
+            Assert.DoesNotContain("listening", second.StandardOutput.ReadToEnd());
+        }
+        finally { if (!second.HasExited) second.Kill(); }
+    }
+
+    [Fact]
+    public void H6_AServerStopsAtTheEndOfItsInput()
+    {
+        Process other = Start(FreePort());
+        other.StandardInput.Close();
+        try { Assert.True(other.WaitForExit(10000)); }
+        finally { if (!other.HasExited) other.Kill(); }
     }
 
     [Fact]
     public void H7_TcpCacheProviderThroughCaches()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "heycacher-client-" + port);
+        InClient(port, "").Run();
+    }
+
+    [Fact]
+    public void H7_AddOfANewKeyGivesTheValue()
+    {
+        Assert.Equal("v", InClient(port, "").Add("a", "v"));
+    }
+
+    [Fact]
+    public void H7_WithNoServerFlushEndsAndCountIsMinusOne()
+    {
+        Assert.Equal(-1, InClient(FreePort(), "").FlushAndCount());
+    }
+
+    [Fact]
+    public void H7_AClientPastTheServersHandlersTimesOut()
+    {
+        TcpClient[] held = new TcpClient[10];
+        for (int i = 0; i < held.Length; i++) held[i] = new TcpClient("127.0.0.1", port);
+        Thread.Sleep(500);
+        try { Assert.True(InClient(port, " ReceiveTimeout='1000'").SetEnds()); }
+        finally { foreach (TcpClient c in held) c.Close(); }
+    }
+
+    Client InClient(int serverPort, string attributes)
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "heycacher-client-" + serverPort);
         Directory.CreateDirectory(dir);
         File.WriteAllText(Path.Combine(dir, "HeyCacher.config"), @"<configuration><configSections>
 <section name='HeyCacheProvider' type='HeyCacher.Providers.Common.ProviderSectionHandler, HeyCacher'/>
 <section name='HeyCachePolicy' type='HeyCacher.Components.PolicySectionHandler, HeyCacher'/></configSections>
 <appSettings><add key='Mark' value='RealStore'/></appSettings>
-<HeyCacheProvider defaultProvider='tcp'><providers><add name='tcp' type='HeyCacher.Providers.TcpCacheProvider, HeyCacher' ServerAddress='127.0.0.1' Port='" + port + @"'/></providers></HeyCacheProvider>
+<HeyCacheProvider defaultProvider='tcp'><providers><add name='tcp' type='HeyCacher.Providers.TcpCacheProvider, HeyCacher' ServerAddress='127.0.0.1' Port='" + serverPort + "'" + attributes + @"/></providers></HeyCacheProvider>
 <HeyCachePolicy defaultPolicy='Memory'><PolicySettings><add name='Memory' cacheProvider='tcp'/></PolicySettings></HeyCachePolicy></configuration>");
         File.WriteAllText(Path.Combine(dir, "app.config"), "<configuration><appSettings><add key='HeyCacherConfigPath' value='" + dir + "'/></appSettings></configuration>");
-        AppDomain client = AppDomain.CreateDomain("client", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = Path.Combine(dir, "app.config") });
-        ((Client)client.CreateInstanceAndUnwrap(typeof(Client).Assembly.FullName, typeof(Client).FullName)).Run();
-        AppDomain.Unload(client);
+        client = AppDomain.CreateDomain("client", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = Path.Combine(dir, "app.config") });
+        return (Client)client.CreateInstanceAndUnwrap(typeof(Client).Assembly.FullName, typeof(Client).FullName);
     }
 
     public class Client : MarshalByRefObject
     {
+        public object Add(string key, object value)
+        {
+            return Caches.Add(key, value);
+        }
+
+        public int FlushAndCount()
+        {
+            Caches.Flush();
+            return Caches.Count();
+        }
+
+        public bool SetEnds()
+        {
+            Thread t = new Thread(delegate() { Caches.Set("t", "v"); });
+            t.Start();
+            return t.Join(5000);
+        }
+
         public void Run()
         {
             Assert.True(Caches.Set("k", "v"));

@@ -137,7 +137,7 @@ namespace HeyCacher.Providers
                 }
 
                 int c = -1;
-                int.TryParse(response, out c);
+                if (!int.TryParse(response, out c)) c = -1;
                 return c;
             }
         }
@@ -279,6 +279,7 @@ namespace HeyCacher.Providers
 
             ci.SerializeValue();
             byte[] CacheItemByte = Serialization.Serialize(ci, base.XmlSerialize, base.DataCompress);
+            ci.DeserializeValue();
 
             string response = string.Empty;
             NetClient netClient = null;
@@ -430,6 +431,10 @@ namespace HeyCacher.Providers
             {
                 netClient.Send("Flush", null, null, base.XmlSerialize, false);
             }
+            catch (Exception ex)
+            {
+                Caches.log.Error("执行Tcp缓存客户端中的Flush方法时出现未知错误。", ex);
+            }
             finally
             {
                 pool.FreeObject(netClient);
@@ -579,6 +584,9 @@ namespace HeyCacher.Providers
                         if (m_tcpClient == null)
                             m_tcpClient = new TcpClient();
 
+                        if (m_param.SendTimeout > 0) m_tcpClient.SendTimeout = m_param.SendTimeout;
+                        if (m_param.ReceiveTimeout > 0) m_tcpClient.ReceiveTimeout = m_param.ReceiveTimeout;
+                        if (m_param.SendBufferSize > 0) m_tcpClient.SendBufferSize = m_param.SendBufferSize;
                         m_tcpClient.Connect(m_param.ServerAddress, m_param.Port);
                     }
                     catch (Exception ex)

@@ -208,6 +208,16 @@ namespace HeyCacher.TcpServer
         /// </summary>
         public void Start()
         {
+            try
+            {
+                listener = new TcpListener(ListenerPoint);
+                listener.Start();
+            }
+            catch (Exception ex)
+            {
+                Caches.log.Fatal("启动Tcp监听的时候出现致命错误，这将导致服务无法启动。", ex);
+                throw;
+            }
             NeedQueueCheck = true;
             QueueCheckThread = new Thread(new ThreadStart(QueueCheck));
             QueueCheckThread.Start();
@@ -237,16 +247,6 @@ namespace HeyCacher.TcpServer
         {
             try
             {
-                listener = new TcpListener(ListenerPoint);
-                listener.Start();
-            }
-            catch (Exception ex)
-            {
-                Caches.log.Fatal("启动Tcp监听的时候出现致命错误，这将导致服务无法启动。", ex);
-            }
-
-            try
-            {
                 while (true)
                 {
                     //blocks until a client has connected to the server
@@ -269,7 +269,8 @@ namespace HeyCacher.TcpServer
             }
             catch (Exception ex)
             {
-                Caches.log.Fatal("添加任务队列的时候发生了错误，这个错误可能会引起系统的不稳定，请仔细检查。", ex);
+                if (NeedQueueCheck)
+                    Caches.log.Fatal("添加任务队列的时候发生了错误，这个错误可能会引起系统的不稳定，请仔细检查。", ex);
             }
         }
 
@@ -280,9 +281,9 @@ namespace HeyCacher.TcpServer
         {
             try
             {
-                listener.Stop();
-
                 NeedQueueCheck = false;
+
+                listener.Stop();
 
                 QueueCheckThread.Join();
 
