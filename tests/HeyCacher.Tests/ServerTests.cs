@@ -81,6 +81,12 @@ public class ServerTests : IDisposable
     }
 
     [Fact]
+    public void H4_ReadsRenewASlidingTcpItem()
+    {
+        Assert.Equal("v", InClient(port, "").ReadEveryHalfSecond());
+    }
+
+    [Fact]
     public void H7_AddOfANewKeyGivesTheValue()
     {
         Assert.Equal("v", InClient(port, "").Add("a", "v"));
@@ -122,6 +128,18 @@ public class ServerTests : IDisposable
         public object Add(string key, object value)
         {
             return Caches.Add(key, value);
+        }
+
+        public object ReadEveryHalfSecond()
+        {
+            Caches.Set("s", (object)"v", new SlidingTime(TimeSpan.FromSeconds(1.5)));
+            for (int i = 0; i < 3; i++)
+            {
+                Thread.Sleep(500);
+                Caches.Get("s");
+            }
+            Thread.Sleep(500);
+            return Caches.Get("s");
         }
 
         public int FlushAndCount()

@@ -197,7 +197,10 @@ namespace HeyCacher.Providers
             }
 
             if (expirationItem != null)
+            {
+                expirationItem.TouchedByUserAction(false);
                 Monitor.Exit(expirationItem);
+            }
             return innerGet(Key, cacheTack);
         }
 
