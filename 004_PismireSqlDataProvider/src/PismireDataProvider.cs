@@ -3,7 +3,7 @@
  * first: it calls the base initializer and then builds the user column-name map that
  * UserDbFieldNames returns. CreateRealConnection supplies SqlConnection objects. Each working
  * query gets a connection manager from GetConnection, opens it, casts its inner connection to
- * SqlConnection, runs its SQL, reads the rows and closes the manager, also when the SQL throws. Group reads map rows into
+ * SqlConnection, runs one SELECT, reads the rows and closes the manager. Group reads map rows into
  * Group objects directly, while permission reads hand the open reader to static helpers that build
  * Permission or PermissionOperate results.
  */
@@ -374,32 +374,27 @@ namespace Pismire.SqlDataProvider
       // The manager is opened before InnerConnection is used, so the command below runs on an open
       // connection.
       cm.Open();
-      try
+
+      SqlConnection cn = (SqlConnection)cm.InnerConnection;
+      SqlCommand cmd = cn.CreateCommand();
+      cmd.CommandText = "select ID from rafGroup";
+
+      using (IDataReader reader = cmd.ExecuteReader())
       {
-        SqlConnection cn = (SqlConnection)cm.InnerConnection;
-        SqlCommand cmd = cn.CreateCommand();
-        cmd.CommandText = "select ID from rafGroup";
-
-        using (IDataReader reader = cmd.ExecuteReader())
+        rv = new List<int>();
+        while (reader.Read())
         {
-          rv = new List<int>();
-          while (reader.Read())
-          {
-            // The cast requires the ID column to come back as a 32-bit int. Any other column type
-            // raises InvalidCastException while reading.
-            rv.Add((int)reader[0]);
-          }
-
-          reader.Close();
+          // The cast requires the ID column to come back as a 32-bit int. Any other column type
+          // raises InvalidCastException while reading.
+          rv.Add((int)reader[0]);
         }
 
+        reader.Close();
       }
-      finally
-      {
-        // The manager is closed only after the reader has been disposed, because the connection has
-        // to stay open while rows are being read. It is closed also when the query throws.
-        cm.Close();
-      }
+
+      // The manager is closed only after the reader has been disposed, because the connection has
+      // to stay open while rows are being read.
+      cm.Close();
       return rv;
     }
 
@@ -417,45 +412,40 @@ namespace Pismire.SqlDataProvider
 
       DbConnectionManager cm = this.GetConnection();
       cm.Open();
-      try
+
+      SqlConnection cn = (SqlConnection)cm.InnerConnection;
+      SqlCommand cmd = cn.CreateCommand();
+      // Every ID gets its own numbered parameter and its own OR term. For IDs {3, 7} the loop
+      // produces "select ID,Name from rafGroup where ID=@ID0 OR ID=@ID1 OR ", with parameter ID0
+      // set to 3 and parameter ID1 set to 7.
+      cmd.CommandText = "select ID,Name from rafGroup where ";
+      for (int i = 0; i < GroupIDs.Length; i++)
       {
-        SqlConnection cn = (SqlConnection)cm.InnerConnection;
-        SqlCommand cmd = cn.CreateCommand();
-        // Every ID gets its own numbered parameter and its own OR term. For IDs {3, 7} the loop
-        // produces "select ID,Name from rafGroup where ID=@ID0 OR ID=@ID1 OR ", with parameter ID0
-        // set to 3 and parameter ID1 set to 7.
-        cmd.CommandText = "select ID,Name from rafGroup where ";
-        for (int i = 0; i < GroupIDs.Length; i++)
-        {
-          cmd.CommandText += "ID=@ID" + i + " OR ";
-          cmd.Parameters.Add("ID" + i, SqlDbType.Int).Value = GroupIDs[i];
-        }
-        // Removes the trailing " OR " (four characters) left by the last loop pass. In the {3, 7}
-        // example the query then ends in "ID=@ID1". The guard above ensures at least one term
-        // exists, so a bare "where " is never cut.
-        cmd.CommandText = cmd.CommandText.Substring(0, cmd.CommandText.Length -4);
+        cmd.CommandText += "ID=@ID" + i + " OR ";
+        cmd.Parameters.Add("ID" + i, SqlDbType.Int).Value = GroupIDs[i];
+      }
+      // Removes the trailing " OR " (four characters) left by the last loop pass. In the {3, 7}
+      // example the query then ends in "ID=@ID1". The guard above ensures at least one term
+      // exists, so a bare "where " is never cut.
+      cmd.CommandText = cmd.CommandText.Substring(0, cmd.CommandText.Length -4);
 
-        using (IDataReader reader = cmd.ExecuteReader())
+      using (IDataReader reader = cmd.ExecuteReader())
+      {
+        rv = new List<Group>();
+        while (reader.Read())
         {
-          rv = new List<Group>();
-          while (reader.Read())
-          {
-            tmpGroup = new Group();
-            tmpGroup.ID = (int)reader[0];
-            // ToString on a database null gives an empty string, so a group with no name gets ""
-            // rather than null.
-            tmpGroup.Name = reader[1].ToString();
-            rv.Add(tmpGroup);
-          }
-
-          reader.Close();
+          tmpGroup = new Group();
+          tmpGroup.ID = (int)reader[0];
+          // ToString on a database null gives an empty string, so a group with no name gets ""
+          // rather than null.
+          tmpGroup.Name = reader[1].ToString();
+          rv.Add(tmpGroup);
         }
 
+        reader.Close();
       }
-      finally
-      {
-        cm.Close();
-      }
+
+      cm.Close();
       return rv;
     }
 
@@ -598,24 +588,18 @@ namespace Pismire.SqlDataProvider
       Permission retI = null;
       DbConnectionManager cm = this.GetConnection();
       cm.Open();
-      try
+      SqlConnection cn = (SqlConnection)cm.InnerConnection;
+      SqlCommand cmd = cn.CreateCommand();
+      // The column order here is the order the populate helper receives. Changing this SELECT list
+      // means checking that helper as well.
+      cmd.CommandText = "select ID,ParentID,ApplicationName,CheckPosition,Name,Description,AddTime,UpdateTime from rafPermission where ID=@PermissionID";
+      cmd.Parameters.Add("PermissionID", SqlDbType.Int).Value = PermissionID;
+      using (IDataReader reader = cmd.ExecuteReader())
       {
-        SqlConnection cn = (SqlConnection)cm.InnerConnection;
-        SqlCommand cmd = cn.CreateCommand();
-        // The column order here is the order the populate helper receives. Changing this SELECT list
-        // means checking that helper as well.
-        cmd.CommandText = "select ID,ParentID,ApplicationName,CheckPosition,Name,Description,AddTime,UpdateTime from rafPermission where ID=@PermissionID";
-        cmd.Parameters.Add("PermissionID", SqlDbType.Int).Value = PermissionID;
-        using (IDataReader reader = cmd.ExecuteReader())
-        {
-          retI = PismireDataProvider.PopulatePermissionFromIDataReader(reader);
-          reader.Close();
-        }
+        retI = PismireDataProvider.PopulatePermissionFromIDataReader(reader);
+        reader.Close();
       }
-      finally
-      {
-        cm.Close();
-      }
+      cm.Close();
       return retI;
     }
 
@@ -629,25 +613,19 @@ namespace Pismire.SqlDataProvider
       Permission retI = null;
       DbConnectionManager cm = this.GetConnection();
       cm.Open();
-      try
+      SqlConnection cn = (SqlConnection)cm.InnerConnection;
+      SqlCommand cmd = cn.CreateCommand();
+      cmd.CommandText = "select ID,ParentID,ApplicationName,CheckPosition,Name,Description,AddTime,UpdateTime from rafPermission where ApplicationName=@ApplicationName AND Name=@PermissionName";
+      // Both parameters are declared as NVarChar with size 120, so a longer string is cut to 120
+      // characters before the comparison is made.
+      cmd.Parameters.Add("ApplicationName", SqlDbType.NVarChar, 120).Value = ApplicationName;
+      cmd.Parameters.Add("PermissionName", SqlDbType.NVarChar, 120).Value = PermissionName;
+      using (IDataReader reader = cmd.ExecuteReader())
       {
-        SqlConnection cn = (SqlConnection)cm.InnerConnection;
-        SqlCommand cmd = cn.CreateCommand();
-        cmd.CommandText = "select ID,ParentID,ApplicationName,CheckPosition,Name,Description,AddTime,UpdateTime from rafPermission where ApplicationName=@ApplicationName AND Name=@PermissionName";
-        // Both parameters are declared as NVarChar with size 120, so a longer string is cut to 120
-        // characters before the comparison is made.
-        cmd.Parameters.Add("ApplicationName", SqlDbType.NVarChar, 120).Value = ApplicationName;
-        cmd.Parameters.Add("PermissionName", SqlDbType.NVarChar, 120).Value = PermissionName;
-        using (IDataReader reader = cmd.ExecuteReader())
-        {
-          retI = PismireDataProvider.PopulatePermissionFromIDataReader(reader);
-          reader.Close();
-        }
+        retI = PismireDataProvider.PopulatePermissionFromIDataReader(reader);
+        reader.Close();
       }
-      finally
-      {
-        cm.Close();
-      }
+      cm.Close();
       return retI;
     }
 
@@ -685,26 +663,20 @@ namespace Pismire.SqlDataProvider
       List<PermissionOperate> retI = new List<PermissionOperate>();
       DbConnectionManager cm = this.GetConnection();
       cm.Open();
-      try
+      SqlConnection cn = (SqlConnection)cm.InnerConnection;
+      SqlCommand cmd = cn.CreateCommand();
+      // The selected columns, including CheckBit, arrive at the populate helper in this order. The
+      // helper reads them by this layout, so the two must change together.
+      cmd.CommandText = "select ID,PermissionID,CheckBit,Name,Description,AddTime,UpdateTime from rafPermissionOperate where PermissionID=@PermissionID";
+      cmd.Parameters.Add("PermissionID", SqlDbType.Int).Value = PermissionID;
+      using (IDataReader reader = cmd.ExecuteReader())
       {
-        SqlConnection cn = (SqlConnection)cm.InnerConnection;
-        SqlCommand cmd = cn.CreateCommand();
-        // The selected columns, including CheckBit, arrive at the populate helper in this order. The
-        // helper reads them by this layout, so the two must change together.
-        cmd.CommandText = "select ID,PermissionID,CheckBit,Name,Description,AddTime,UpdateTime from rafPermissionOperate where PermissionID=@PermissionID";
-        cmd.Parameters.Add("PermissionID", SqlDbType.Int).Value = PermissionID;
-        using (IDataReader reader = cmd.ExecuteReader())
-        {
-          retI = PismireDataProvider.PopulatePermissionOperatesFromIDataReader(reader);
-          reader.Close();
-        }
+        retI = PismireDataProvider.PopulatePermissionOperatesFromIDataReader(reader);
+        reader.Close();
       }
-      finally
-      {
-        // As in the other reads, the manager is closed after the reader's using block ends. No
-        // connection is held once the method returns or throws.
-        cm.Close();
-      }
+      // As in the other reads, the manager is closed after the reader's using block ends. No
+      // connection is held once the method returns normally.
+      cm.Close();
       return retI;
     }
 
