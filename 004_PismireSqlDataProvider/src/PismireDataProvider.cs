@@ -163,14 +163,14 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand(UserRead("ProviderUserKey", updateLastActivityDate));
       cmd.Parameters.Add("ProviderUserKey", SqlDbType.Int).Value = providerUserKey;
-      return Execute(cmd, c => ReadOne(c, r => PopulateUserFromIDataReader(providerName, r)));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, delegate(IDataReader r) { return PopulateUserFromIDataReader(providerName, r); }); });
     }
 
     public override User GetUser(string providerName, string userName, bool updateLastActivityDate)
     {
       SqlCommand cmd = new SqlCommand(UserRead("LoweredUserName", updateLastActivityDate));
       cmd.Parameters.Add("LoweredUserName", SqlDbType.NVarChar, 50).Value = userName.ToLower();
-      return Execute(cmd, c => ReadOne(c, r => PopulateUserFromIDataReader(providerName, r)));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, delegate(IDataReader r) { return PopulateUserFromIDataReader(providerName, r); }); });
     }
 
 
@@ -178,7 +178,7 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand(UserRead("LoweredEmail", updateLastActivityDate));
       cmd.Parameters.Add("LoweredEmail", SqlDbType.NVarChar, 120).Value = email.ToLower();
-      return Execute(cmd, c => ReadOne(c, r => PopulateUserFromIDataReader(providerName, r)));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, delegate(IDataReader r) { return PopulateUserFromIDataReader(providerName, r); }); });
     }
 
     public override List<int> GetUserKeys(UserQuery query)
@@ -195,7 +195,7 @@ namespace Pismire.SqlDataProvider
       cmd.CommandText = "select " + UserColumns + " from rafUser where " + InSql(cmd, "ProviderUserKey", userKeys);
       int recordCount;
       string providerName = Pismire.Passport.Users.Provider.Name;
-      return GetList(cmd, r => PopulateUserFromIDataReader(providerName, r), out recordCount);
+      return GetList(cmd, delegate(IDataReader r) { return PopulateUserFromIDataReader(providerName, r); }, out recordCount);
     }
 
     public override List<User> GetUsers(UserQuery query, out int recordCount)
@@ -203,7 +203,7 @@ namespace Pismire.SqlDataProvider
       SqlCommand cmd = new SqlCommand();
       cmd.CommandText = PageSql(cmd, UserColumns, "rafUser", UserWhere(cmd, query), UserOrder(query), query);
       string providerName = Pismire.Passport.Users.Provider.Name;
-      return GetList(cmd, r => PopulateUserFromIDataReader(providerName, r), out recordCount);
+      return GetList(cmd, delegate(IDataReader r) { return PopulateUserFromIDataReader(providerName, r); }, out recordCount);
     }
 
 
@@ -213,7 +213,7 @@ namespace Pismire.SqlDataProvider
       AddUserParameters(cmd, user);
       // The key is the new identity value, so the user is read back to carry it.
       cmd.CommandText = InsertSql("rafUser", cmd) + ";select " + UserColumns + " from rafUser where ProviderUserKey=SCOPE_IDENTITY()";
-      return Execute(cmd, c => ReadOne(c, r => PopulateUserFromIDataReader(user.ProviderName, r)));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, delegate(IDataReader r) { return PopulateUserFromIDataReader(user.ProviderName, r); }); });
     }
 
     public override User UpdateUser(User user, params string[] updateFields)
@@ -240,7 +240,7 @@ namespace Pismire.SqlDataProvider
         cmd.Parameters.Add("ProviderName", SqlDbType.NVarChar, 50).Value = user.ProviderName;
       }
       cmd.Parameters.Add("ProviderUserKey", SqlDbType.Int).Value = user.ProviderUserKey;
-      Execute(cmd, c => c.ExecuteNonQuery());
+      Execute(cmd, delegate(SqlCommand c) { return c.ExecuteNonQuery(); });
     }
     #endregion
 
@@ -255,14 +255,14 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand("select " + MemberColumns + " from rafMember where ID=@ID");
       cmd.Parameters.Add("ID", SqlDbType.Int).Value = memberID;
-      return Execute(cmd, c => ReadOne(c, PopulateMemberFromIDataReader));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, PopulateMemberFromIDataReader); });
     }
 
     public override Member GetMember(string nickName)
     {
       SqlCommand cmd = new SqlCommand("select " + MemberColumns + " from rafMember where NickName=@NickName");
       cmd.Parameters.Add("NickName", SqlDbType.NVarChar, 50).Value = nickName;
-      return Execute(cmd, c => ReadOne(c, PopulateMemberFromIDataReader));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, PopulateMemberFromIDataReader); });
     }
 
     public override Member GetMember(string providerName, object providerUserKey)
@@ -270,7 +270,7 @@ namespace Pismire.SqlDataProvider
       SqlCommand cmd = new SqlCommand("select " + MemberColumns + " from rafMember where ProviderName=@ProviderName AND ProviderUserKey=@ProviderUserKey");
       cmd.Parameters.Add("ProviderName", SqlDbType.NVarChar, 50).Value = providerName;
       cmd.Parameters.Add("ProviderUserKey", SqlDbType.Int).Value = providerUserKey;
-      return Execute(cmd, c => ReadOne(c, PopulateMemberFromIDataReader));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, PopulateMemberFromIDataReader); });
     }
 
     public override List<int> GetMemberIDs(MemberQuery query)
@@ -301,7 +301,7 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand("select COUNT(*) from rafMember where NickName=@NickName");
       cmd.Parameters.Add("NickName", SqlDbType.NVarChar, 50).Value = nickName;
-      if (Convert.ToInt32(Execute(cmd, c => c.ExecuteScalar())) > 0)
+      if (Convert.ToInt32(Execute(cmd, delegate(SqlCommand c) { return c.ExecuteScalar(); })) > 0)
       {
         throw new PismireException(ResourceManager.GetString("MemberNickNameIsReg"));
       }
@@ -313,7 +313,7 @@ namespace Pismire.SqlDataProvider
       SqlCommand cmd = new SqlCommand();
       AddMemberParameters(cmd, member);
       cmd.CommandText = InsertSql("rafMember", cmd) + ";select SCOPE_IDENTITY()";
-      member.ID = Convert.ToInt32(Execute(cmd, c => c.ExecuteScalar()));
+      member.ID = Convert.ToInt32(Execute(cmd, delegate(SqlCommand c) { return c.ExecuteScalar(); }));
       return member;
     }
 
@@ -330,7 +330,7 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand("delete from rafRolesInMember where MemberID=@ID;delete from rafMember where ID=@ID");
       cmd.Parameters.Add("ID", SqlDbType.Int).Value = member.ID;
-      Execute(cmd, c => c.ExecuteNonQuery());
+      Execute(cmd, delegate(SqlCommand c) { return c.ExecuteNonQuery(); });
     }
 
 
@@ -360,7 +360,7 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand("select " + GroupColumns + " from rafGroup where ID=@ID");
       cmd.Parameters.Add("ID", SqlDbType.Int).Value = groupID;
-      return Execute(cmd, c => ReadOne(c, PopulateGroupFromIDataReader));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, PopulateGroupFromIDataReader); });
     }
 
     /// <summary>
@@ -462,7 +462,7 @@ namespace Pismire.SqlDataProvider
       SqlCommand cmd = new SqlCommand();
       AddGroupParameters(cmd, group);
       cmd.CommandText = InsertSql("rafGroup", cmd) + ";select SCOPE_IDENTITY()";
-      group.ID = Convert.ToInt32(Execute(cmd, c => c.ExecuteScalar()));
+      group.ID = Convert.ToInt32(Execute(cmd, delegate(SqlCommand c) { return c.ExecuteScalar(); }));
       return group;
     }
 
@@ -482,7 +482,7 @@ namespace Pismire.SqlDataProvider
       SqlCommand cmd = new SqlCommand("update rafMember set GroupID=@MoveToGroupID where GroupID=@ID;delete from rafGroup where ID=@ID");
       cmd.Parameters.Add("ID", SqlDbType.Int).Value = group.ID;
       cmd.Parameters.Add("MoveToGroupID", SqlDbType.Int).Value = memberMoveToGroup != null ? memberMoveToGroup.ID : 0;
-      Execute(cmd, c => c.ExecuteNonQuery());
+      Execute(cmd, delegate(SqlCommand c) { return c.ExecuteNonQuery(); });
     }
     #endregion
     #region 角色
@@ -495,14 +495,14 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand("select " + RoleColumns + " from rafRole where ID=@ID");
       cmd.Parameters.Add("ID", SqlDbType.Int).Value = roleID;
-      return ReadRolesPermissions(Execute(cmd, c => ReadOne(c, PopulateRolesFromIDataReader)));
+      return ReadRolesPermissions(Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, PopulateRolesFromIDataReader); }));
     }
 
     public override Role GetRole(string roleName)
     {
       SqlCommand cmd = new SqlCommand("select " + RoleColumns + " from rafRole where Name=@Name");
       cmd.Parameters.Add("Name", SqlDbType.NVarChar, 60).Value = roleName;
-      return ReadRolesPermissions(Execute(cmd, c => ReadOne(c, PopulateRolesFromIDataReader)));
+      return ReadRolesPermissions(Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, PopulateRolesFromIDataReader); }));
     }
 
     public override List<int> GetRoleIDs(RolesQuery query)
@@ -519,7 +519,10 @@ namespace Pismire.SqlDataProvider
       cmd.CommandText = "select " + RoleColumns + " from rafRole where " + InSql(cmd, "ID", RoleIDs);
       int recordCount;
       List<Role> rv = GetList(cmd, PopulateRolesFromIDataReader, out recordCount);
-      rv.ForEach(role => ReadRolesPermissions(role));
+      foreach (Role role in rv)
+      {
+        ReadRolesPermissions(role);
+      }
       return rv;
     }
 
@@ -528,7 +531,10 @@ namespace Pismire.SqlDataProvider
       SqlCommand cmd = new SqlCommand();
       cmd.CommandText = PageSql(cmd, RoleColumns, "rafRole", RoleWhere(cmd, query), Order(query.SortBy.ToString(), query.Order), query);
       List<Role> rv = GetList(cmd, PopulateRolesFromIDataReader, out recordCount);
-      rv.ForEach(role => ReadRolesPermissions(role));
+      foreach (Role role in rv)
+      {
+        ReadRolesPermissions(role);
+      }
       return rv;
     }
 
@@ -538,7 +544,7 @@ namespace Pismire.SqlDataProvider
       SqlCommand cmd = new SqlCommand();
       AddRoleParameters(cmd, role);
       cmd.CommandText = InsertSql("rafRole", cmd) + ";select SCOPE_IDENTITY()";
-      role.ID = Convert.ToInt32(Execute(cmd, c => c.ExecuteScalar()));
+      role.ID = Convert.ToInt32(Execute(cmd, delegate(SqlCommand c) { return c.ExecuteScalar(); }));
       WriteRolesPermissions(role);
       return role;
     }
@@ -560,7 +566,7 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand("delete from rafRolesPermissions where RolesID=@ID;delete from rafRolesInMember where RolesID=@ID;delete from rafRole where ID=@ID");
       cmd.Parameters.Add("ID", SqlDbType.Int).Value = role.ID;
-      Execute(cmd, c => c.ExecuteNonQuery());
+      Execute(cmd, delegate(SqlCommand c) { return c.ExecuteNonQuery(); });
     }
 
     public override bool PermissionCheck(Role role, PermissionCheckQuery query)
@@ -686,7 +692,7 @@ namespace Pismire.SqlDataProvider
       SqlCommand cmd = new SqlCommand();
       AddPermissionParameters(cmd, permission);
       cmd.CommandText = InsertSql("rafPermission", cmd) + ";select SCOPE_IDENTITY()";
-      permission.ID = Convert.ToInt32(Execute(cmd, c => c.ExecuteScalar()));
+      permission.ID = Convert.ToInt32(Execute(cmd, delegate(SqlCommand c) { return c.ExecuteScalar(); }));
       WritePermissionOperates(permission);
       return permission;
     }
@@ -717,7 +723,7 @@ namespace Pismire.SqlDataProvider
         }
       }
       cmd.CommandText = "delete from rafPermissionOperate where PermissionID=@ID;delete from rafPermission where ID=@ID";
-      Execute(cmd, c => c.ExecuteNonQuery());
+      Execute(cmd, delegate(SqlCommand c) { return c.ExecuteNonQuery(); });
     }
     #endregion
 
@@ -726,21 +732,21 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand("select " + OnlineColumns + " from rafOnline where ID=@ID");
       cmd.Parameters.Add("ID", SqlDbType.Int).Value = onlineID;
-      return Execute(cmd, c => ReadOne(c, PopulateOnlineFromIDataReader));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, PopulateOnlineFromIDataReader); });
     }
 
     public override Online GetOnline(string sessionID)
     {
       SqlCommand cmd = new SqlCommand("select " + OnlineColumns + " from rafOnline where SessionID=@SessionID");
       cmd.Parameters.Add("SessionID", SqlDbType.NVarChar, 255).Value = sessionID;
-      return Execute(cmd, c => ReadOne(c, PopulateOnlineFromIDataReader));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, PopulateOnlineFromIDataReader); });
     }
 
     public override int OnlineRecordCount(OnileQuery query)
     {
       SqlCommand cmd = new SqlCommand();
       cmd.CommandText = "select COUNT(*) from rafOnline" + OnlineWhere(cmd, query);
-      return Convert.ToInt32(Execute(cmd, c => c.ExecuteScalar()));
+      return Convert.ToInt32(Execute(cmd, delegate(SqlCommand c) { return c.ExecuteScalar(); }));
     }
 
     public override List<Online> GetOnlines(OnileQuery query, out int recordCount)
@@ -764,7 +770,7 @@ namespace Pismire.SqlDataProvider
       {
         // A new row replaces any earlier row of the same session.
         cmd.CommandText = "delete from rafOnline where SessionID=@SessionID;" + InsertSql("rafOnline", cmd) + ";select SCOPE_IDENTITY()";
-        online.ChangeID(Convert.ToInt32(Execute(cmd, c => c.ExecuteScalar())));
+        online.ChangeID(Convert.ToInt32(Execute(cmd, delegate(SqlCommand c) { return c.ExecuteScalar(); })));
       }
       return online;
     }
@@ -773,14 +779,14 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand("delete from rafOnline where LastActivityTime<@ClearTime");
       cmd.Parameters.Add("ClearTime", SqlDbType.DateTime).Value = DateTime.Now.AddMinutes(-timeout);
-      Execute(cmd, c => c.ExecuteNonQuery());
+      Execute(cmd, delegate(SqlCommand c) { return c.ExecuteNonQuery(); });
     }
 
     public override Online GetOnlineByMemberID(int memberID)
     {
       SqlCommand cmd = new SqlCommand("select " + OnlineColumns + " from rafOnline where MemberID=@MemberID");
       cmd.Parameters.Add("MemberID", SqlDbType.Int).Value = memberID;
-      return Execute(cmd, c => ReadOne(c, PopulateOnlineFromIDataReader));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, PopulateOnlineFromIDataReader); });
     }
 
     public override Pismire.Components.Online.DbFieldName OnlineDbFieldNames
@@ -805,7 +811,7 @@ namespace Pismire.SqlDataProvider
         + "create table rafPermission (ID int IDENTITY(1,1) PRIMARY KEY,ParentID int,ApplicationName nvarchar(120),CheckPosition int,Name nvarchar(120),Description nvarchar(255),AddTime datetime,UpdateTime datetime);"
         + "create table rafPermissionOperate (ID int IDENTITY(1,1) PRIMARY KEY,PermissionID int,CheckBit int,Name nvarchar(60),Description nvarchar(255),AddTime datetime,UpdateTime datetime);"
         + "create table rafOnline (ID int IDENTITY(1,1) PRIMARY KEY,SessionID nvarchar(255),MemberID int,NickName nvarchar(120),IsHidden bit,IsAnonymous bit,OnlineIcon nvarchar(255),LocationText nvarchar(255),LocationUrl nvarchar(255),SignIP nvarchar(40),SignTime datetime,LastActivityTime datetime,Os nvarchar(255),Broswer nvarchar(255))");
-      Execute(cmd, c =>
+      Execute(cmd, delegate(SqlCommand c)
       {
         if (!string.IsNullOrEmpty(dbName) && dbName != c.Connection.Database)
         {
@@ -818,10 +824,20 @@ namespace Pismire.SqlDataProvider
 
     #region 执行
     /// <summary>
+    /// Runs the command on an open connection.
+    /// </summary>
+    private delegate T CommandHandler<T>(SqlCommand cmd);
+
+    /// <summary>
+    /// A Populate helper: reads the reader's next row into an item, or returns null without one.
+    /// </summary>
+    private delegate T PopulateHandler<T>(IDataReader reader);
+
+    /// <summary>
     /// Runs the command on the manager's connection, which is opened for the call and closed
     /// again also when the command throws.
     /// </summary>
-    private T Execute<T>(SqlCommand cmd, Func<SqlCommand, T> run)
+    private T Execute<T>(SqlCommand cmd, CommandHandler<T> run)
     {
       DbConnectionManager cm = this.GetConnection();
       cm.Open();
@@ -839,7 +855,7 @@ namespace Pismire.SqlDataProvider
     /// <summary>
     /// Hands the reader to a Populate helper, which reads the first row or returns null.
     /// </summary>
-    private static T ReadOne<T>(SqlCommand cmd, Func<IDataReader, T> populate)
+    private static T ReadOne<T>(SqlCommand cmd, PopulateHandler<T> populate)
     {
       using (IDataReader reader = cmd.ExecuteReader())
       {
@@ -851,11 +867,11 @@ namespace Pismire.SqlDataProvider
     /// Reads every row of the first result set with a Populate helper. A second result set, the
     /// record count of a paged query, goes to recordCount, which is -1 without it.
     /// </summary>
-    private List<T> GetList<T>(SqlCommand cmd, Func<IDataReader, T> populate, out int recordCount) where T : class
+    private List<T> GetList<T>(SqlCommand cmd, PopulateHandler<T> populate, out int recordCount) where T : class
     {
       List<T> rv = new List<T>();
       int count = -1;
-      Execute(cmd, c =>
+      Execute(cmd, delegate(SqlCommand c)
       {
         using (IDataReader reader = c.ExecuteReader())
         {
@@ -880,7 +896,7 @@ namespace Pismire.SqlDataProvider
     /// </summary>
     private List<int> GetIDs(SqlCommand cmd)
     {
-      return Execute(cmd, c =>
+      return Execute(cmd, delegate(SqlCommand c)
       {
         List<int> rv = new List<int>();
         using (IDataReader reader = c.ExecuteReader())
@@ -911,7 +927,7 @@ namespace Pismire.SqlDataProvider
       }
       if (set.Length == 0) return 0;
       cmd.CommandText = "update " + table + " set " + set.Substring(1) + " where " + key + "=@" + key;
-      return Execute(cmd, c => c.ExecuteNonQuery());
+      return Execute(cmd, delegate(SqlCommand c) { return c.ExecuteNonQuery(); });
     }
 
     private static bool IsNamed(string[] updateFields, string name)
@@ -1224,7 +1240,7 @@ namespace Pismire.SqlDataProvider
       if (role == null) return null;
       SqlCommand cmd = new SqlCommand("select ID,RolesID,ApplicationName,Permissions from rafRolesPermissions where RolesID=@RolesID");
       cmd.Parameters.Add("RolesID", SqlDbType.Int).Value = role.ID;
-      role.Permissions = Execute(cmd, c =>
+      role.Permissions = Execute(cmd, delegate(SqlCommand c)
       {
         Dictionary<string, RolesPermissions> rv = new Dictionary<string, RolesPermissions>();
         using (IDataReader reader = c.ExecuteReader())
@@ -1262,7 +1278,7 @@ namespace Pismire.SqlDataProvider
         AddParameter(cmd, "Permissions" + i, SqlDbType.VarBinary, item.Permissions);
         i++;
       }
-      Execute(cmd, c => c.ExecuteNonQuery());
+      Execute(cmd, delegate(SqlCommand c) { return c.ExecuteNonQuery(); });
     }
 
     /// <summary>
@@ -1274,7 +1290,7 @@ namespace Pismire.SqlDataProvider
       List<PermissionOperate> operates = permission.Operates;
       SqlCommand cmd = new SqlCommand("delete from rafPermissionOperate where PermissionID=@PermissionID");
       cmd.Parameters.Add("PermissionID", SqlDbType.Int).Value = permission.ID;
-      Execute(cmd, c => c.ExecuteNonQuery());
+      Execute(cmd, delegate(SqlCommand c) { return c.ExecuteNonQuery(); });
       foreach (PermissionOperate operate in operates)
       {
         operate.PermissionID = permission.ID;
@@ -1282,7 +1298,7 @@ namespace Pismire.SqlDataProvider
         cmd = new SqlCommand();
         AddOperateParameters(cmd, operate);
         cmd.CommandText = InsertSql("rafPermissionOperate", cmd) + ";select SCOPE_IDENTITY()";
-        operate.ChangeID(Convert.ToInt32(Execute(cmd, c => c.ExecuteScalar())));
+        operate.ChangeID(Convert.ToInt32(Execute(cmd, delegate(SqlCommand c) { return c.ExecuteScalar(); })));
       }
     }
 
@@ -1294,7 +1310,7 @@ namespace Pismire.SqlDataProvider
     {
       cmd.Parameters.Add("ApplicationName", SqlDbType.NVarChar, 120).Value = query.ApplicationName;
       cmd.Parameters.Add("PermissionName", SqlDbType.NVarChar, 120).Value = query.PermissionName;
-      return Execute(cmd, c =>
+      return Execute(cmd, delegate(SqlCommand c)
       {
         using (IDataReader reader = c.ExecuteReader())
         {
