@@ -276,7 +276,7 @@ namespace Pismire.SqlDataProvider
     public override List<int> GetMemberIDs(MemberQuery query)
     {
       SqlCommand cmd = new SqlCommand();
-      cmd.CommandText = "select ID from rafMember" + MemberWhere(cmd, query) + " order by " + Order(query.SortBy.ToString(), query.Order);
+      cmd.CommandText = "select ID from rafMember" + MemberWhere(cmd, query) + " order by " + Order(query.SortBy.ToString(), query.Order, "ID");
       return GetIDs(cmd);
     }
 
@@ -292,7 +292,7 @@ namespace Pismire.SqlDataProvider
     public override List<Member> GetMembers(MemberQuery query, out int recordCount)
     {
       SqlCommand cmd = new SqlCommand();
-      cmd.CommandText = PageSql(cmd, MemberColumns, "rafMember", MemberWhere(cmd, query), Order(query.SortBy.ToString(), query.Order), query);
+      cmd.CommandText = PageSql(cmd, MemberColumns, "rafMember", MemberWhere(cmd, query), Order(query.SortBy.ToString(), query.Order, "ID"), query);
       return GetList(cmd, PopulateMemberFromIDataReader, out recordCount);
     }
 
@@ -452,7 +452,7 @@ namespace Pismire.SqlDataProvider
     public override List<Group> GetGroups(GroupQuery query, out int recordCount)
     {
       SqlCommand cmd = new SqlCommand();
-      cmd.CommandText = PageSql(cmd, GroupColumns, "rafGroup", "", Order(query.SortBy.ToString(), query.Order), query);
+      cmd.CommandText = PageSql(cmd, GroupColumns, "rafGroup", "", Order(query.SortBy.ToString(), query.Order, "ID"), query);
       return GetList(cmd, PopulateGroupFromIDataReader, out recordCount);
     }
 
@@ -508,7 +508,7 @@ namespace Pismire.SqlDataProvider
     public override List<int> GetRoleIDs(RolesQuery query)
     {
       SqlCommand cmd = new SqlCommand();
-      cmd.CommandText = "select ID from rafRole" + RoleWhere(cmd, query) + " order by " + Order(query.SortBy.ToString(), query.Order);
+      cmd.CommandText = "select ID from rafRole" + RoleWhere(cmd, query) + " order by " + Order(query.SortBy.ToString(), query.Order, "ID");
       return GetIDs(cmd);
     }
 
@@ -529,7 +529,7 @@ namespace Pismire.SqlDataProvider
     public override List<Role> GetRoles(RolesQuery query, out int recordCount)
     {
       SqlCommand cmd = new SqlCommand();
-      cmd.CommandText = PageSql(cmd, RoleColumns, "rafRole", RoleWhere(cmd, query), Order(query.SortBy.ToString(), query.Order), query);
+      cmd.CommandText = PageSql(cmd, RoleColumns, "rafRole", RoleWhere(cmd, query), Order(query.SortBy.ToString(), query.Order, "ID"), query);
       List<Role> rv = GetList(cmd, PopulateRolesFromIDataReader, out recordCount);
       foreach (Role role in rv)
       {
@@ -638,7 +638,7 @@ namespace Pismire.SqlDataProvider
     public override List<int> GetPermissionIDs(PermissionQuery query)
     {
       SqlCommand cmd = new SqlCommand();
-      cmd.CommandText = "select ID from rafPermission" + PermissionWhere(cmd, query) + " order by " + Order(query.SortBy.ToString(), query.Order);
+      cmd.CommandText = "select ID from rafPermission" + PermissionWhere(cmd, query) + " order by " + Order(query.SortBy.ToString(), query.Order, "ID");
       return GetIDs(cmd);
     }
 
@@ -654,7 +654,7 @@ namespace Pismire.SqlDataProvider
     public override List<Permission> GetPermissions(PermissionQuery query, out int recordCount)
     {
       SqlCommand cmd = new SqlCommand();
-      cmd.CommandText = PageSql(cmd, PermissionColumns, "rafPermission", PermissionWhere(cmd, query), Order(query.SortBy.ToString(), query.Order), query);
+      cmd.CommandText = PageSql(cmd, PermissionColumns, "rafPermission", PermissionWhere(cmd, query), Order(query.SortBy.ToString(), query.Order, "ID"), query);
       return GetList(cmd, PopulatePermissionFromIDataReader, out recordCount);
     }
 
@@ -752,7 +752,7 @@ namespace Pismire.SqlDataProvider
     public override List<Online> GetOnlines(OnileQuery query, out int recordCount)
     {
       SqlCommand cmd = new SqlCommand();
-      cmd.CommandText = PageSql(cmd, OnlineColumns, "rafOnline", OnlineWhere(cmd, query), Order(query.SortBy.ToString(), query.Order), query);
+      cmd.CommandText = PageSql(cmd, OnlineColumns, "rafOnline", OnlineWhere(cmd, query), Order(query.SortBy.ToString(), query.Order, "ID"), query);
       return GetList(cmd, PopulateOnlineFromIDataReader, out recordCount);
     }
 
@@ -1140,7 +1140,7 @@ namespace Pismire.SqlDataProvider
     /// <summary>
     /// Adds the condition "column op @column+suffix" and its parameter.
     /// </summary>
-    private static void AddCondition(SqlCommand cmd, List<string> conditions, string column, string op, SqlDbType type, object value, string suffix = "")
+    private static void AddCondition(SqlCommand cmd, List<string> conditions, string column, string op, SqlDbType type, object value, string suffix)
     {
       conditions.Add(column + op + "@" + column + suffix);
       AddParameter(cmd, column + suffix, type, value);
@@ -1148,7 +1148,7 @@ namespace Pismire.SqlDataProvider
 
     private static void AddText(SqlCommand cmd, List<string> conditions, string column, string value, bool isLike)
     {
-      AddCondition(cmd, conditions, column, isLike ? " like " : "=", SqlDbType.NVarChar, isLike ? "%" + value + "%" : value);
+      AddCondition(cmd, conditions, column, isLike ? " like " : "=", SqlDbType.NVarChar, isLike ? "%" + value + "%" : value, "");
     }
 
     private static void AddRange(SqlCommand cmd, List<string> conditions, string column, DateTime start, DateTime end)
@@ -1170,12 +1170,12 @@ namespace Pismire.SqlDataProvider
     private static string UserWhere(SqlCommand cmd, UserQuery query)
     {
       List<string> w = new List<string>();
-      if (query.HasProviderUserKey) AddCondition(cmd, w, "ProviderUserKey", "=", SqlDbType.Int, query.ProviderUserKey);
+      if (query.HasProviderUserKey) AddCondition(cmd, w, "ProviderUserKey", "=", SqlDbType.Int, query.ProviderUserKey, "");
       if (query.HasUserName) AddText(cmd, w, "LoweredUserName", query.UserName.ToLower(), query.UserNameIsLike);
       if (query.HasEmail) AddText(cmd, w, "LoweredEmail", query.Email.ToLower(), query.EmailIsLike);
       if (query.HasComment) AddText(cmd, w, "Comment", query.Comment, query.CommentIsLike);
-      if (query.HasIsApproved) AddCondition(cmd, w, "IsApproved", "=", SqlDbType.Bit, query.IsApproved == QueryBoolComparison.True);
-      if (query.HasIsLockedOut) AddCondition(cmd, w, "IsLockedOut", "=", SqlDbType.Bit, query.IsLockedOut == QueryBoolComparison.True);
+      if (query.HasIsApproved) AddCondition(cmd, w, "IsApproved", "=", SqlDbType.Bit, query.IsApproved == QueryBoolComparison.True, "");
+      if (query.HasIsLockedOut) AddCondition(cmd, w, "IsLockedOut", "=", SqlDbType.Bit, query.IsLockedOut == QueryBoolComparison.True, "");
       if (query.HasCreationDate) AddRange(cmd, w, "CreationDate", query.CreationDateStart, query.CreationDateEnd);
       if (query.HasLastActivityDate) AddRange(cmd, w, "LastActivityDate", query.LastActivityDateStart, query.LastActivityDateEnd);
       if (query.HasLastLockoutDate) AddRange(cmd, w, "LastLockoutDate", query.LastLockoutDateStart, query.LastLockoutDateEnd);
@@ -1200,9 +1200,9 @@ namespace Pismire.SqlDataProvider
     {
       List<string> w = new List<string>();
       if (query.HasNickName) AddText(cmd, w, "NickName", query.NickName, query.NickNameIsLike);
-      if (query.HasGroupID) AddCondition(cmd, w, "GroupID", "=", SqlDbType.Int, query.GroupID);
-      if (query.HasSex) AddCondition(cmd, w, "Sex", "=", SqlDbType.Int, (int)query.Sex);
-      if (query.HasWedlock) AddCondition(cmd, w, "Wedlock", "=", SqlDbType.Int, (int)query.Wedlock);
+      if (query.HasGroupID) AddCondition(cmd, w, "GroupID", "=", SqlDbType.Int, query.GroupID, "");
+      if (query.HasSex) AddCondition(cmd, w, "Sex", "=", SqlDbType.Int, (int)query.Sex, "");
+      if (query.HasWedlock) AddCondition(cmd, w, "Wedlock", "=", SqlDbType.Int, (int)query.Wedlock, "");
       if (query.HasAddDate) AddRange(cmd, w, "AddTime", query.AddDateStart, query.AddDateEnd);
       return Where(w);
     }
@@ -1210,22 +1210,22 @@ namespace Pismire.SqlDataProvider
     private static string RoleWhere(SqlCommand cmd, RolesQuery query)
     {
       List<string> w = new List<string>();
-      if (query.HasParentID) AddCondition(cmd, w, "ParentID", "=", SqlDbType.Int, query.ParentID);
+      if (query.HasParentID) AddCondition(cmd, w, "ParentID", "=", SqlDbType.Int, query.ParentID, "");
       return Where(w);
     }
 
     private static string PermissionWhere(SqlCommand cmd, PermissionQuery query)
     {
       List<string> w = new List<string>();
-      if (query.HasParentID) AddCondition(cmd, w, "ParentID", "=", SqlDbType.Int, query.ParentID);
-      if (query.HasApplicationName) AddCondition(cmd, w, "ApplicationName", "=", SqlDbType.NVarChar, query.ApplicationName);
+      if (query.HasParentID) AddCondition(cmd, w, "ParentID", "=", SqlDbType.Int, query.ParentID, "");
+      if (query.HasApplicationName) AddCondition(cmd, w, "ApplicationName", "=", SqlDbType.NVarChar, query.ApplicationName, "");
       return Where(w);
     }
 
     private static string OnlineWhere(SqlCommand cmd, OnileQuery query)
     {
       List<string> w = new List<string>();
-      if (query.IsAnonymous != QueryBoolComparison.Any) AddCondition(cmd, w, "IsAnonymous", "=", SqlDbType.Bit, query.IsAnonymous == QueryBoolComparison.True);
+      if (query.IsAnonymous != QueryBoolComparison.Any) AddCondition(cmd, w, "IsAnonymous", "=", SqlDbType.Bit, query.IsAnonymous == QueryBoolComparison.True, "");
       return Where(w);
     }
     #endregion
