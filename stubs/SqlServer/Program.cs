@@ -1,25 +1,23 @@
 /*
  * SQL Server stand-in, for local runs and tests only (it is not SQL Server): a small TDS 7.x server on
  * 127.0.0.1 that accepts what Mono's System.Data.SqlClient sends (pre-login without encryption, login7,
- * SQL batches, RPC sp_executesql with typed parameters, transaction requests, attention) and runs the
+ * SQL batches, RPC sp_executesql with typed parameters, attention) and runs the
  * statements on SQLite (Mono.Data.Sqlite), one SQLite connection per client connection.
  *
  * Start: mono SqlServer.exe <port> <database file>
  *
  * The T-SQL it takes:
- * - statements separated by ';' (a batch may hold several and return several result sets);
- *   -- and block comments; @name parameters; [bracketed] names
+ * - statements separated by ';' (a batch may hold several and return several result sets); @name
+ *   parameters of the types int, smallint, bit, datetime, nvarchar and varbinary
  * - CREATE TABLE with `int IDENTITY(1,1) PRIMARY KEY` (the key declared on the identity column) and
- *   the types int, bigint, smallint, tinyint, bit, datetime, float, nvarchar(n|max),
- *   nchar, varchar, char, ntext, text, varbinary(n|max), binary, image; text columns compare without
- *   case, as under SQL Server's default collation
+ *   the types int, smallint, bit, datetime, nvarchar(n), varbinary(max); nvarchar columns compare
+ *   without case, as under SQL Server's default collation
  * - SCOPE_IDENTITY(), GETDATE()
  * - the rest as SQLite runs it: ROW_NUMBER() OVER (ORDER BY ...), COUNT(*), joins, subqueries, CAST
  * Not taken: DECLARE and variables, BEGIN ... END blocks, stored procedures, output parameters,
- * decimal and money, + between strings, CREATE DATABASE and USE (the database is the file named at the
- * start). Result columns are typed from their declared types, expressions from their values
- * (integers as int, bigint when too large: COUNT(*) and SCOPE_IDENTITY() come back as int; a selected
- * GETDATE() as text). Writers take turns; a transaction holds the turn until it ends.
+ * transactions, ';' within a literal or comment, CREATE DATABASE and USE (the database is the file
+ * named at the start). Result columns are typed from their declared types; expressions (COUNT(*),
+ * SCOPE_IDENTITY(), ROW_NUMBER()) come back as int.
  * An error comes back as an ERROR token (number 50000, class 16) and ends the batch.
  */
 using System;
@@ -57,7 +55,7 @@ namespace SqlServerStandIn
             while (true)
             {
                 TcpClient client = listener.AcceptTcpClient();
-                new Thread(() => new Session(client, path).Run()) { IsBackground = true }.Start();
+                new Thread(delegate() { new Session(client, path).Run(); }) { IsBackground = true }.Start();
             }
         }
     }
@@ -71,17 +69,15 @@ namespace SqlServerStandIn
         const int More = 1, Error = 2, Count = 0x10, Attention = 0x20;
         const RegexOptions I = RegexOptions.IgnoreCase;
         static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 }; // Latin1_General_CI_AS
-        static readonly Encoding Ucs2 = Encoding.Unicode, Ansi = Encoding.GetEncoding(1252);
+        static readonly Encoding Ucs2 = Encoding.Unicode;
         static readonly DateTime Epoch = new DateTime(1900, 1, 1);
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-        static readonly SemaphoreSlim Writer = new SemaphoreSlim(1, 1);
 
         TcpClient client;
         Stream net;
         SqliteConnection db;
         MemoryStream o = new MemoryStream();
         int packetSize = 4096;
-        long transaction;
 
         public Session(TcpClient client, string path)
         {
@@ -101,15 +97,12 @@ namespace SqlServerStandIn
                 while ((message = Receive(out type, out status)) != null)
                 {
                     var r = new Reader(message);
-                    if ((status & 0x08) != 0) // reset connection
-                        Reset();
                     switch (type)
                     {
                         case 0x12: PreLogin(); break;
                         case 0x10: Login(r); break;
                         case 0x01: r.SkipHeaders(); Batch(r.Str((message.Length - r.Pos) / 2), null, false); break;
                         case 0x03: Rpc(r); break;
-                        case 0x0E: Transaction(r); break;
                         case 0x06: Done(DoneToken, Attention, 0, 0); break;
                         default: Fail("TDS message type " + type + " is not supported"); Done(DoneToken, Error, 0, 0); break;
                     }
@@ -123,9 +116,7 @@ namespace SqlServerStandIn
             }
             finally
             {
-                db.Dispose(); // rolls back what is left open
-                if (transaction != 0)
-                    Writer.Release();
+                db.Dispose();
                 client.Close();
             }
         }
@@ -175,7 +166,7 @@ namespace SqlServerStandIn
         }
         #endregion
 
-        #region login, transactions
+        #region login
         void PreLogin()
         {
             // VERSION, ENCRYPTION (2: not supported, so nothing is encrypted), INSTOPT, THREADID, MARS (off)
@@ -217,74 +208,10 @@ namespace SqlServerStandIn
             Done(DoneToken, 0, 0, 0);
         }
 
-        void Reset()
-        {
-            if (transaction != 0)
-                End("ROLLBACK");
-        }
-
-        /// <summary>Writers take turns here rather than in SQLite's busy wait; a transaction holds its turn until it ends.</summary>
-        static void Lock()
-        {
-            if (!Writer.Wait(10000))
-                throw new TimeoutException("the database is locked by another transaction");
-        }
-
         void Exec(string sql)
         {
             using (var command = new SqliteCommand(sql, db))
                 command.ExecuteNonQuery();
-        }
-
-        void End(string sql)
-        {
-            try
-            {
-                Exec(sql);
-            }
-            finally
-            {
-                transaction = 0;
-                Writer.Release();
-            }
-        }
-
-        void Transaction(Reader r)
-        {
-            r.SkipHeaders();
-            int request = r.U16();
-            byte[] old = BitConverter.GetBytes(transaction), none = new byte[0];
-            try
-            {
-                if (request == 5 && transaction == 0) // begin
-                {
-                    Lock();
-                    try
-                    {
-                        Exec("BEGIN IMMEDIATE");
-                    }
-                    catch
-                    {
-                        Writer.Release();
-                        throw;
-                    }
-                    transaction = DateTime.Now.Ticks;
-                    EnvChange(8, BitConverter.GetBytes(transaction), none);
-                }
-                else if ((request == 7 || request == 8) && transaction != 0) // commit, rollback
-                {
-                    End(request == 7 ? "COMMIT" : "ROLLBACK");
-                    EnvChange(request == 7 ? 9 : 10, none, old);
-                }
-                else
-                    throw new NotSupportedException("transaction request " + request + " is not supported");
-                Done(DoneToken, 0, 0, 0);
-            }
-            catch (Exception e)
-            {
-                Fail(e.Message);
-                Done(DoneToken, Error, 0, 0);
-            }
         }
         #endregion
 
@@ -351,19 +278,8 @@ namespace SqlServerStandIn
         void Statement(string sql, List<KeyValuePair<string, object>> parameters, byte done)
         {
             string verb = Regex.Match(sql, @"^\s*(\w*)").Groups[1].Value.ToUpperInvariant();
-            bool gate = transaction == 0 && verb != "SELECT";
-            if (gate)
-                Lock();
-            try
-            {
-                using (SqliteCommand command = Command(sql, parameters))
-                    Execute(command, verb, done);
-            }
-            finally
-            {
-                if (gate)
-                    Writer.Release();
-            }
+            using (SqliteCommand command = Command(sql, parameters))
+                Execute(command, verb, done);
         }
 
         void Execute(SqliteCommand command, string verb, byte done)
@@ -392,7 +308,7 @@ namespace SqlServerStandIn
                 }
                 var columns = new Column[r.FieldCount];
                 for (int i = 0; i < columns.Length; i++)
-                    columns[i] = new Column(r.GetName(i), r.GetDataTypeName(i), rows, i);
+                    columns[i] = new Column(r.GetName(i), r.GetDataTypeName(i));
                 ColumnMetadata(columns);
                 foreach (object[] row in rows)
                     Row(columns, row);
@@ -415,8 +331,8 @@ namespace SqlServerStandIn
         {
             if (Regex.IsMatch(sql, @"^\s*CREATE\s+TABLE\b", I))
             {
-                sql = Regex.Replace(sql, @"\b(big)?int\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)(\s+NOT\s+NULL)?\s+PRIMARY\s+KEY(\s+(NON)?CLUSTERED)?", "INTEGER PRIMARY KEY AUTOINCREMENT", I);
-                sql = Regex.Replace(sql, @"(?<=[\]\w""]\s+)(n?(var)?char\s*\(\s*(\d+|max)\s*\)|n?text\b)", "$0 COLLATE NOCASE", I);
+                sql = Regex.Replace(sql, @"\bint\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)\s+PRIMARY\s+KEY", "INTEGER PRIMARY KEY AUTOINCREMENT", I);
+                sql = Regex.Replace(sql, @"(?<=\w\s+)nvarchar\s*\(\s*\d+\s*\)", "$0 COLLATE NOCASE", I);
             }
             sql = Regex.Replace(sql, @"\(\s*max\s*\)", "(-1)", I);
             sql = Regex.Replace(sql, @"\bSCOPE_IDENTITY\s*\(\s*\)", "last_insert_rowid()", I);
@@ -424,36 +340,14 @@ namespace SqlServerStandIn
             return sql;
         }
 
-        /// <summary>Splits a batch at the semicolons outside quotes, dropping comments.</summary>
+        /// <summary>Splits a batch at its semicolons.</summary>
         static List<string> Split(string sql)
         {
             var list = new List<string>();
-            var sb = new StringBuilder();
-            for (int i = 0; i < sql.Length; i++)
-            {
-                char c = sql[i];
-                int end = -1;
-                if (c == '-' && i + 1 < sql.Length && sql[i + 1] == '-')
-                    i = (end = sql.IndexOf('\n', i)) < 0 ? sql.Length : end;
-                else if (c == '/' && i + 1 < sql.Length && sql[i + 1] == '*')
-                    i = (end = sql.IndexOf("*/", i + 2)) < 0 ? sql.Length : end + 1;
-                else if (c == '\'' || c == '"' || c == '[')
-                {
-                    end = sql.IndexOf(c == '[' ? ']' : c, i + 1);
-                    end = end < 0 ? sql.Length - 1 : end;
-                    sb.Append(sql, i, end - i + 1);
-                    i = end;
-                }
-                else if (c == ';')
-                {
-                    list.Add(sb.ToString());
-                    sb.Clear();
-                }
-                else
-                    sb.Append(c);
-            }
-            list.Add(sb.ToString());
-            return list.FindAll(s => s.Trim().Length > 0);
+            foreach (string statement in sql.Split(';'))
+                if (statement.Trim().Length > 0)
+                    list.Add(statement);
+            return list;
         }
 
         #endregion
@@ -465,34 +359,19 @@ namespace SqlServerStandIn
             int type = r.U8(), size;
             switch (type)
             {
-                case 0x1F: return DBNull.Value;
-                case 0x30: case 0x32: return (long)r.U8();
-                case 0x34: return (long)(short)r.U16();
-                case 0x38: return (long)r.I32();
-                case 0x7F: return r.I64();
-                case 0x3E: return BitConverter.Int64BitsToDouble(r.I64());
-                case 0x3D: return Stamp(ToDate(r.I32(), r.I32()));
-                case 0x26: case 0x68: case 0x6D: case 0x6F: // INTN, BITN, FLTN, DATETIMN
+                case 0x26: case 0x68: case 0x6F: // INTN, BITN, DATETIMN
                     r.U8();
                     size = r.U8();
                     if (size == 0)
                         return DBNull.Value;
                     if (type == 0x6F)
-                        return Stamp(size == 4 ? Epoch.AddDays(r.U16()).AddMinutes(r.U16()) : ToDate(r.I32(), r.I32()));
-                    if (type == 0x6D)
-                        return size == 4 ? BitConverter.ToSingle(r.Bytes(4), 0) : BitConverter.Int64BitsToDouble(r.I64());
-                    return size == 1 ? r.U8() : size == 2 ? (short)r.U16() : size == 4 ? r.I32() : r.I64();
-                case 0xA5: case 0xAD: case 0xA7: case 0xAF: case 0xE7: case 0xEF: // (var)binary, (var)char, n(var)char
-                    size = r.U16();
-                    if (type != 0xA5 && type != 0xAD)
+                        return Stamp(ToDate(r.I32(), r.I32()));
+                    return size == 1 ? r.U8() : size == 2 ? (short)r.U16() : r.I32();
+                case 0xA5: case 0xE7: // varbinary, nvarchar
+                    r.U16();
+                    if (type == 0xE7)
                         r.Pos += 5;
-                    return Decode(type, size == 0xFFFF ? r.Plp() : r.VarBytes());
-                case 0x22: case 0x23: case 0x63: // image, text, ntext
-                    r.I32();
-                    if (type != 0x22)
-                        r.Pos += 5;
-                    size = r.I32();
-                    return Decode(type, size == -1 ? null : r.Bytes(size));
+                    return Decode(type, r.VarBytes());
                 default:
                     throw new NotSupportedException("parameter type 0x" + type.ToString("X2") + " is not supported");
             }
@@ -502,11 +381,7 @@ namespace SqlServerStandIn
         {
             if (b == null)
                 return DBNull.Value;
-            if (type == 0xE7 || type == 0xEF || type == 0x63)
-                return Ucs2.GetString(b);
-            if (type == 0xA7 || type == 0xAF || type == 0x23)
-                return Ansi.GetString(b);
-            return b;
+            return type == 0xE7 ? Ucs2.GetString(b) : (object)b;
         }
 
         static DateTime ToDate(int days, int ticks)
@@ -519,35 +394,26 @@ namespace SqlServerStandIn
             return d.ToString("yyyy-MM-dd HH:mm:ss.fff", Inv);
         }
 
-        /// <summary>A result column: its TDS type and size, from the declared type or else from its values.</summary>
+        /// <summary>A result column: its TDS type and size, from the declared type; an expression is an int.</summary>
         class Column
         {
             public string Name;
             public byte Type;
             public int Size;
 
-            public Column(string name, string declared, List<object[]> rows, int i)
+            public Column(string name, string declared)
             {
                 Name = name;
                 Match m = Regex.Match(declared ?? "", @"^\s*(\w+)\s*(\(\s*(-?\d+))?");
                 string type = m.Groups[1].Value.ToLowerInvariant();
                 int n = m.Groups[3].Success ? int.Parse(m.Groups[3].Value) : -1;
-                if (type == "")
-                {
-                    object v = rows.Find(row => row[i] != null)?[i];
-                    type = v is double ? "float" : v is string ? "nvarchar" : v is byte[] ? "varbinary" : v is DateTime ? "datetime" : v is bool ? "bit"
-                        : rows.TrueForAll(row => row[i] == null || Convert.ToInt64(row[i]) == (int)Convert.ToInt64(row[i])) ? "int" : "bigint";
-                }
                 switch (type)
                 {
-                    case "int": case "integer": Type = 0x26; Size = 4; break;
-                    case "bigint": Type = 0x26; Size = 8; break;
+                    case "": case "int": case "integer": Type = 0x26; Size = 4; break;
                     case "smallint": Type = 0x26; Size = 2; break;
-                    case "tinyint": Type = 0x26; Size = 1; break;
                     case "bit": Type = 0x68; Size = 1; break;
-                    case "datetime": case "smalldatetime": case "date": Type = 0x6F; Size = 8; break;
-                    case "float": case "real": case "double": Type = 0x6D; Size = 8; break;
-                    case "binary": case "varbinary": case "image": case "blob": Type = 0xA5; Size = type == "image" || n < 0 || n > 8000 ? 0xFFFF : n; break;
+                    case "datetime": Type = 0x6F; Size = 8; break;
+                    case "varbinary": Type = 0xA5; Size = n < 0 || n > 8000 ? 0xFFFF : n; break;
                     default: Type = 0xE7; Size = n < 0 || n > 4000 ? 0xFFFF : n * 2; break;
                 }
             }
@@ -607,8 +473,6 @@ namespace SqlServerStandIn
                         o.WriteByte((byte)(x >> (int)(8 * k)));
                 else if (c.Type == 0x68)
                     o.WriteByte((byte)(Convert.ToInt64(v, Inv) != 0 ? 1 : 0));
-                else if (c.Type == 0x6D)
-                    W64(BitConverter.DoubleToInt64Bits(Convert.ToDouble(v, Inv)));
                 else
                 {
                     DateTime d = v is DateTime ? (DateTime)v : DateTime.Parse(Convert.ToString(v, Inv), Inv);
@@ -646,13 +510,6 @@ namespace SqlServerStandIn
             BVarChar(value); BVarChar(old);
         }
 
-        void EnvChange(int type, byte[] value, byte[] old)
-        {
-            o.WriteByte(0xE3); W16(3 + value.Length + old.Length); o.WriteByte((byte)type);
-            o.WriteByte((byte)value.Length); o.Write(value, 0, value.Length);
-            o.WriteByte((byte)old.Length); o.Write(old, 0, old.Length);
-        }
-
         void BVarChar(string s)
         {
             o.WriteByte((byte)s.Length); o.Write(Ucs2.GetBytes(s), 0, s.Length * 2);
@@ -675,7 +532,6 @@ namespace SqlServerStandIn
         public int U8() { return B[Pos++]; }
         public int U16() { Pos += 2; return BitConverter.ToUInt16(B, Pos - 2); }
         public int I32() { Pos += 4; return BitConverter.ToInt32(B, Pos - 4); }
-        public long I64() { Pos += 8; return BitConverter.ToInt64(B, Pos - 8); }
         public string Str(int chars) { return Encoding.Unicode.GetString(Bytes(chars * 2)); }
         public void SkipHeaders() { Pos += BitConverter.ToInt32(B, Pos); } // ALL_HEADERS
 
@@ -691,16 +547,6 @@ namespace SqlServerStandIn
         {
             int n = U16();
             return n == 0xFFFF ? null : Bytes(n);
-        }
-
-        public byte[] Plp()
-        {
-            if (I64() == -1)
-                return null;
-            var b = new MemoryStream();
-            for (int n; (n = I32()) != 0; Pos += n)
-                b.Write(B, Pos, n);
-            return b.ToArray();
         }
     }
 }
