@@ -116,13 +116,13 @@ namespace Pismire.Tests
         [Fact]
         public void C18_DownloadResumesFromARange()
         {
-            using (HttpWebResponse r = Get("/Download.ashx?name=readme.txt", "12000"))
+            using (HttpWebResponse r = Get("/Download.ashx?name=readme.txt", "96"))
             {
                 Assert.Equal(HttpStatusCode.PartialContent, r.StatusCode);
-                Assert.Equal("bytes 12000-12799/12800", r.Headers["Content-Range"].Trim());
+                Assert.Equal("bytes 96-127/128", r.Headers["Content-Range"].Trim());
                 string text = new StreamReader(r.GetResponseStream()).ReadToEnd();
-                Assert.Equal(800, text.Length);
-                Assert.StartsWith("0375 Pismire", text);
+                Assert.Equal(32, text.Length);
+                Assert.StartsWith("0003 Pismire", text);
             }
             using (HttpWebResponse r = Get("/Download.ashx?name=none.txt"))
                 Assert.Equal(HttpStatusCode.NotFound, r.StatusCode);
