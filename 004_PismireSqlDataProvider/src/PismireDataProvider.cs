@@ -3,7 +3,7 @@
  * first: it calls the base initializer and then builds the user column-name map that
  * UserDbFieldNames returns. CreateRealConnection supplies SqlConnection objects. Each working
  * query gets a connection manager from GetConnection, opens it, casts its inner connection to
- * SqlConnection, runs its SQL, reads the rows and closes the manager, also when the SQL throws. Group reads map rows into
+ * SqlConnection, runs one SELECT, reads the rows and closes the manager. Group reads map rows into
  * Group objects directly, while permission reads hand the open reader to static helpers that build
  * Permission or PermissionOperate results.
  */
@@ -163,14 +163,14 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand(UserRead("ProviderUserKey", updateLastActivityDate));
       cmd.Parameters.Add("ProviderUserKey", SqlDbType.Int).Value = providerUserKey;
-      return Execute(cmd, c => ReadOne(c, r => PopulateUserFromIDataReader(providerName, r)));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, delegate(IDataReader r) { return PopulateUserFromIDataReader(providerName, r); }); });
     }
 
     public override User GetUser(string providerName, string userName, bool updateLastActivityDate)
     {
       SqlCommand cmd = new SqlCommand(UserRead("LoweredUserName", updateLastActivityDate));
       cmd.Parameters.Add("LoweredUserName", SqlDbType.NVarChar, 50).Value = userName.ToLower();
-      return Execute(cmd, c => ReadOne(c, r => PopulateUserFromIDataReader(providerName, r)));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, delegate(IDataReader r) { return PopulateUserFromIDataReader(providerName, r); }); });
     }
 
 
@@ -178,7 +178,7 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand(UserRead("LoweredEmail", updateLastActivityDate));
       cmd.Parameters.Add("LoweredEmail", SqlDbType.NVarChar, 120).Value = email.ToLower();
-      return Execute(cmd, c => ReadOne(c, r => PopulateUserFromIDataReader(providerName, r)));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, delegate(IDataReader r) { return PopulateUserFromIDataReader(providerName, r); }); });
     }
 
     public override List<int> GetUserKeys(UserQuery query)
@@ -195,7 +195,7 @@ namespace Pismire.SqlDataProvider
       cmd.CommandText = "select " + UserColumns + " from rafUser where " + InSql(cmd, "ProviderUserKey", userKeys);
       int recordCount;
       string providerName = Pismire.Passport.Users.Provider.Name;
-      return GetList(cmd, r => PopulateUserFromIDataReader(providerName, r), out recordCount);
+      return GetList(cmd, delegate(IDataReader r) { return PopulateUserFromIDataReader(providerName, r); }, out recordCount);
     }
 
     public override List<User> GetUsers(UserQuery query, out int recordCount)
@@ -203,7 +203,7 @@ namespace Pismire.SqlDataProvider
       SqlCommand cmd = new SqlCommand();
       cmd.CommandText = PageSql(cmd, UserColumns, "rafUser", UserWhere(cmd, query), UserOrder(query), query);
       string providerName = Pismire.Passport.Users.Provider.Name;
-      return GetList(cmd, r => PopulateUserFromIDataReader(providerName, r), out recordCount);
+      return GetList(cmd, delegate(IDataReader r) { return PopulateUserFromIDataReader(providerName, r); }, out recordCount);
     }
 
 
@@ -213,7 +213,7 @@ namespace Pismire.SqlDataProvider
       AddUserParameters(cmd, user);
       // The key is the new identity value, so the user is read back to carry it.
       cmd.CommandText = InsertSql("rafUser", cmd) + ";select " + UserColumns + " from rafUser where ProviderUserKey=SCOPE_IDENTITY()";
-      return Execute(cmd, c => ReadOne(c, r => PopulateUserFromIDataReader(user.ProviderName, r)));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, delegate(IDataReader r) { return PopulateUserFromIDataReader(user.ProviderName, r); }); });
     }
 
     public override User UpdateUser(User user, params string[] updateFields)
@@ -240,7 +240,7 @@ namespace Pismire.SqlDataProvider
         cmd.Parameters.Add("ProviderName", SqlDbType.NVarChar, 50).Value = user.ProviderName;
       }
       cmd.Parameters.Add("ProviderUserKey", SqlDbType.Int).Value = user.ProviderUserKey;
-      Execute(cmd, c => c.ExecuteNonQuery());
+      Execute(cmd, delegate(SqlCommand c) { return c.ExecuteNonQuery(); });
     }
     #endregion
 
@@ -255,14 +255,14 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand("select " + MemberColumns + " from rafMember where ID=@ID");
       cmd.Parameters.Add("ID", SqlDbType.Int).Value = memberID;
-      return Execute(cmd, c => ReadOne(c, PopulateMemberFromIDataReader));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, PopulateMemberFromIDataReader); });
     }
 
     public override Member GetMember(string nickName)
     {
       SqlCommand cmd = new SqlCommand("select " + MemberColumns + " from rafMember where NickName=@NickName");
       cmd.Parameters.Add("NickName", SqlDbType.NVarChar, 50).Value = nickName;
-      return Execute(cmd, c => ReadOne(c, PopulateMemberFromIDataReader));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, PopulateMemberFromIDataReader); });
     }
 
     public override Member GetMember(string providerName, object providerUserKey)
@@ -270,13 +270,13 @@ namespace Pismire.SqlDataProvider
       SqlCommand cmd = new SqlCommand("select " + MemberColumns + " from rafMember where ProviderName=@ProviderName AND ProviderUserKey=@ProviderUserKey");
       cmd.Parameters.Add("ProviderName", SqlDbType.NVarChar, 50).Value = providerName;
       cmd.Parameters.Add("ProviderUserKey", SqlDbType.Int).Value = providerUserKey;
-      return Execute(cmd, c => ReadOne(c, PopulateMemberFromIDataReader));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, PopulateMemberFromIDataReader); });
     }
 
     public override List<int> GetMemberIDs(MemberQuery query)
     {
       SqlCommand cmd = new SqlCommand();
-      cmd.CommandText = "select ID from rafMember" + MemberWhere(cmd, query) + " order by " + Order(query.SortBy.ToString(), query.Order);
+      cmd.CommandText = "select ID from rafMember" + MemberWhere(cmd, query) + " order by " + Order(query.SortBy.ToString(), query.Order, "ID");
       return GetIDs(cmd);
     }
 
@@ -292,7 +292,7 @@ namespace Pismire.SqlDataProvider
     public override List<Member> GetMembers(MemberQuery query, out int recordCount)
     {
       SqlCommand cmd = new SqlCommand();
-      cmd.CommandText = PageSql(cmd, MemberColumns, "rafMember", MemberWhere(cmd, query), Order(query.SortBy.ToString(), query.Order), query);
+      cmd.CommandText = PageSql(cmd, MemberColumns, "rafMember", MemberWhere(cmd, query), Order(query.SortBy.ToString(), query.Order, "ID"), query);
       return GetList(cmd, PopulateMemberFromIDataReader, out recordCount);
     }
 
@@ -301,7 +301,7 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand("select COUNT(*) from rafMember where NickName=@NickName");
       cmd.Parameters.Add("NickName", SqlDbType.NVarChar, 50).Value = nickName;
-      if (Convert.ToInt32(Execute(cmd, c => c.ExecuteScalar())) > 0)
+      if (Convert.ToInt32(Execute(cmd, delegate(SqlCommand c) { return c.ExecuteScalar(); })) > 0)
       {
         throw new PismireException(ResourceManager.GetString("MemberNickNameIsReg"));
       }
@@ -313,7 +313,7 @@ namespace Pismire.SqlDataProvider
       SqlCommand cmd = new SqlCommand();
       AddMemberParameters(cmd, member);
       cmd.CommandText = InsertSql("rafMember", cmd) + ";select SCOPE_IDENTITY()";
-      member.ID = Convert.ToInt32(Execute(cmd, c => c.ExecuteScalar()));
+      member.ID = Convert.ToInt32(Execute(cmd, delegate(SqlCommand c) { return c.ExecuteScalar(); }));
       return member;
     }
 
@@ -330,7 +330,7 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand("delete from rafRolesInMember where MemberID=@ID;delete from rafMember where ID=@ID");
       cmd.Parameters.Add("ID", SqlDbType.Int).Value = member.ID;
-      Execute(cmd, c => c.ExecuteNonQuery());
+      Execute(cmd, delegate(SqlCommand c) { return c.ExecuteNonQuery(); });
     }
 
 
@@ -360,7 +360,7 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand("select " + GroupColumns + " from rafGroup where ID=@ID");
       cmd.Parameters.Add("ID", SqlDbType.Int).Value = groupID;
-      return Execute(cmd, c => ReadOne(c, PopulateGroupFromIDataReader));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, PopulateGroupFromIDataReader); });
     }
 
     /// <summary>
@@ -374,32 +374,27 @@ namespace Pismire.SqlDataProvider
       // The manager is opened before InnerConnection is used, so the command below runs on an open
       // connection.
       cm.Open();
-      try
+
+      SqlConnection cn = (SqlConnection)cm.InnerConnection;
+      SqlCommand cmd = cn.CreateCommand();
+      cmd.CommandText = "select ID from rafGroup";
+
+      using (IDataReader reader = cmd.ExecuteReader())
       {
-        SqlConnection cn = (SqlConnection)cm.InnerConnection;
-        SqlCommand cmd = cn.CreateCommand();
-        cmd.CommandText = "select ID from rafGroup";
-
-        using (IDataReader reader = cmd.ExecuteReader())
+        rv = new List<int>();
+        while (reader.Read())
         {
-          rv = new List<int>();
-          while (reader.Read())
-          {
-            // The cast requires the ID column to come back as a 32-bit int. Any other column type
-            // raises InvalidCastException while reading.
-            rv.Add((int)reader[0]);
-          }
-
-          reader.Close();
+          // The cast requires the ID column to come back as a 32-bit int. Any other column type
+          // raises InvalidCastException while reading.
+          rv.Add((int)reader[0]);
         }
 
+        reader.Close();
       }
-      finally
-      {
-        // The manager is closed only after the reader has been disposed, because the connection has
-        // to stay open while rows are being read. It is closed also when the query throws.
-        cm.Close();
-      }
+
+      // The manager is closed only after the reader has been disposed, because the connection has
+      // to stay open while rows are being read.
+      cm.Close();
       return rv;
     }
 
@@ -417,52 +412,47 @@ namespace Pismire.SqlDataProvider
 
       DbConnectionManager cm = this.GetConnection();
       cm.Open();
-      try
+
+      SqlConnection cn = (SqlConnection)cm.InnerConnection;
+      SqlCommand cmd = cn.CreateCommand();
+      // Every ID gets its own numbered parameter and its own OR term. For IDs {3, 7} the loop
+      // produces "select ID,Name from rafGroup where ID=@ID0 OR ID=@ID1 OR ", with parameter ID0
+      // set to 3 and parameter ID1 set to 7.
+      cmd.CommandText = "select ID,Name from rafGroup where ";
+      for (int i = 0; i < GroupIDs.Length; i++)
       {
-        SqlConnection cn = (SqlConnection)cm.InnerConnection;
-        SqlCommand cmd = cn.CreateCommand();
-        // Every ID gets its own numbered parameter and its own OR term. For IDs {3, 7} the loop
-        // produces "select ID,Name from rafGroup where ID=@ID0 OR ID=@ID1 OR ", with parameter ID0
-        // set to 3 and parameter ID1 set to 7.
-        cmd.CommandText = "select ID,Name from rafGroup where ";
-        for (int i = 0; i < GroupIDs.Length; i++)
-        {
-          cmd.CommandText += "ID=@ID" + i + " OR ";
-          cmd.Parameters.Add("ID" + i, SqlDbType.Int).Value = GroupIDs[i];
-        }
-        // Removes the trailing " OR " (four characters) left by the last loop pass. In the {3, 7}
-        // example the query then ends in "ID=@ID1". The guard above ensures at least one term
-        // exists, so a bare "where " is never cut.
-        cmd.CommandText = cmd.CommandText.Substring(0, cmd.CommandText.Length -4);
+        cmd.CommandText += "ID=@ID" + i + " OR ";
+        cmd.Parameters.Add("ID" + i, SqlDbType.Int).Value = GroupIDs[i];
+      }
+      // Removes the trailing " OR " (four characters) left by the last loop pass. In the {3, 7}
+      // example the query then ends in "ID=@ID1". The guard above ensures at least one term
+      // exists, so a bare "where " is never cut.
+      cmd.CommandText = cmd.CommandText.Substring(0, cmd.CommandText.Length -4);
 
-        using (IDataReader reader = cmd.ExecuteReader())
+      using (IDataReader reader = cmd.ExecuteReader())
+      {
+        rv = new List<Group>();
+        while (reader.Read())
         {
-          rv = new List<Group>();
-          while (reader.Read())
-          {
-            tmpGroup = new Group();
-            tmpGroup.ID = (int)reader[0];
-            // ToString on a database null gives an empty string, so a group with no name gets ""
-            // rather than null.
-            tmpGroup.Name = reader[1].ToString();
-            rv.Add(tmpGroup);
-          }
-
-          reader.Close();
+          tmpGroup = new Group();
+          tmpGroup.ID = (int)reader[0];
+          // ToString on a database null gives an empty string, so a group with no name gets ""
+          // rather than null.
+          tmpGroup.Name = reader[1].ToString();
+          rv.Add(tmpGroup);
         }
 
+        reader.Close();
       }
-      finally
-      {
-        cm.Close();
-      }
+
+      cm.Close();
       return rv;
     }
 
     public override List<Group> GetGroups(GroupQuery query, out int recordCount)
     {
       SqlCommand cmd = new SqlCommand();
-      cmd.CommandText = PageSql(cmd, GroupColumns, "rafGroup", "", Order(query.SortBy.ToString(), query.Order), query);
+      cmd.CommandText = PageSql(cmd, GroupColumns, "rafGroup", "", Order(query.SortBy.ToString(), query.Order, "ID"), query);
       return GetList(cmd, PopulateGroupFromIDataReader, out recordCount);
     }
 
@@ -472,7 +462,7 @@ namespace Pismire.SqlDataProvider
       SqlCommand cmd = new SqlCommand();
       AddGroupParameters(cmd, group);
       cmd.CommandText = InsertSql("rafGroup", cmd) + ";select SCOPE_IDENTITY()";
-      group.ID = Convert.ToInt32(Execute(cmd, c => c.ExecuteScalar()));
+      group.ID = Convert.ToInt32(Execute(cmd, delegate(SqlCommand c) { return c.ExecuteScalar(); }));
       return group;
     }
 
@@ -492,7 +482,7 @@ namespace Pismire.SqlDataProvider
       SqlCommand cmd = new SqlCommand("update rafMember set GroupID=@MoveToGroupID where GroupID=@ID;delete from rafGroup where ID=@ID");
       cmd.Parameters.Add("ID", SqlDbType.Int).Value = group.ID;
       cmd.Parameters.Add("MoveToGroupID", SqlDbType.Int).Value = memberMoveToGroup != null ? memberMoveToGroup.ID : 0;
-      Execute(cmd, c => c.ExecuteNonQuery());
+      Execute(cmd, delegate(SqlCommand c) { return c.ExecuteNonQuery(); });
     }
     #endregion
     #region 角色
@@ -505,20 +495,20 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand("select " + RoleColumns + " from rafRole where ID=@ID");
       cmd.Parameters.Add("ID", SqlDbType.Int).Value = roleID;
-      return ReadRolesPermissions(Execute(cmd, c => ReadOne(c, PopulateRolesFromIDataReader)));
+      return ReadRolesPermissions(Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, PopulateRolesFromIDataReader); }));
     }
 
     public override Role GetRole(string roleName)
     {
       SqlCommand cmd = new SqlCommand("select " + RoleColumns + " from rafRole where Name=@Name");
       cmd.Parameters.Add("Name", SqlDbType.NVarChar, 60).Value = roleName;
-      return ReadRolesPermissions(Execute(cmd, c => ReadOne(c, PopulateRolesFromIDataReader)));
+      return ReadRolesPermissions(Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, PopulateRolesFromIDataReader); }));
     }
 
     public override List<int> GetRoleIDs(RolesQuery query)
     {
       SqlCommand cmd = new SqlCommand();
-      cmd.CommandText = "select ID from rafRole" + RoleWhere(cmd, query) + " order by " + Order(query.SortBy.ToString(), query.Order);
+      cmd.CommandText = "select ID from rafRole" + RoleWhere(cmd, query) + " order by " + Order(query.SortBy.ToString(), query.Order, "ID");
       return GetIDs(cmd);
     }
 
@@ -529,16 +519,22 @@ namespace Pismire.SqlDataProvider
       cmd.CommandText = "select " + RoleColumns + " from rafRole where " + InSql(cmd, "ID", RoleIDs);
       int recordCount;
       List<Role> rv = GetList(cmd, PopulateRolesFromIDataReader, out recordCount);
-      rv.ForEach(role => ReadRolesPermissions(role));
+      foreach (Role role in rv)
+      {
+        ReadRolesPermissions(role);
+      }
       return rv;
     }
 
     public override List<Role> GetRoles(RolesQuery query, out int recordCount)
     {
       SqlCommand cmd = new SqlCommand();
-      cmd.CommandText = PageSql(cmd, RoleColumns, "rafRole", RoleWhere(cmd, query), Order(query.SortBy.ToString(), query.Order), query);
+      cmd.CommandText = PageSql(cmd, RoleColumns, "rafRole", RoleWhere(cmd, query), Order(query.SortBy.ToString(), query.Order, "ID"), query);
       List<Role> rv = GetList(cmd, PopulateRolesFromIDataReader, out recordCount);
-      rv.ForEach(role => ReadRolesPermissions(role));
+      foreach (Role role in rv)
+      {
+        ReadRolesPermissions(role);
+      }
       return rv;
     }
 
@@ -548,7 +544,7 @@ namespace Pismire.SqlDataProvider
       SqlCommand cmd = new SqlCommand();
       AddRoleParameters(cmd, role);
       cmd.CommandText = InsertSql("rafRole", cmd) + ";select SCOPE_IDENTITY()";
-      role.ID = Convert.ToInt32(Execute(cmd, c => c.ExecuteScalar()));
+      role.ID = Convert.ToInt32(Execute(cmd, delegate(SqlCommand c) { return c.ExecuteScalar(); }));
       WriteRolesPermissions(role);
       return role;
     }
@@ -570,7 +566,7 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand("delete from rafRolesPermissions where RolesID=@ID;delete from rafRolesInMember where RolesID=@ID;delete from rafRole where ID=@ID");
       cmd.Parameters.Add("ID", SqlDbType.Int).Value = role.ID;
-      Execute(cmd, c => c.ExecuteNonQuery());
+      Execute(cmd, delegate(SqlCommand c) { return c.ExecuteNonQuery(); });
     }
 
     public override bool PermissionCheck(Role role, PermissionCheckQuery query)
@@ -598,24 +594,18 @@ namespace Pismire.SqlDataProvider
       Permission retI = null;
       DbConnectionManager cm = this.GetConnection();
       cm.Open();
-      try
+      SqlConnection cn = (SqlConnection)cm.InnerConnection;
+      SqlCommand cmd = cn.CreateCommand();
+      // The column order here is the order the populate helper receives. Changing this SELECT list
+      // means checking that helper as well.
+      cmd.CommandText = "select ID,ParentID,ApplicationName,CheckPosition,Name,Description,AddTime,UpdateTime from rafPermission where ID=@PermissionID";
+      cmd.Parameters.Add("PermissionID", SqlDbType.Int).Value = PermissionID;
+      using (IDataReader reader = cmd.ExecuteReader())
       {
-        SqlConnection cn = (SqlConnection)cm.InnerConnection;
-        SqlCommand cmd = cn.CreateCommand();
-        // The column order here is the order the populate helper receives. Changing this SELECT list
-        // means checking that helper as well.
-        cmd.CommandText = "select ID,ParentID,ApplicationName,CheckPosition,Name,Description,AddTime,UpdateTime from rafPermission where ID=@PermissionID";
-        cmd.Parameters.Add("PermissionID", SqlDbType.Int).Value = PermissionID;
-        using (IDataReader reader = cmd.ExecuteReader())
-        {
-          retI = PismireDataProvider.PopulatePermissionFromIDataReader(reader);
-          reader.Close();
-        }
+        retI = PismireDataProvider.PopulatePermissionFromIDataReader(reader);
+        reader.Close();
       }
-      finally
-      {
-        cm.Close();
-      }
+      cm.Close();
       return retI;
     }
 
@@ -629,32 +619,26 @@ namespace Pismire.SqlDataProvider
       Permission retI = null;
       DbConnectionManager cm = this.GetConnection();
       cm.Open();
-      try
+      SqlConnection cn = (SqlConnection)cm.InnerConnection;
+      SqlCommand cmd = cn.CreateCommand();
+      cmd.CommandText = "select ID,ParentID,ApplicationName,CheckPosition,Name,Description,AddTime,UpdateTime from rafPermission where ApplicationName=@ApplicationName AND Name=@PermissionName";
+      // Both parameters are declared as NVarChar with size 120, so a longer string is cut to 120
+      // characters before the comparison is made.
+      cmd.Parameters.Add("ApplicationName", SqlDbType.NVarChar, 120).Value = ApplicationName;
+      cmd.Parameters.Add("PermissionName", SqlDbType.NVarChar, 120).Value = PermissionName;
+      using (IDataReader reader = cmd.ExecuteReader())
       {
-        SqlConnection cn = (SqlConnection)cm.InnerConnection;
-        SqlCommand cmd = cn.CreateCommand();
-        cmd.CommandText = "select ID,ParentID,ApplicationName,CheckPosition,Name,Description,AddTime,UpdateTime from rafPermission where ApplicationName=@ApplicationName AND Name=@PermissionName";
-        // Both parameters are declared as NVarChar with size 120, so a longer string is cut to 120
-        // characters before the comparison is made.
-        cmd.Parameters.Add("ApplicationName", SqlDbType.NVarChar, 120).Value = ApplicationName;
-        cmd.Parameters.Add("PermissionName", SqlDbType.NVarChar, 120).Value = PermissionName;
-        using (IDataReader reader = cmd.ExecuteReader())
-        {
-          retI = PismireDataProvider.PopulatePermissionFromIDataReader(reader);
-          reader.Close();
-        }
+        retI = PismireDataProvider.PopulatePermissionFromIDataReader(reader);
+        reader.Close();
       }
-      finally
-      {
-        cm.Close();
-      }
+      cm.Close();
       return retI;
     }
 
     public override List<int> GetPermissionIDs(PermissionQuery query)
     {
       SqlCommand cmd = new SqlCommand();
-      cmd.CommandText = "select ID from rafPermission" + PermissionWhere(cmd, query) + " order by " + Order(query.SortBy.ToString(), query.Order);
+      cmd.CommandText = "select ID from rafPermission" + PermissionWhere(cmd, query) + " order by " + Order(query.SortBy.ToString(), query.Order, "ID");
       return GetIDs(cmd);
     }
 
@@ -670,7 +654,7 @@ namespace Pismire.SqlDataProvider
     public override List<Permission> GetPermissions(PermissionQuery query, out int recordCount)
     {
       SqlCommand cmd = new SqlCommand();
-      cmd.CommandText = PageSql(cmd, PermissionColumns, "rafPermission", PermissionWhere(cmd, query), Order(query.SortBy.ToString(), query.Order), query);
+      cmd.CommandText = PageSql(cmd, PermissionColumns, "rafPermission", PermissionWhere(cmd, query), Order(query.SortBy.ToString(), query.Order, "ID"), query);
       return GetList(cmd, PopulatePermissionFromIDataReader, out recordCount);
     }
 
@@ -685,26 +669,20 @@ namespace Pismire.SqlDataProvider
       List<PermissionOperate> retI = new List<PermissionOperate>();
       DbConnectionManager cm = this.GetConnection();
       cm.Open();
-      try
+      SqlConnection cn = (SqlConnection)cm.InnerConnection;
+      SqlCommand cmd = cn.CreateCommand();
+      // The selected columns, including CheckBit, arrive at the populate helper in this order. The
+      // helper reads them by this layout, so the two must change together.
+      cmd.CommandText = "select ID,PermissionID,CheckBit,Name,Description,AddTime,UpdateTime from rafPermissionOperate where PermissionID=@PermissionID";
+      cmd.Parameters.Add("PermissionID", SqlDbType.Int).Value = PermissionID;
+      using (IDataReader reader = cmd.ExecuteReader())
       {
-        SqlConnection cn = (SqlConnection)cm.InnerConnection;
-        SqlCommand cmd = cn.CreateCommand();
-        // The selected columns, including CheckBit, arrive at the populate helper in this order. The
-        // helper reads them by this layout, so the two must change together.
-        cmd.CommandText = "select ID,PermissionID,CheckBit,Name,Description,AddTime,UpdateTime from rafPermissionOperate where PermissionID=@PermissionID";
-        cmd.Parameters.Add("PermissionID", SqlDbType.Int).Value = PermissionID;
-        using (IDataReader reader = cmd.ExecuteReader())
-        {
-          retI = PismireDataProvider.PopulatePermissionOperatesFromIDataReader(reader);
-          reader.Close();
-        }
+        retI = PismireDataProvider.PopulatePermissionOperatesFromIDataReader(reader);
+        reader.Close();
       }
-      finally
-      {
-        // As in the other reads, the manager is closed after the reader's using block ends. No
-        // connection is held once the method returns or throws.
-        cm.Close();
-      }
+      // As in the other reads, the manager is closed after the reader's using block ends. No
+      // connection is held once the method returns normally.
+      cm.Close();
       return retI;
     }
 
@@ -714,7 +692,7 @@ namespace Pismire.SqlDataProvider
       SqlCommand cmd = new SqlCommand();
       AddPermissionParameters(cmd, permission);
       cmd.CommandText = InsertSql("rafPermission", cmd) + ";select SCOPE_IDENTITY()";
-      permission.ID = Convert.ToInt32(Execute(cmd, c => c.ExecuteScalar()));
+      permission.ID = Convert.ToInt32(Execute(cmd, delegate(SqlCommand c) { return c.ExecuteScalar(); }));
       WritePermissionOperates(permission);
       return permission;
     }
@@ -745,7 +723,7 @@ namespace Pismire.SqlDataProvider
         }
       }
       cmd.CommandText = "delete from rafPermissionOperate where PermissionID=@ID;delete from rafPermission where ID=@ID";
-      Execute(cmd, c => c.ExecuteNonQuery());
+      Execute(cmd, delegate(SqlCommand c) { return c.ExecuteNonQuery(); });
     }
     #endregion
 
@@ -754,27 +732,27 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand("select " + OnlineColumns + " from rafOnline where ID=@ID");
       cmd.Parameters.Add("ID", SqlDbType.Int).Value = onlineID;
-      return Execute(cmd, c => ReadOne(c, PopulateOnlineFromIDataReader));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, PopulateOnlineFromIDataReader); });
     }
 
     public override Online GetOnline(string sessionID)
     {
       SqlCommand cmd = new SqlCommand("select " + OnlineColumns + " from rafOnline where SessionID=@SessionID");
       cmd.Parameters.Add("SessionID", SqlDbType.NVarChar, 255).Value = sessionID;
-      return Execute(cmd, c => ReadOne(c, PopulateOnlineFromIDataReader));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, PopulateOnlineFromIDataReader); });
     }
 
     public override int OnlineRecordCount(OnileQuery query)
     {
       SqlCommand cmd = new SqlCommand();
       cmd.CommandText = "select COUNT(*) from rafOnline" + OnlineWhere(cmd, query);
-      return Convert.ToInt32(Execute(cmd, c => c.ExecuteScalar()));
+      return Convert.ToInt32(Execute(cmd, delegate(SqlCommand c) { return c.ExecuteScalar(); }));
     }
 
     public override List<Online> GetOnlines(OnileQuery query, out int recordCount)
     {
       SqlCommand cmd = new SqlCommand();
-      cmd.CommandText = PageSql(cmd, OnlineColumns, "rafOnline", OnlineWhere(cmd, query), Order(query.SortBy.ToString(), query.Order), query);
+      cmd.CommandText = PageSql(cmd, OnlineColumns, "rafOnline", OnlineWhere(cmd, query), Order(query.SortBy.ToString(), query.Order, "ID"), query);
       return GetList(cmd, PopulateOnlineFromIDataReader, out recordCount);
     }
 
@@ -792,7 +770,7 @@ namespace Pismire.SqlDataProvider
       {
         // A new row replaces any earlier row of the same session.
         cmd.CommandText = "delete from rafOnline where SessionID=@SessionID;" + InsertSql("rafOnline", cmd) + ";select SCOPE_IDENTITY()";
-        online.ChangeID(Convert.ToInt32(Execute(cmd, c => c.ExecuteScalar())));
+        online.ChangeID(Convert.ToInt32(Execute(cmd, delegate(SqlCommand c) { return c.ExecuteScalar(); })));
       }
       return online;
     }
@@ -801,14 +779,14 @@ namespace Pismire.SqlDataProvider
     {
       SqlCommand cmd = new SqlCommand("delete from rafOnline where LastActivityTime<@ClearTime");
       cmd.Parameters.Add("ClearTime", SqlDbType.DateTime).Value = DateTime.Now.AddMinutes(-timeout);
-      Execute(cmd, c => c.ExecuteNonQuery());
+      Execute(cmd, delegate(SqlCommand c) { return c.ExecuteNonQuery(); });
     }
 
     public override Online GetOnlineByMemberID(int memberID)
     {
       SqlCommand cmd = new SqlCommand("select " + OnlineColumns + " from rafOnline where MemberID=@MemberID");
       cmd.Parameters.Add("MemberID", SqlDbType.Int).Value = memberID;
-      return Execute(cmd, c => ReadOne(c, PopulateOnlineFromIDataReader));
+      return Execute(cmd, delegate(SqlCommand c) { return ReadOne(c, PopulateOnlineFromIDataReader); });
     }
 
     public override Pismire.Components.Online.DbFieldName OnlineDbFieldNames
@@ -833,7 +811,7 @@ namespace Pismire.SqlDataProvider
         + "create table rafPermission (ID int IDENTITY(1,1) PRIMARY KEY,ParentID int,ApplicationName nvarchar(120),CheckPosition int,Name nvarchar(120),Description nvarchar(255),AddTime datetime,UpdateTime datetime);"
         + "create table rafPermissionOperate (ID int IDENTITY(1,1) PRIMARY KEY,PermissionID int,CheckBit int,Name nvarchar(60),Description nvarchar(255),AddTime datetime,UpdateTime datetime);"
         + "create table rafOnline (ID int IDENTITY(1,1) PRIMARY KEY,SessionID nvarchar(255),MemberID int,NickName nvarchar(120),IsHidden bit,IsAnonymous bit,OnlineIcon nvarchar(255),LocationText nvarchar(255),LocationUrl nvarchar(255),SignIP nvarchar(40),SignTime datetime,LastActivityTime datetime,Os nvarchar(255),Broswer nvarchar(255))");
-      Execute(cmd, c =>
+      Execute(cmd, delegate(SqlCommand c)
       {
         if (!string.IsNullOrEmpty(dbName) && dbName != c.Connection.Database)
         {
@@ -846,10 +824,20 @@ namespace Pismire.SqlDataProvider
 
     #region 执行
     /// <summary>
+    /// Runs the command on an open connection.
+    /// </summary>
+    private delegate T CommandHandler<T>(SqlCommand cmd);
+
+    /// <summary>
+    /// A Populate helper: reads the reader's next row into an item, or returns null without one.
+    /// </summary>
+    private delegate T PopulateHandler<T>(IDataReader reader);
+
+    /// <summary>
     /// Runs the command on the manager's connection, which is opened for the call and closed
     /// again also when the command throws.
     /// </summary>
-    private T Execute<T>(SqlCommand cmd, Func<SqlCommand, T> run)
+    private T Execute<T>(SqlCommand cmd, CommandHandler<T> run)
     {
       DbConnectionManager cm = this.GetConnection();
       cm.Open();
@@ -867,7 +855,7 @@ namespace Pismire.SqlDataProvider
     /// <summary>
     /// Hands the reader to a Populate helper, which reads the first row or returns null.
     /// </summary>
-    private static T ReadOne<T>(SqlCommand cmd, Func<IDataReader, T> populate)
+    private static T ReadOne<T>(SqlCommand cmd, PopulateHandler<T> populate)
     {
       using (IDataReader reader = cmd.ExecuteReader())
       {
@@ -879,11 +867,11 @@ namespace Pismire.SqlDataProvider
     /// Reads every row of the first result set with a Populate helper. A second result set, the
     /// record count of a paged query, goes to recordCount, which is -1 without it.
     /// </summary>
-    private List<T> GetList<T>(SqlCommand cmd, Func<IDataReader, T> populate, out int recordCount) where T : class
+    private List<T> GetList<T>(SqlCommand cmd, PopulateHandler<T> populate, out int recordCount) where T : class
     {
       List<T> rv = new List<T>();
       int count = -1;
-      Execute(cmd, c =>
+      Execute(cmd, delegate(SqlCommand c)
       {
         using (IDataReader reader = c.ExecuteReader())
         {
@@ -908,7 +896,7 @@ namespace Pismire.SqlDataProvider
     /// </summary>
     private List<int> GetIDs(SqlCommand cmd)
     {
-      return Execute(cmd, c =>
+      return Execute(cmd, delegate(SqlCommand c)
       {
         List<int> rv = new List<int>();
         using (IDataReader reader = c.ExecuteReader())
@@ -939,7 +927,7 @@ namespace Pismire.SqlDataProvider
       }
       if (set.Length == 0) return 0;
       cmd.CommandText = "update " + table + " set " + set.Substring(1) + " where " + key + "=@" + key;
-      return Execute(cmd, c => c.ExecuteNonQuery());
+      return Execute(cmd, delegate(SqlCommand c) { return c.ExecuteNonQuery(); });
     }
 
     private static bool IsNamed(string[] updateFields, string name)
@@ -1152,7 +1140,7 @@ namespace Pismire.SqlDataProvider
     /// <summary>
     /// Adds the condition "column op @column+suffix" and its parameter.
     /// </summary>
-    private static void AddCondition(SqlCommand cmd, List<string> conditions, string column, string op, SqlDbType type, object value, string suffix = "")
+    private static void AddCondition(SqlCommand cmd, List<string> conditions, string column, string op, SqlDbType type, object value, string suffix)
     {
       conditions.Add(column + op + "@" + column + suffix);
       AddParameter(cmd, column + suffix, type, value);
@@ -1160,7 +1148,7 @@ namespace Pismire.SqlDataProvider
 
     private static void AddText(SqlCommand cmd, List<string> conditions, string column, string value, bool isLike)
     {
-      AddCondition(cmd, conditions, column, isLike ? " like " : "=", SqlDbType.NVarChar, isLike ? "%" + value + "%" : value);
+      AddCondition(cmd, conditions, column, isLike ? " like " : "=", SqlDbType.NVarChar, isLike ? "%" + value + "%" : value, "");
     }
 
     private static void AddRange(SqlCommand cmd, List<string> conditions, string column, DateTime start, DateTime end)
@@ -1182,12 +1170,12 @@ namespace Pismire.SqlDataProvider
     private static string UserWhere(SqlCommand cmd, UserQuery query)
     {
       List<string> w = new List<string>();
-      if (query.HasProviderUserKey) AddCondition(cmd, w, "ProviderUserKey", "=", SqlDbType.Int, query.ProviderUserKey);
+      if (query.HasProviderUserKey) AddCondition(cmd, w, "ProviderUserKey", "=", SqlDbType.Int, query.ProviderUserKey, "");
       if (query.HasUserName) AddText(cmd, w, "LoweredUserName", query.UserName.ToLower(), query.UserNameIsLike);
       if (query.HasEmail) AddText(cmd, w, "LoweredEmail", query.Email.ToLower(), query.EmailIsLike);
       if (query.HasComment) AddText(cmd, w, "Comment", query.Comment, query.CommentIsLike);
-      if (query.HasIsApproved) AddCondition(cmd, w, "IsApproved", "=", SqlDbType.Bit, query.IsApproved == QueryBoolComparison.True);
-      if (query.HasIsLockedOut) AddCondition(cmd, w, "IsLockedOut", "=", SqlDbType.Bit, query.IsLockedOut == QueryBoolComparison.True);
+      if (query.HasIsApproved) AddCondition(cmd, w, "IsApproved", "=", SqlDbType.Bit, query.IsApproved == QueryBoolComparison.True, "");
+      if (query.HasIsLockedOut) AddCondition(cmd, w, "IsLockedOut", "=", SqlDbType.Bit, query.IsLockedOut == QueryBoolComparison.True, "");
       if (query.HasCreationDate) AddRange(cmd, w, "CreationDate", query.CreationDateStart, query.CreationDateEnd);
       if (query.HasLastActivityDate) AddRange(cmd, w, "LastActivityDate", query.LastActivityDateStart, query.LastActivityDateEnd);
       if (query.HasLastLockoutDate) AddRange(cmd, w, "LastLockoutDate", query.LastLockoutDateStart, query.LastLockoutDateEnd);
@@ -1212,9 +1200,9 @@ namespace Pismire.SqlDataProvider
     {
       List<string> w = new List<string>();
       if (query.HasNickName) AddText(cmd, w, "NickName", query.NickName, query.NickNameIsLike);
-      if (query.HasGroupID) AddCondition(cmd, w, "GroupID", "=", SqlDbType.Int, query.GroupID);
-      if (query.HasSex) AddCondition(cmd, w, "Sex", "=", SqlDbType.Int, (int)query.Sex);
-      if (query.HasWedlock) AddCondition(cmd, w, "Wedlock", "=", SqlDbType.Int, (int)query.Wedlock);
+      if (query.HasGroupID) AddCondition(cmd, w, "GroupID", "=", SqlDbType.Int, query.GroupID, "");
+      if (query.HasSex) AddCondition(cmd, w, "Sex", "=", SqlDbType.Int, (int)query.Sex, "");
+      if (query.HasWedlock) AddCondition(cmd, w, "Wedlock", "=", SqlDbType.Int, (int)query.Wedlock, "");
       if (query.HasAddDate) AddRange(cmd, w, "AddTime", query.AddDateStart, query.AddDateEnd);
       return Where(w);
     }
@@ -1222,22 +1210,22 @@ namespace Pismire.SqlDataProvider
     private static string RoleWhere(SqlCommand cmd, RolesQuery query)
     {
       List<string> w = new List<string>();
-      if (query.HasParentID) AddCondition(cmd, w, "ParentID", "=", SqlDbType.Int, query.ParentID);
+      if (query.HasParentID) AddCondition(cmd, w, "ParentID", "=", SqlDbType.Int, query.ParentID, "");
       return Where(w);
     }
 
     private static string PermissionWhere(SqlCommand cmd, PermissionQuery query)
     {
       List<string> w = new List<string>();
-      if (query.HasParentID) AddCondition(cmd, w, "ParentID", "=", SqlDbType.Int, query.ParentID);
-      if (query.HasApplicationName) AddCondition(cmd, w, "ApplicationName", "=", SqlDbType.NVarChar, query.ApplicationName);
+      if (query.HasParentID) AddCondition(cmd, w, "ParentID", "=", SqlDbType.Int, query.ParentID, "");
+      if (query.HasApplicationName) AddCondition(cmd, w, "ApplicationName", "=", SqlDbType.NVarChar, query.ApplicationName, "");
       return Where(w);
     }
 
     private static string OnlineWhere(SqlCommand cmd, OnileQuery query)
     {
       List<string> w = new List<string>();
-      if (query.IsAnonymous != QueryBoolComparison.Any) AddCondition(cmd, w, "IsAnonymous", "=", SqlDbType.Bit, query.IsAnonymous == QueryBoolComparison.True);
+      if (query.IsAnonymous != QueryBoolComparison.Any) AddCondition(cmd, w, "IsAnonymous", "=", SqlDbType.Bit, query.IsAnonymous == QueryBoolComparison.True, "");
       return Where(w);
     }
     #endregion
@@ -1252,7 +1240,7 @@ namespace Pismire.SqlDataProvider
       if (role == null) return null;
       SqlCommand cmd = new SqlCommand("select ID,RolesID,ApplicationName,Permissions from rafRolesPermissions where RolesID=@RolesID");
       cmd.Parameters.Add("RolesID", SqlDbType.Int).Value = role.ID;
-      role.Permissions = Execute(cmd, c =>
+      role.Permissions = Execute(cmd, delegate(SqlCommand c)
       {
         Dictionary<string, RolesPermissions> rv = new Dictionary<string, RolesPermissions>();
         using (IDataReader reader = c.ExecuteReader())
@@ -1290,7 +1278,7 @@ namespace Pismire.SqlDataProvider
         AddParameter(cmd, "Permissions" + i, SqlDbType.VarBinary, item.Permissions);
         i++;
       }
-      Execute(cmd, c => c.ExecuteNonQuery());
+      Execute(cmd, delegate(SqlCommand c) { return c.ExecuteNonQuery(); });
     }
 
     /// <summary>
@@ -1302,7 +1290,7 @@ namespace Pismire.SqlDataProvider
       List<PermissionOperate> operates = permission.Operates;
       SqlCommand cmd = new SqlCommand("delete from rafPermissionOperate where PermissionID=@PermissionID");
       cmd.Parameters.Add("PermissionID", SqlDbType.Int).Value = permission.ID;
-      Execute(cmd, c => c.ExecuteNonQuery());
+      Execute(cmd, delegate(SqlCommand c) { return c.ExecuteNonQuery(); });
       foreach (PermissionOperate operate in operates)
       {
         operate.PermissionID = permission.ID;
@@ -1310,7 +1298,7 @@ namespace Pismire.SqlDataProvider
         cmd = new SqlCommand();
         AddOperateParameters(cmd, operate);
         cmd.CommandText = InsertSql("rafPermissionOperate", cmd) + ";select SCOPE_IDENTITY()";
-        operate.ChangeID(Convert.ToInt32(Execute(cmd, c => c.ExecuteScalar())));
+        operate.ChangeID(Convert.ToInt32(Execute(cmd, delegate(SqlCommand c) { return c.ExecuteScalar(); })));
       }
     }
 
@@ -1322,7 +1310,7 @@ namespace Pismire.SqlDataProvider
     {
       cmd.Parameters.Add("ApplicationName", SqlDbType.NVarChar, 120).Value = query.ApplicationName;
       cmd.Parameters.Add("PermissionName", SqlDbType.NVarChar, 120).Value = query.PermissionName;
-      return Execute(cmd, c =>
+      return Execute(cmd, delegate(SqlCommand c)
       {
         using (IDataReader reader = c.ExecuteReader())
         {
