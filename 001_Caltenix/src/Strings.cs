@@ -376,9 +376,9 @@ namespace Caltenix
             /// </summary>
             HTMLTag = FilterUnSafeHtml,
             /// <summary>
-            /// 全部html字符串(FilterHtml)
+            /// 不和谐的html代码(FilterUnSafeHtml)
             /// </summary>
-            HtmlCode = FilterHtml,
+            HtmlCode = FilterUnSafeHtml,
             /// <summary>
             /// 脚本标签(FilterScript)
             /// </summary>

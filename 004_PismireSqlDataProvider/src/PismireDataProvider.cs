@@ -38,7 +38,7 @@ namespace Pismire.SqlDataProvider
     private Pismire.Components.Online.DbFieldName m_OnlineDbFieldName = new Pismire.Components.Online.DbFieldName();
 
     // Column lists of the reads; the Populate helpers read these names.
-    private const string UserColumns = "ProviderUserKey,UserName,Password,PasswordFormat,Email,PasswordQuestion,PasswordAnswer,Comment,IsSystem,IsApproved,IsLockedOut,IsAnswerLocked,FailedPasswordAttemptCount,FailedPasswordAnswerAttemptCount,LastLoginIP,CreationDate,LastLoginDate,LastActivityDate,LastPasswordChangedDate,LastLockoutDate,LastAnswerLockDate";
+    private const string UserColumns = "ProviderUserKey,UserName,Password,PasswordFormat,Email,PasswordQuestion,PasswordAnswer,Comment,Language,IsSystem,IsApproved,IsLockedOut,IsAnswerLocked,FailedPasswordAttemptCount,FailedPasswordAnswerAttemptCount,LastLoginIP,CreationDate,LastLoginDate,LastActivityDate,LastPasswordChangedDate,LastLockoutDate,LastAnswerLockDate";
     private const string MemberColumns = "ID,ProviderName,ProviderUserKey,NickName,GroupID,UploadSize,UploadOnToday,Sex,Wedlock,Work,Address,RealName,Phone,Mobile,MSN,QQ,Face,Photo,Signature,MyLike,Intro,Birthday,Score,AddTime,UpdateTime";
     private const string GroupColumns = "ID,Name,Description,OnlineShow,OnlineIcon,UploadFileType,UploadMaxSize,UploadMaxNumOfDay,EditTimeOut,EditShowTimeOut,GroupOrder,IsSystem,AddTime,UpdateTime";
     private const string RoleColumns = "ID,ParentID,Name,DisplayName,AddTime,UpdateTime";

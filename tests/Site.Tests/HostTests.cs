@@ -114,6 +114,27 @@ namespace Pismire.Tests
         }
 
         [Fact]
+        public void P4_AQueryOfTwoParametersIsRecordedOnline()
+        {
+            Assert.Contains("<span class=\"online\">" + url + "/Default.aspx?a=1&amp;b=2</span>", Body("/Default.aspx?a=1&b=2"));
+        }
+
+        [Fact]
+        public void P13_AUsersLanguageIsReadBack()
+        {
+            Site.Enter();
+            Providers.PismireDataProvider db = Providers.PismireDataProvider.Instance();
+            Components.User user = new Components.User("pismire", null);
+            user.UserName = "p13" + DateTime.Now.Ticks % 100000000;
+            user.Email = user.UserName + "@example.com";
+            user.Language = "en";
+            user.CreationDate = DateTime.Now;
+            user = db.CreateUser(user);
+            db.DeleteUser(user, true);
+            Assert.Equal("en", user.Language);
+        }
+
+        [Fact]
         public void C18_DownloadResumesFromARange()
         {
             using (HttpWebResponse r = Get("/Download.ashx?name=readme.txt", "12000"))

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using HeyCacher;
@@ -35,6 +36,29 @@ namespace Pismire.Tests
         }
 
         [Fact]
+        public void P12_SettingsReadTogetherAfterAStart()
+        {
+            PismireRuntime.CurrentSiteSettings.Save();
+            File.Copy(Path.Combine(Base, "PismireConfig/SiteSettings_default.config"), Path.Combine(Base, "PismireConfig/SiteSettings_p12b.config"), true);
+            ManualResetEvent go = new ManualResetEvent(false);
+            List<Thread> threads = new List<Thread>();
+            int failed = 0;
+            for (int i = 0; i < 10; i++)
+            {
+                threads.Add(new Thread(delegate ()
+                {
+                    go.WaitOne();
+                    try { SiteSettings.GetSiteSettings("p12b"); }
+                    catch (ArgumentException) { Interlocked.Increment(ref failed); }
+                }));
+                threads[i].Start();
+            }
+            go.Set();
+            foreach (Thread t in threads) t.Join();
+            Assert.Equal(0, failed);
+        }
+
+        [Fact]
         public void P13_ResourceStringsByLanguage()
         {
             Assert.Equal("本页只供会员访问, 请先登录", ResourceManager.GetString("PageIsMemberOnly"));
@@ -47,7 +71,7 @@ namespace Pismire.Tests
         {
             System.Web.HttpContext.Current = null;
             PismireContext.Unload();
-            Exception e = Assert.Throws<Exception>(() => ResourceManager.GetString("UnknowError"));
+            Exception e = Assert.Throws<Exception>(delegate { ResourceManager.GetString("UnknowError"); });
             Assert.Equal("当前环境信息为空", e.Message);
         }
 
@@ -62,18 +86,47 @@ namespace Pismire.Tests
         }
 
         [Fact]
+        public void P14_AModuleThatDoesNotLoadIsLogged()
+        {
+            string file = Path.Combine(Base, "PismireConfig/ApplicationSetting.config");
+            string text = File.ReadAllText(file);
+            try
+            {
+                File.WriteAllText(file, text.Replace("<modules>", "<modules><add name=\"p14\" type=\"P14.Missing, Pismire\" />"));
+                Assert.True(SpinWait.SpinUntil(delegate { return PismireRuntime.Application != null && File.ReadAllText(Path.Combine(Base, "App_Data/Pismire.log")).Contains("P14.Missing"); }, 10000));
+            }
+            finally
+            {
+                File.WriteAllText(file, text);
+            }
+        }
+
+        [Fact]
         public void P15_EventsReachPlugIns()
         {
             List<string> seen = new List<string>();
             User user = new User("pismire", Guid.NewGuid());
             Member member = new Member();
-            PismireRuntime.Application.UserKnown += (s, e) => seen.Add("user:" + (e.User == user));
-            PismireRuntime.Application.MemberUpdated += (s, e) => seen.Add("member:" + (e.Member == member) + e.State);
-            PismireRuntime.Application.OnlineClear += (s, e) => seen.Add("online");
+            PismireRuntime.Application.UserKnown += delegate (object s, UserEventArgs e) { seen.Add("user:" + (e.User == user)); };
+            PismireRuntime.Application.MemberUpdated += delegate (object s, MemberEventArgs e) { seen.Add("member:" + (e.Member == member) + e.State); };
+            PismireRuntime.Application.OnlineClear += delegate (object s, OnlineEventArgs e) { seen.Add("online"); };
+            PismireRuntime.Application.ContentUpdated += delegate (object s, PostEventArgs e) { seen.Add("content:" + e.Content.Title); };
             PismireEvents.UserKnown(user);
             PismireEvents.MemberUpdated(member, ObjectState.Update);
             PismireEvents.OnlineClear();
-            Assert.Equal(new[] { "user:True", "member:TrueUpdate", "online" }, seen);
+            Content content = new Content();
+            content.Title = "Post";
+            PismireEvents.ContentUpdated(content, ObjectState.Update, null);
+            Assert.Equal(new[] { "user:True", "member:TrueUpdate", "online", "content:Post" }, seen);
+        }
+
+        class Content : IContent
+        {
+            public string Title { get; set; }
+            public string Body { get; set; }
+            public string FormattedBody { get; set; }
+            public string RenderedBody(PostTarget target) { return Body; }
+            public string Tag { get; set; }
         }
 
         [Fact]
@@ -93,37 +146,64 @@ namespace Pismire.Tests
             try
             {
                 File.WriteAllText(file, text.Replace("\"CurrentSiteSettingsName\" value=\"default\"", "\"CurrentSiteSettingsName\" value=\"p17\""));
-                Assert.True(SpinWait.SpinUntil(() => PismireRuntime.CurrentSiteSettings.SiteSettingName == "p17", 10000));
+                Assert.True(SpinWait.SpinUntil(delegate { return PismireRuntime.CurrentSiteSettings.SiteSettingName == "p17"; }, 10000));
             }
             finally
             {
                 File.WriteAllText(file, text);
             }
-            Assert.True(SpinWait.SpinUntil(() => PismireRuntime.CurrentSiteSettings.SiteSettingName == "default", 10000));
+            Assert.True(SpinWait.SpinUntil(delegate { return PismireRuntime.CurrentSiteSettings.SiteSettingName == "default"; }, 10000));
+        }
+
+        HttpListener listener = new HttpListener();
+        string rdf = RDF.Build("Title", "http://127.0.0.1/page?id=1", "http://127.0.0.1/ping");
+
+        void Serve(IAsyncResult r)
+        {
+            HttpListenerContext c = listener.EndGetContext(r);
+            Encoding encoding = c.Request.Url.AbsolutePath == "/gbk" ? Encoding.GetEncoding("gbk") : Encoding.UTF8;
+            if (encoding != Encoding.UTF8) c.Response.ContentType = "text/html; charset=gbk";
+            byte[] body = encoding.GetBytes("页面 " + c.Request.UserAgent.StartsWith("Pismire 1.0") + rdf);
+            c.Response.OutputStream.Write(body, 0, body.Length);
+            c.Response.Close();
+        }
+
+        string Listen()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+            free.Stop();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            listener.BeginGetContext(Serve, null);
+            return url;
         }
 
         [Fact]
         public void P19_TrackbackRdfAndWebRequest()
         {
-            string rdf = RDF.Build("Title", "http://127.0.0.1/page", "http://127.0.0.1/ping");
             Assert.Equal("http://127.0.0.1/ping", RDF.Get("<html>" + rdf + "</html>", "http://127.0.0.1/other"));
             Assert.Null(RDF.Get("<html>" + rdf + "</html>", "http://127.0.0.1/ping"));
 
-            HttpListener listener = new HttpListener();
-            int port = new Random().Next(20000, 30000);
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            listener.BeginGetContext(r =>
-            {
-                HttpListenerContext c = listener.EndGetContext(r);
-                byte[] body = Encoding.UTF8.GetBytes("页面 " + c.Request.UserAgent.StartsWith("Pismire 1.0") + rdf);
-                c.Response.OutputStream.Write(body, 0, body.Length);
-                c.Response.Close();
-            }, null);
-            string text = Helper.WebRequest.GetResponseText(Helper.WebRequest.CreateRequest("http://127.0.0.1:" + port + "/"));
+            string text = Helper.WebRequest.GetResponseText(Helper.WebRequest.CreateRequest(Listen()));
             listener.Stop();
             Assert.StartsWith("页面 True", text);
             Assert.Equal("http://127.0.0.1/ping", RDF.Get(text, "http://127.0.0.1/other"));
+        }
+
+        [Fact]
+        public void P19_TheCharsetOfTheResponseIsRead()
+        {
+            string text = Helper.WebRequest.GetResponseText(Helper.WebRequest.CreateRequest(Listen() + "gbk"));
+            listener.Stop();
+            Assert.StartsWith("页面 True", text);
+        }
+
+        [Fact]
+        public void P19_APageThatHoldsTheUrlWithAQueryIsFound()
+        {
+            Assert.Null(RDF.Get("<html>" + rdf + "</html>", "http://127.0.0.1/page?id=1"));
         }
 
         [Fact]

@@ -574,6 +574,7 @@ namespace Pismire.Components {
     internal static PismireApplication Instance() {
       if (m_Application == null) {
         m_Application = new PismireApplication();
+        m_Application.LoadModules();
       }
       return m_Application;
     }
@@ -687,9 +688,6 @@ namespace Pismire.Components {
       } else {
         this.m_CurrentSiteSettingsName = "default";
       }
-
-      //加载模块部分
-      this.LoadModules();
 
     }
 		#endregion

@@ -74,6 +74,9 @@ namespace Pismire.Components
             m_ConfigPath = m_ConfigPath.TrimEnd(new char[] { '/' });
             m_ConfigPath = m_ConfigPath.TrimEnd(new char[] { '\\' });
 
+            //初始化日志文件
+            log4net.Config.XmlConfigurator.Configure(new FileInfo(ConfigPath + "\\log4net.config"));
+
             //初始化Pismire运行时
             m_Application = PismireApplication.Instance();
 
@@ -84,9 +87,6 @@ namespace Pismire.Components
             );
             m_MasterConfigWatcher.Changed += new FileSystemEventHandler(ApplicationSettingWatcher_Run);
             m_MasterConfigWatcher.EnableRaisingEvents = true;
-
-            //初始化日志文件
-            log4net.Config.XmlConfigurator.Configure(new FileInfo(ConfigPath + "\\log4net.config"));
         }
 
 

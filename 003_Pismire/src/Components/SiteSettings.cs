@@ -356,7 +356,7 @@ namespace Pismire.Components
                 }
                 lock (hbSiteSettings.SyncRoot)
                 {
-                    hbSiteSettings.Add(settingsName, setting);
+                    hbSiteSettings[settingsName] = setting;
                 }
             }
             return setting;

@@ -147,6 +147,10 @@ namespace Pismire.Events
         }
 
         private IContent m_Content;
+        public IContent Content
+        {
+            get { return m_Content; }
+        }
 
         public PostEventArgs(ObjectState state, ApplicationType appType, IContent content) : this(state, appType, PostTarget.Unknown, content)
         { }

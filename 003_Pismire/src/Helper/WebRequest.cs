@@ -66,7 +66,7 @@ namespace Pismire.Helper {
 			string Text;
 			using(Stream ResponseStream = Response.GetResponseStream()) {
 				System.Text.Encoding Encoding;
-				string encodingTrim = Response.ContentEncoding.Trim();
+				string encodingTrim = Response.ContentType.IndexOf("charset=", StringComparison.OrdinalIgnoreCase) < 0 ? string.Empty : Response.CharacterSet.Trim();
 				if(String.IsNullOrEmpty(encodingTrim)) {
 					//如果响应中未明确指定编码，则使用系统响应默认编码
 					Encoding = PismireContext.Current.Application.ResponseEncoding;

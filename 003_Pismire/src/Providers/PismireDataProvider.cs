@@ -280,6 +280,7 @@ namespace Pismire.Providers
                     model.PasswordQuestion = (string)reader["PasswordQuestion"];
                     model.PasswordAnswer = (string)reader["PasswordAnswer"];
                     model.Comment = (string)reader["Comment"];
+                    model.Language = (string)reader["Language"];
                     model.IsSystem = (bool)reader["IsSystem"];
                     model.IsApproved = (bool)reader["IsApproved"];
                     model.IsLockedOut = (bool)reader["IsLockedOut"];

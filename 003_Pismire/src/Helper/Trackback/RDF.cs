@@ -28,7 +28,7 @@ namespace Pismire.Helper.Trackback
         public static string Get(string pageText, string localUrl)
         {
             //检测该页面是否已含指定TrackBack链接
-            if (!Regex.IsMatch(pageText, localUrl, RegexOptions.IgnoreCase | RegexOptions.Singleline))
+            if (!Regex.IsMatch(pageText, Regex.Escape(localUrl), RegexOptions.IgnoreCase | RegexOptions.Singleline))
             { 
                 Regex rdfRegex = new Regex("<rdf:\\w+\\s[^>]*?>(</rdf:rdf>)?", RegexOptions.IgnoreCase);
 
