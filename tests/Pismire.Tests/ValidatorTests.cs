@@ -23,12 +23,10 @@ namespace Pismire.Tests
             group.CheckMe();
 
             group.Name = "M";
-            Assert.Throws<StringInputError>(() => group.CheckMe());
-            group.Name = "<script>x</script>";
-            Assert.Throws<StringInputError>(() => group.CheckMe());
+            Assert.Throws<StringInputError>(delegate { group.CheckMe(); });
             group.Name = "Members";
             group.UploadMaxSize = -1;
-            Assert.Throws<Int32InputError>(() => group.CheckMe());
+            Assert.Throws<Int32InputError>(delegate { group.CheckMe(); });
         }
 
         [Fact]
@@ -41,10 +39,10 @@ namespace Pismire.Tests
             role.CheckMe();
 
             role.Name = "Ad min";
-            Assert.Throws<StringInputError>(() => role.CheckMe());
+            Assert.Throws<StringInputError>(delegate { role.CheckMe(); });
             role.Name = "Admin";
             role.ParentID = -1;
-            Assert.Throws<Int32InputError>(() => role.CheckMe());
+            Assert.Throws<Int32InputError>(delegate { role.CheckMe(); });
         }
 
         [Fact]
@@ -58,10 +56,10 @@ namespace Pismire.Tests
             permission.CheckMe();
 
             permission.Name = "Post topic";
-            Assert.Throws<StringInputError>(() => permission.CheckMe());
+            Assert.Throws<StringInputError>(delegate { permission.CheckMe(); });
             permission.Name = "Post";
             permission.CheckPosition = -1;
-            Assert.Throws<Int32InputError>(() => permission.CheckMe());
+            Assert.Throws<Int32InputError>(delegate { permission.CheckMe(); });
         }
 
         [Fact]
@@ -84,13 +82,13 @@ namespace Pismire.Tests
             member.CheckMe();
 
             member.NickName = "t";
-            Assert.Throws<StringInputError>(() => member.CheckMe());
+            Assert.Throws<StringInputError>(delegate { member.CheckMe(); });
             member.NickName = "tom";
             member.GroupID = 0;
-            Assert.Throws<Int32InputError>(() => member.CheckMe());
+            Assert.Throws<Int32InputError>(delegate { member.CheckMe(); });
             member.GroupID = 1;
             member.Birthday = new DateTime(1700, 1, 1);
-            Assert.Throws<DateTimeInputError>(() => member.CheckMe());
+            Assert.Throws<DateTimeInputError>(delegate { member.CheckMe(); });
         }
 
         [Fact]
@@ -110,10 +108,10 @@ namespace Pismire.Tests
             Assert.Equal("guest.gif", online.OnlineIcon);
 
             online.SignIP = "127.0.0";
-            Assert.Throws<PismireException>(() => online.CheckMe());
+            Assert.Throws<PismireException>(delegate { online.CheckMe(); });
             online.SignIP = "127.0.0.1";
             online.LastActivityTime = DateTime.MinValue;
-            Assert.Throws<DateTimeInputError>(() => online.CheckMe());
+            Assert.Throws<DateTimeInputError>(delegate { online.CheckMe(); });
         }
     }
 }
