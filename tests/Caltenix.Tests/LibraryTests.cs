@@ -50,7 +50,7 @@ namespace Caltenix.Tests
             Assert.Equal("plain", Filter("plain", 1, 99, FilterType.All & ~FilterType.FilterHtml, false, false, out r, out f));
             Assert.Equal(FailReasons.None, r);
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(new StringWriter()));
-            Assert.Equal("&lt;b&gt;", Filter("<b>", 1, 99, FilterType.HtmlCode, false, false, out r, out f));
+            Assert.Equal("&lt;b&gt;", Filter("<b>", 1, 99, FilterType.FilterHtml, false, false, out r, out f));
             Assert.Equal(FilterType.FilterHtml, f);
         }
 
