@@ -15,7 +15,12 @@ namespace Pismire.Tests
             url = host.Url;
         }
 
-        HttpWebResponse Get(string path, string range = null)
+        HttpWebResponse Get(string path)
+        {
+            return Get(path, null);
+        }
+
+        HttpWebResponse Get(string path, string range)
         {
             HttpWebRequest request = (HttpWebRequest)System.Net.WebRequest.Create(url + path);
             request.AllowAutoRedirect = false;
