@@ -25,6 +25,8 @@ namespace MembersTests
             return role;
         }
 
+        static int RoleID(Role role) { return role.ID; }
+
         [Fact]
         public void Groups_()
         {
@@ -37,8 +39,8 @@ namespace MembersTests
             int recordCount;
             List<Group> all = Groups.GetGroups(query, out recordCount);
             Assert.Equal(all.Count, recordCount);
-            Assert.Contains(staff.ID, all.Select(g => g.ID));
-            Assert.Equal("Guests.gif", all.Single(g => g.ID == guests.ID).OnlineIcon);
+            Assert.Contains(staff.ID, all.ConvertAll(delegate(Group g) { return g.ID; }));
+            Assert.Equal("Guests.gif", all.Find(delegate(Group g) { return g.ID == guests.ID; }).OnlineIcon);
 
             guests.Description = "Visitors";
             Groups.Update(guests);
@@ -46,11 +48,11 @@ namespace MembersTests
             Assert.Equal("Visitors", Groups.GetGroup(guests.ID).Description);
 
             Member member = Members.Create(MemberTests.NewMember("Stan", MemberTests.NewUser("stan"), staff.ID), true);
+            Assert.Equal(staff.ID, Members.GetMember(member.ID).GroupID);
             Groups.Delete(staff, guests);
             Assert.Null(Groups.GetGroup(staff.ID));
-            PismireMember.Cache.Remove(member.ID);
             Assert.Equal(guests.ID, Members.GetMember(member.ID).GroupID);
-            Assert.Throws<StringInputError>(() => Groups.Create(MemberTests.NewGroup("G")));
+            Assert.Throws<StringInputError>(delegate { Groups.Create(MemberTests.NewGroup("G")); });
         }
 
         [Fact]
@@ -60,12 +62,12 @@ namespace MembersTests
             Role juniors = Roles.Create(NewRole("Juniors", editors.ID));
             Assert.Equal("Editors", Roles.GetRole(editors.ID).Name);
             Assert.Equal(juniors.ID, Roles.GetRole("Juniors").ID);
-            Assert.Equal(new[] { editors.ID, juniors.ID }, Roles.GetRoles(editors.ID, juniors.ID).Select(r => r.ID));
+            Assert.Equal(new[] { editors.ID, juniors.ID }, Roles.GetRoles(editors.ID, juniors.ID).ConvertAll(RoleID));
             Assert.Equal(juniors.ID, Roles.GetRole(editors.ID).ChildRoles.Single().ID);
             RolesQuery query = new RolesQuery();
             query.ParentID = 0;
-            Assert.Contains(editors.ID, Roles.GetRoles(query).Select(r => r.ID));
-            Assert.DoesNotContain(juniors.ID, Roles.GetRoles(query).Select(r => r.ID));
+            Assert.Contains(editors.ID, Roles.GetRoles(query).ConvertAll(RoleID));
+            Assert.DoesNotContain(juniors.ID, Roles.GetRoles(query).ConvertAll(RoleID));
 
             editors.DisplayName = "Chiefs";
             editors.ParentID = 9;
@@ -85,7 +87,18 @@ namespace MembersTests
 
             Roles.Delete(juniors);
             Assert.Null(Roles.GetRole(juniors.ID));
-            Assert.Throws<StringInputError>(() => Roles.Create(NewRole("Ju niors", 0)));
+            Assert.Throws<StringInputError>(delegate { Roles.Create(NewRole("Ju niors", 0)); });
+        }
+
+        [Fact]
+        public void AfterARenameTheOldNameFindsNone()
+        {
+            Role alphas = Roles.Create(NewRole("Alphas", 0));
+            Assert.Equal(alphas.ID, Roles.GetRole("Alphas").ID);
+            alphas.Name = "Betas";
+            Roles.Update(alphas);
+            Assert.Equal(alphas.ID, Roles.GetRole("Betas").ID);
+            Assert.Null(Roles.GetRole("Alphas"));
         }
     }
 }

@@ -74,8 +74,8 @@ namespace MembersTests
             Assert.Equal(ann.ID, Members.GetMember(ann.UserProviderName, ann.UserProviderKey).ID);
             Assert.Null(Members.GetMember("Nobody"));
 
-            Assert.Throws<PismireException>(() => Members.AddCheck("ann", "Carl", "carl@example.com"));
-            Assert.Throws<PismireException>(() => Members.AddCheck("carl", "Bob", "carl@example.com"));
+            Assert.Throws<PismireException>(delegate { Members.AddCheck("ann", "Carl", "carl@example.com"); });
+            Assert.Throws<PismireException>(delegate { Members.AddCheck("carl", "Bob", "carl@example.com"); });
             Members.AddCheck("carl", "Carl", "carl@example.com");
 
             // Only the named fields are written.
@@ -89,7 +89,7 @@ namespace MembersTests
             Assert.Equal("faces/1.gif", read.Face);
             Assert.Equal(0, read.Score);
             read.NickName = "B";
-            Assert.Throws<StringInputError>(() => Members.Update(read, PismireDataProvider.Instance().MemberDbFieldNames.NickName));
+            Assert.Throws<StringInputError>(delegate { Members.Update(read, PismireDataProvider.Instance().MemberDbFieldNames.NickName); });
 
             Members.UpdateUploadInfo(Load(bob.ID), 300, false);
             Members.UpdateUploadInfo(Load(bob.ID), 100, true);
@@ -102,7 +102,7 @@ namespace MembersTests
             Members.UpdateTodayInfo(read);
             Assert.Equal(0, Load(bob.ID).UploadOnToday);
 
-            Assert.ThrowsAny<Exception>(() => Members.MemberGroupChange(-1, ann.ID));
+            Assert.ThrowsAny<Exception>(delegate { Members.MemberGroupChange(-1, ann.ID); });
             Members.MemberGroupChange(second.ID, ann.ID, bob.ID);
             Assert.Equal(second.ID, Load(ann.ID).GroupID);
 
@@ -121,6 +121,26 @@ namespace MembersTests
             Assert.Null(Members.GetMember(bob.ID));
             query.FirstResult = 0;
             Assert.Equal(ann.ID, Members.GetMembers(query).Single().ID);
+        }
+
+        [Fact]
+        public void AfterANickNameChangeTheOldNickFindsNone()
+        {
+            Member eve = Members.Create(NewMember("Eve", NewUser("eve"), 1), true);
+            Assert.Equal(eve.ID, Members.GetMember("Eve").ID);
+            eve.NickName = "Evita";
+            Members.Update(eve, PismireDataProvider.Instance().MemberDbFieldNames.NickName);
+            Assert.Equal(eve.ID, Members.GetMember("Evita").ID);
+            Assert.Null(Members.GetMember("Eve"));
+        }
+
+        [Fact]
+        public void DeletingTheUserWithItsDataDropsTheCachedMember()
+        {
+            Member fay = Members.Create(NewMember("Fay", NewUser("fay"), 1), true);
+            Assert.Equal(fay.ID, Members.GetMember(fay.ID).ID);
+            Users.DeleteUser(fay.User, true);
+            Assert.Null(Members.GetMember(fay.ID));
         }
 
         [Fact]

@@ -82,6 +82,13 @@ namespace Passport.Tests
         }
 
         [Fact]
+        public void P5_ADamagedCookieIsAnonymousAndCleared()
+        {
+            browser.Add(new Cookie("PismireAuth", "00FF00FF00FF00FF00FF00FF00FF00FF", "/", "127.0.0.1"));
+            Assert.StartsWith("False", Do("whoami"));
+        }
+
+        [Fact]
         public void P6_UsersInTheSite()
         {
             string a = n + "a", b = n + "b";

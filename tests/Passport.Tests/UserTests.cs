@@ -60,7 +60,7 @@ namespace Passport.Tests
         public void PasswordQuestionAnswerGetAndReset()
         {
             NewUser("dora", "dorapass1");
-            Assert.ThrowsAny<Exception>(() => Users.ChangePassword("dora", "wrongpass", "dorapass2"));
+            Assert.ThrowsAny<Exception>(delegate { Users.ChangePassword("dora", "wrongpass", "dorapass2"); });
             Users.ChangePassword("dora", "dorapass1", "dorapass2");
             Assert.Null(Users.ValidateUser("dora", "dorapass1"));
             Assert.NotNull(Users.ValidateUser("dora", "dorapass2"));
@@ -70,7 +70,7 @@ namespace Passport.Tests
             Assert.Equal("after change", Pismire.Providers.PismireDataProvider.Instance().GetUser(Users.Provider.Name, "dora", false).Comment);
 
             Users.ChangePasswordQuestionAndAnswer("dora", "dorapass2", "Town", "Oslo");
-            Assert.ThrowsAny<Exception>(() => Users.GetPassword("dora", "Tom"));
+            Assert.ThrowsAny<Exception>(delegate { Users.GetPassword("dora", "Tom"); });
             Assert.Equal("dorapass2", Users.GetPassword("dora", "Oslo"));
 
             string reset = Users.ResetPassword("dora", "Oslo");
@@ -81,12 +81,30 @@ namespace Passport.Tests
         }
 
         [Fact]
+        public void CreateWithEightArguments()
+        {
+            User fred = new Users().CreateUser("fred", "fredpass1", "fred@example.com", "Pet", "Tom", "hi", true, null);
+            Assert.Equal(fred.ProviderUserKey, Users.GetUser("fred").ProviderUserKey);
+        }
+
+        [Fact]
+        public void AfterAnEmailChangeTheOldEmailFindsNone()
+        {
+            User gina = NewUser("gina", "ginapass1");
+            Assert.Equal(gina.ProviderUserKey, Users.GetUserByEmail("gina@example.com", false).ProviderUserKey);
+            gina.Email = "gina2@example.com";
+            Users.UpdateUser(gina);
+            Assert.Equal(gina.ProviderUserKey, Users.GetUserByEmail("gina2@example.com", false).ProviderUserKey);
+            Assert.Null(Users.GetUserByEmail("gina@example.com", false));
+        }
+
+        [Fact]
         public void NamesAndPasswordsAreChecked()
         {
-            Assert.NotEmpty(Assert.Throws<StringInputError>(() => NewUser("", "emmapass1")).Message);
-            Assert.Throws<StringInputError>(() => NewUser("emma", "short"));
-            Assert.Throws<StringInputError>(() => Users.ValidateUser("", "emmapass1"));
-            Assert.Throws<StringInputError>(() => Users.ValidateUser("emma", "short"));
+            Assert.NotEmpty(Assert.Throws<StringInputError>(delegate { NewUser("", "emmapass1"); }).Message);
+            Assert.Throws<StringInputError>(delegate { NewUser("emma", "short"); });
+            Assert.Throws<StringInputError>(delegate { Users.ValidateUser("", "emmapass1"); });
+            Assert.Throws<StringInputError>(delegate { Users.ValidateUser("emma", "short"); });
             Assert.Null(Users.GetUser("emma"));
         }
     }

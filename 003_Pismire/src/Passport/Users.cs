@@ -227,6 +227,8 @@ namespace Pismire.Passport
             user.PasswordAnswer = passwordAnswer;
             user.Comment = Comment;
             user.IsApproved = isApproved;
+            user.CreationDate = user.LastPasswordChangedDate = user.LastLoginDate = DateTime.Now;
+            user.LastActivityDate = user.LastLockoutDate = user.LastAnswerLockDate = DateTime.Now;
             return CreateUser(user);
         }
 

@@ -116,6 +116,14 @@ namespace Pismire.Providers
         {
             Cache.Remove(group.ID);
             IndexCacheManage<int>.ClearIndex(typeof(Group).ToString());
+            // 该组的会员移到别的组: 清除其缓存
+            MemberQuery query = new MemberQuery();
+            query.GroupID = group.ID;
+            foreach (int memberID in PismireDataProvider.Instance().GetMemberIDs(query))
+            {
+                PismireMember.Cache.Remove(memberID);
+            }
+            IndexCacheManage<int>.ClearIndex(typeof(Member).ToString());
             PismireDataProvider.Instance().DeleteGroup(group, memberMoveToGroup);
         }
 

@@ -46,7 +46,9 @@ namespace Pismire.Providers
             }
             public static Member Get(string nickName)
             {
-                return GetByAliasName(string.Format(Member.NickNameKeyFormat, nickName));
+                // 昵称改过后旧昵称的别名仍指向该会员
+                Member member = GetByAliasName(string.Format(Member.NickNameKeyFormat, nickName));
+                return member != null && member.NickName == nickName ? member : null;
             }
             public static Member GetByUserKey(object providerUserKey)
             {

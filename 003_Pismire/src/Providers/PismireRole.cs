@@ -214,7 +214,9 @@ namespace Pismire.Providers
                 string key = Caches.GetKeyByAliasName(string.Format(Role.NameKeyFormat, roleName));
                 if (!string.IsNullOrEmpty(key))
                 {
-                    return Caches.Get(key, CacheTack.Normal) as Role;
+                    // 角色名改过后旧名的别名仍指向该角色
+                    Role role = Caches.Get(key, CacheTack.Normal) as Role;
+                    return role != null && role.Name == roleName ? role : null;
                 }
                 else
                     return null;

@@ -140,8 +140,8 @@ namespace Pismire.Passport.Authentication
 		/// </summary>
 		public override void SignOut()
 		{
-			//移除session
-			if (SessionSupported)
+			//移除session (BeginRequest 时还没有 Session)
+			if (SessionSupported && HttpContext.Current.Session != null)
 			{
 				if (HttpContext.Current.Session[IdentityName] != null)
 				{
@@ -315,6 +315,7 @@ namespace Pismire.Passport.Authentication
 				setExpires(ref identity, FormsTicket.Expiration);
 				setIssueDate(ref identity, FormsTicket.IssueDate);
 				setUserName(ref identity, FormsTicket.Name);
+				setTimeout(ref identity, (int)(FormsTicket.Expiration - FormsTicket.IssueDate).TotalSeconds);
 				setIsAuthenticated(ref identity, true);
 
 

@@ -200,6 +200,14 @@ namespace Pismire.Passport.User
 
             IndexCacheManage<int>.ClearIndex(typeof(Pismire.Components.User).ToString());
 
+            //会员缓存
+            Member member = PismireMember.Cache.GetByUserKey(user.ProviderUserKey);
+            if (member != null)
+            {
+                PismireMember.Cache.Remove(member.ID);
+            }
+            IndexCacheManage<int>.ClearIndex(typeof(Member).ToString());
+
             PismireDataProvider.Instance().DeleteUser(user, deleteAllRelatedData);
         }
 
@@ -525,7 +533,9 @@ namespace Pismire.Passport.User
 
                 if (!string.IsNullOrEmpty(userKey))
                 {
-                    return (Pismire.Components.User)Caches.Get(userKey, CacheTack.Normal);
+                    // 邮箱改过后旧邮箱的别名仍指向该用户
+                    Pismire.Components.User user = (Pismire.Components.User)Caches.Get(userKey, CacheTack.Normal);
+                    return user != null && user.Email == email ? user : null;
                 }
                 else
                 {
