@@ -152,7 +152,16 @@ namespace Pismire
 
         public static Role Update(Role role, params string[] updateFields)
         {
-            role.CheckMe();
+            try
+            {
+                role.CheckMe();
+            }
+            catch
+            {
+                // CheckMe 改过被拒的值: 缓存中的同一对象不再可信, 下次从数据库读取
+                PismireRole.Cache.Remove(role.ID);
+                throw;
+            }
             PismireEvents.RoleUpdatePre(role, ObjectState.Update);
             role = Provider.Update(role, updateFields);
             PismireEvents.RoleUpdated(role, ObjectState.Update);

@@ -100,5 +100,16 @@ namespace MembersTests
             Assert.Equal(alphas.ID, Roles.GetRole("Betas").ID);
             Assert.Null(Roles.GetRole("Alphas"));
         }
+
+        [Fact]
+        public void ARefusedUpdateLeavesTheCachedRoleAsStored()
+        {
+            Role gammas = Roles.Create(NewRole("Gammas", 0));
+            Role read = Roles.GetRole(gammas.ID);
+            read.Name = "G";
+            Assert.Throws<StringInputError>(delegate { Roles.Update(read); });
+            Assert.Equal("Gammas", Roles.GetRole(gammas.ID).Name);
+            Assert.Equal(gammas.ID, Roles.GetRole("Gammas").ID);
+        }
     }
 }
