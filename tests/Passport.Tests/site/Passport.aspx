@@ -41,7 +41,7 @@
                 UserQuery query = new UserQuery();
                 query.IsApproved = QueryBoolComparison.True; query.ReadRecordCount = true;
                 int count;
-                List<string> names = Users.GetUsers(query, out count).ConvertAll(u => u.UserName);
+                List<string> names = Users.GetUsers(query, out count).ConvertAll(delegate(User u) { return u.UserName; });
                 names.Sort();
                 return count + " " + string.Join(",", names.ToArray());
             case "update":
