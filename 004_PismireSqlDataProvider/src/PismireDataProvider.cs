@@ -969,7 +969,7 @@ namespace Pismire.SqlDataProvider
     /// <summary>
     /// The sort column in the query's direction, then the key, so that pages do not overlap.
     /// </summary>
-    private static string Order(string column, Pismire.Components.SortOrder order, string key = "ID")
+    private static string Order(string column, Pismire.Components.SortOrder order, string key)
     {
       string direction = order == Pismire.Components.SortOrder.Descending ? " DESC" : " ASC";
       return column + direction + "," + key + direction;

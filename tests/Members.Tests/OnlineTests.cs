@@ -67,7 +67,7 @@ namespace MembersTests
             Assert.Equal(count - 1, Onlines.RecordCount(query));
 
             first.SignIP = "127.0.0";
-            Assert.Throws<PismireException>(() => Onlines.SetOnline(first));
+            Assert.Throws<PismireException>(delegate { Onlines.SetOnline(first); });
         }
 
         [Fact]
@@ -122,7 +122,7 @@ namespace MembersTests
             query.FirstResult = 1;
             query.MaxResults = 5;
             List<Online> page = Onlines.GetOnlines(query);
-            Assert.Equal(new[] { "page-2", "page-1" }, page.ConvertAll(o => o.SessionID));
+            Assert.Equal(new[] { "page-2", "page-1" }, page.ConvertAll(delegate(Online o) { return o.SessionID; }));
 
             query.ReadRecordCount = true;
             query.Order = SortOrder.Ascending;

@@ -51,11 +51,11 @@ namespace MembersTests
             Assert.Equal(reply.ID, Permissions.GetPermission("Forum", "Reply").ID);
             Assert.Null(Permissions.GetPermission("Forum", "Nope"));
             Assert.Equal(reply.ID, Permissions.GetPermission(post.ID).ChildPermissions.Single().ID);
-            Assert.Equal(new[] { 0, 1 }, Permissions.GetPermissionOperates(post.ID).Select(o => o.CheckBit));
+            Assert.Equal(new[] { 0, 1 }, Permissions.GetPermissionOperates(post.ID).ConvertAll(delegate(PermissionOperate o) { return o.CheckBit; }));
             PermissionQuery query = new PermissionQuery();
             query.ApplicationName = "Forum";
             query.SortBy = SortPermissionBy.CheckPosition;
-            Assert.Equal(new[] { reply.ID, post.ID }, Permissions.GetPermissions(query).Select(p => p.ID));
+            Assert.Equal(new[] { reply.ID, post.ID }, Permissions.GetPermissions(query).ConvertAll(delegate(Permission p) { return p.ID; }));
 
             reply.Description = "Replies";
             Permissions.Update(reply);
@@ -100,12 +100,12 @@ namespace MembersTests
 
             // Role permissions are the role's own, name a known application type and reach every CheckPosition.
             role.Permissions = Grant("Nope", 0, 1, 1);
-            Assert.Throws<PismireException>(() => Roles.Create(role));
+            Assert.Throws<PismireException>(delegate { Roles.Create(role); });
             role.Permissions = Grant("Forum", 1);
-            Assert.Throws<PismireException>(() => Roles.Create(role));
+            Assert.Throws<PismireException>(delegate { Roles.Create(role); });
             role.Permissions = Grant("All", 0, 1, 1);
             role.Permissions["All"].RolesID = role.ID + 1;
-            Assert.Throws<PismireException>(() => Roles.Update(role));
+            Assert.Throws<PismireException>(delegate { Roles.Update(role); });
             Permissions.Delete(topic, false);
             Permissions.Delete(vote, false);
         }
