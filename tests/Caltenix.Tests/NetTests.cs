@@ -104,7 +104,7 @@ namespace Caltenix.Tests
                             if (cmd == "DATA")
                             {
                                 writer.WriteLine("354 go on");
-                                while ((line = reader.ReadLine()) != ".") log.AppendLine(line);
+                                while ((line = reader.ReadLine()) != null && line != ".") log.AppendLine(line);
                                 writer.WriteLine("250 queued");
                             }
                             else if (cmd == "QUIT") { writer.WriteLine("221 bye"); break; }
