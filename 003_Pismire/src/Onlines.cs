@@ -58,6 +58,7 @@ namespace Pismire
 
                 lock (s_lock)
                 {
+                    if (s_Initialized) return;
                     try
                     {
                         ProviderSectionHandler ApplicationSettings = (ProviderSectionHandler)PismireRuntime.Application.Configuration.GetSection("OnlineProvider");

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Threading;
 using Xunit;
 
 namespace Pismire.Tests
@@ -81,6 +82,38 @@ namespace Pismire.Tests
         public void P4_AQueryOfTwoParametersIsRecordedOnline()
         {
             Assert.Contains("<span class=\"online\">" + url + "/Default.aspx?a=1&amp;b=2</span>", Body("/Default.aspx?a=1&b=2"));
+        }
+
+        [Fact]
+        public void P12_TenNewVisitorsAtOnceAndAfter()
+        {
+            for (int round = 0; round < 3; round++)
+            {
+                ManualResetEvent go = new ManualResetEvent(false);
+                Thread[] visitors = new Thread[10];
+                int answered = 0;
+                for (int i = 0; i < visitors.Length; i++)
+                {
+                    visitors[i] = new Thread(delegate ()
+                    {
+                        HttpWebRequest request = (HttpWebRequest)System.Net.WebRequest.Create(url + "/");
+                        request.ServicePoint.ConnectionLimit = 10;
+                        go.WaitOne();
+                        try
+                        {
+                            using (WebResponse r = request.GetResponse())
+                                if (new StreamReader(r.GetResponseStream()).ReadToEnd().Contains("<span class=\"online\">" + url + "/</span>"))
+                                    Interlocked.Increment(ref answered);
+                        }
+                        catch (WebException) { }
+                    });
+                    visitors[i].Start();
+                }
+                go.Set();
+                foreach (Thread t in visitors) t.Join();
+                Assert.Equal(10, answered);
+            }
+            Assert.Contains("<span class=\"member\">游客</span>", Body("/"));
         }
 
         [Fact]

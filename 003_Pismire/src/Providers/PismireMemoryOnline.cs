@@ -24,115 +24,129 @@ namespace Pismire.Providers {
 		#endregion
 
 		public override Online GetOnline(int onlineID) {
-			DataRow[] drs = OnlineTable.Select("ID = '" + onlineID + "'", string.Empty, DataViewRowState.CurrentRows);
-			if(drs == null || drs.Length < 1) {
-				return null;
+			lock(sync) {
+				DataRow[] drs = OnlineTable.Select("ID = '" + onlineID + "'", string.Empty, DataViewRowState.CurrentRows);
+				if(drs == null || drs.Length < 1) {
+					return null;
+				}
+				return PopulateOnline(drs[0]);
 			}
-			return PopulateOnline(drs[0]);
 		}
 
 		public override Online GetOnline(string sessionID) {
-			DataRow[] drs = OnlineTable.Select("SessionID = '" + EscapeFilterValue(sessionID) + "'", string.Empty, DataViewRowState.CurrentRows);
-			if(drs == null || drs.Length < 1) {
-				return null;
+			lock(sync) {
+				DataRow[] drs = OnlineTable.Select("SessionID = '" + EscapeFilterValue(sessionID) + "'", string.Empty, DataViewRowState.CurrentRows);
+				if(drs == null || drs.Length < 1) {
+					return null;
+				}
+				return PopulateOnline(drs[0]);
 			}
-			return PopulateOnline(drs[0]);
 		}
 
 		public override Online GetOnlineByMemberID(int memberID) {
-			DataRow[] drs = OnlineTable.Select("MemberID = '" + memberID + "'", string.Empty, DataViewRowState.CurrentRows);
-			if(drs == null || drs.Length < 1) {
-				return null;
+			lock(sync) {
+				DataRow[] drs = OnlineTable.Select("MemberID = '" + memberID + "'", string.Empty, DataViewRowState.CurrentRows);
+				if(drs == null || drs.Length < 1) {
+					return null;
+				}
+				return PopulateOnline(drs[0]);
 			}
-			return PopulateOnline(drs[0]);
 		}
 
 		public override int RecordCount(OnileQuery query) {
-			DataRow[] drs = OnlineTable.Select(GetSelectSql(query), string.Empty, DataViewRowState.CurrentRows);
-			if(drs != null && drs.Length > 0) {
-				return drs.Length;
+			lock(sync) {
+				DataRow[] drs = OnlineTable.Select(GetSelectSql(query), string.Empty, DataViewRowState.CurrentRows);
+				if(drs != null && drs.Length > 0) {
+					return drs.Length;
+				}
+				return 0;
 			}
-			return 0;
 		}
 
 		public override List<Online> GetOnlines(OnileQuery query, out int recordCount) {
-			recordCount = 0;
-			List<Online> items = new List<Online>();
-			DataRow[] drs = OnlineTable.Select(GetSelectSql(query), GetOrderSql(query), DataViewRowState.CurrentRows);
-			if(drs != null && drs.Length > 0) {
-				if(query.ReadRecordCount) {
-					recordCount = drs.Length;
+			lock(sync) {
+				recordCount = 0;
+				List<Online> items = new List<Online>();
+				DataRow[] drs = OnlineTable.Select(GetSelectSql(query), GetOrderSql(query), DataViewRowState.CurrentRows);
+				if(drs != null && drs.Length > 0) {
+					if(query.ReadRecordCount) {
+						recordCount = drs.Length;
+					}
+					for(int i = query.FirstResult; i < drs.Length && i - query.FirstResult < query.MaxResults; i++) {
+						items.Add(PopulateOnline(drs[i]));
+					}
 				}
-				for(int i = query.FirstResult; i < drs.Length && i - query.FirstResult < query.MaxResults; i++) {
-					items.Add(PopulateOnline(drs[i]));
-				}
+				return items;
 			}
-			return items;
 		}
 
 		public override Online SetOnline(Online online) {
-			bool isNew = false;
+			lock(sync) {
+				bool isNew = false;
 
-			DataRow dr = null;
-			DataRow[] drs = null;
-			if(online.ID > 0) {
-				drs = OnlineTable.Select("ID = '" + online.ID + "'", string.Empty, DataViewRowState.CurrentRows);
-				if(drs != null && drs.Length == 1) {
-					dr = drs[0];
-				}
-				drs = null;
-				//如果操作记录不存在，则加行，否则修改DataTable中对应的行
-				if(dr == null) {
-					drs = OnlineTable.Select("SessionID = '" + EscapeFilterValue(online.SessionID) + "'", string.Empty, DataViewRowState.CurrentRows);
-					//如果SessionID有重复，则清除原来的记录
-					if(drs != null && drs.Length > 0) {
-						lock(sync) {
-							for(int j = 0; j < drs.Length; j++) {
-								drs[j].Delete();
+				DataRow dr = null;
+				DataRow[] drs = null;
+				if(online.ID > 0) {
+					drs = OnlineTable.Select("ID = '" + online.ID + "'", string.Empty, DataViewRowState.CurrentRows);
+					if(drs != null && drs.Length == 1) {
+						dr = drs[0];
+					}
+					drs = null;
+					//如果操作记录不存在，则加行，否则修改DataTable中对应的行
+					if(dr == null) {
+						drs = OnlineTable.Select("SessionID = '" + EscapeFilterValue(online.SessionID) + "'", string.Empty, DataViewRowState.CurrentRows);
+						//如果SessionID有重复，则清除原来的记录
+						if(drs != null && drs.Length > 0) {
+							lock(sync) {
+								for(int j = 0; j < drs.Length; j++) {
+									drs[j].Delete();
+								}
 							}
 						}
 					}
 				}
-			}
 
-			if(dr == null) {
-				isNew = true;
-				dr = OnlineTable.NewRow();
-				online.ID = (int)dr["ID"];
-				dr["SessionID"] = online.SessionID;
-			}
-
-			dr["MemberID"] = online.MemberID;
-			dr["NickName"] = online.NickName;
-			dr["IsHidden"] = online.IsHidden;
-			dr["IsAnonymous"] = online.IsAnonymous;
-			dr["OnlineIcon"] = online.OnlineIcon;
-			dr["LocationText"] = online.LocationText;
-			dr["LocationUrl"] = online.LocationUrl;
-			dr["SignIP"] = online.SignIP;
-			dr["SignTime"] = online.SignTime;
-			dr["LastActivityTime"] = online.LastActivityTime;
-			dr["Os"] = online.Os;
-			dr["Broswer"] = online.Broswer;
-
-			if(isNew) {
-				lock(sync) {
-					OnlineTable.BeginLoadData();
-					OnlineTable.Rows.Add(dr);
-					OnlineTable.EndLoadData();
+				if(dr == null) {
+					isNew = true;
+					dr = OnlineTable.NewRow();
+					online.ID = (int)dr["ID"];
+					dr["SessionID"] = online.SessionID;
 				}
+
+				dr["MemberID"] = online.MemberID;
+				dr["NickName"] = online.NickName;
+				dr["IsHidden"] = online.IsHidden;
+				dr["IsAnonymous"] = online.IsAnonymous;
+				dr["OnlineIcon"] = online.OnlineIcon;
+				dr["LocationText"] = online.LocationText;
+				dr["LocationUrl"] = online.LocationUrl;
+				dr["SignIP"] = online.SignIP;
+				dr["SignTime"] = online.SignTime;
+				dr["LastActivityTime"] = online.LastActivityTime;
+				dr["Os"] = online.Os;
+				dr["Broswer"] = online.Broswer;
+
+				if(isNew) {
+					lock(sync) {
+						OnlineTable.BeginLoadData();
+						OnlineTable.Rows.Add(dr);
+						OnlineTable.EndLoadData();
+					}
+				}
+				OnlineTable.AcceptChanges();
+				return online;
 			}
-			OnlineTable.AcceptChanges();
-			return online;
 		}
 
 		public override void Clear() {
-			DateTime clearTime = DateTime.Now.AddMinutes(-TimeOut);
-			DataRow[] drs = OnlineTable.Select("LastActivityTime < '" + clearTime + "'", string.Empty, DataViewRowState.CurrentRows);
-			if(drs != null && drs.Length > 0) {
-				lock(sync) {
-					for(int i = 0; i < drs.Length; i++) {
-						drs[i].Delete();
+			lock(sync) {
+				DateTime clearTime = DateTime.Now.AddMinutes(-TimeOut);
+				DataRow[] drs = OnlineTable.Select("LastActivityTime < '" + clearTime + "'", string.Empty, DataViewRowState.CurrentRows);
+				if(drs != null && drs.Length > 0) {
+					lock(sync) {
+						for(int i = 0; i < drs.Length; i++) {
+							drs[i].Delete();
+						}
 					}
 				}
 			}
