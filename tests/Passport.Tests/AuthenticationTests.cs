@@ -17,6 +17,9 @@ namespace Passport.Tests
             var session = Site.NewSession();
             HttpContext signIn = Site.Request(null, session);
             Authentications.SignIn("bob", "secret", 60);
+            // the ticket is kept from scripts, and from plain HTTP where the configuration asks for SSL
+            Assert.True(signIn.Response.Cookies[Name].HttpOnly);
+            Assert.Equal(System.Web.Security.FormsAuthentication.RequireSSL, signIn.Response.Cookies[Name].Secure);
             var cookies = new HttpCookieCollection();
             cookies.Add(signIn.Response.Cookies[Name]);
             Site.Request(cookies, Site.NewSession());
@@ -27,6 +30,7 @@ namespace Passport.Tests
             Authentications.Update(identity, true);
             HttpCookie ticket = update.Response.Cookies[Name];
             Assert.True(ticket.Expires > issued);
+            Assert.True(ticket.HttpOnly);
 
             cookies.Set(ticket);
             Site.Request(cookies, Site.NewSession());

@@ -131,6 +131,8 @@ namespace Pismire.Passport.Authentication
 				{
 					authCookie.Expires = expires;
 				}
+				authCookie.Secure = RequireSSL;
+				authCookie.HttpOnly = true;
 				HttpContext.Current.Response.Cookies.Add(authCookie);
 			}
 		}
@@ -243,6 +245,8 @@ namespace Pismire.Passport.Authentication
 				{
 					authCookie.Expires = identity.Expires;
 				}
+				authCookie.Secure = RequireSSL;
+				authCookie.HttpOnly = true;
 
 				System.Web.HttpContext.Current.Response.Cookies.Add(authCookie);
 			}
