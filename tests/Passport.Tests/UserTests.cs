@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Specialized;
 using Pismire.Components;
 using Pismire.Exceptions;
 using Pismire.Passport;
+using Pismire.Passport.User;
 using Xunit;
 
 namespace Passport.Tests
@@ -30,22 +32,28 @@ namespace Passport.Tests
         }
 
         /// <summary>
-        /// MaxInvalidPasswordAttempts is 3: three wrong passwords are counted, the fourth locks the
-        /// account, the right one is refused while locked, and unlocking lets it in again.
+        /// MaxInvalidPasswordAttempts is 3: three wrong passwords are counted, the right one clears
+        /// the count, three more are counted again, the fourth locks the account, the right one is
+        /// refused while locked, and unlocking lets it in again.
         /// </summary>
         [Fact]
         public void ValidateCountsFailuresLocksAndUnlocks()
         {
             NewUser("carl", "carlpass1");
-            Assert.NotNull(Users.ValidateUser("carl", "carlpass1"));
-            for (int i = 1; i <= 3; i++)
+            User stored;
+            for (int round = 0; round < 2; round++)
             {
-                Assert.Null(Users.ValidateUser("carl", "wrongpass"));
-                Assert.Equal(i, Users.GetUser("carl").FailedPasswordAttemptCount);
+                Assert.NotNull(Users.ValidateUser("carl", "carlpass1"));
+                stored = Pismire.Providers.PismireDataProvider.Instance().GetUser(Users.Provider.Name, "carl", false);
+                Assert.Equal(0, stored.FailedPasswordAttemptCount);
+                for (int i = 1; i <= 3; i++)
+                {
+                    Assert.Null(Users.ValidateUser("carl", "wrongpass"));
+                    Assert.Equal(i, Users.GetUser("carl").FailedPasswordAttemptCount);
+                }
             }
-            Assert.NotNull(Users.ValidateUser("carl", "carlpass1"));
             Assert.Null(Users.ValidateUser("carl", "wrongpass"));
-            User stored = Pismire.Providers.PismireDataProvider.Instance().GetUser(Users.Provider.Name, "carl", false);
+            stored = Pismire.Providers.PismireDataProvider.Instance().GetUser(Users.Provider.Name, "carl", false);
             Assert.True(stored.IsLockedOut);
             Assert.Null(Users.ValidateUser("carl", "carlpass1"));
 
@@ -78,6 +86,16 @@ namespace Passport.Tests
             Assert.Null(Users.ValidateUser("dora", "dorapass2"));
             Assert.NotNull(Users.ValidateUser("dora", reset));
             Assert.Equal(reset, Pismire.Providers.PismireDataProvider.Instance().GetUser(Users.Provider.Name, "dora", false).Password);
+
+            // a provider configured without MinRequiredPasswordLength resets to a password of the least length a user may have
+            PismireUserProvider unset = new PismireUserProvider();
+            NameValueCollection config = new NameValueCollection();
+            config["EnablePasswordReset"] = "true";
+            config["PasswordFormat"] = "noencode";
+            unset.Initialize(Users.Provider.Name, config);
+            reset = unset.ResetPassword("dora", "Oslo");
+            Assert.Equal(6, reset.Length);
+            Assert.NotNull(Users.ValidateUser("dora", reset));
         }
 
         [Fact]
@@ -94,6 +112,7 @@ namespace Passport.Tests
             Assert.Equal(gina.ProviderUserKey, Users.GetUserByEmail("gina@example.com", false).ProviderUserKey);
             gina.Email = "gina2@example.com";
             Users.UpdateUser(gina);
+            Assert.Equal(gina.ProviderUserKey, PismireUserProvider.Cache.GetByEmail(Users.Provider.Name, "gina2@example.com").ProviderUserKey);
             Assert.Equal(gina.ProviderUserKey, Users.GetUserByEmail("gina2@example.com", false).ProviderUserKey);
             Assert.Null(Users.GetUserByEmail("gina@example.com", false));
         }

@@ -427,9 +427,12 @@ namespace Pismire.Passport.User
                 if (updateLastLoginActivityDate)
                 {
                     user.LastActivityDate = DateTime.Now;
+                    // a successful login clears the earlier failures and a lockout whose window has passed
+                    user.FailedPasswordAttemptCount = 0;
+                    user.IsLockedOut = false;
 
                     //更新最后的登录活动时间
-                    UpdateUser(user, DbFieldName.LastActivityDate);
+                    UpdateUser(user, DbFieldName.LastActivityDate, DbFieldName.FailedPasswordAttemptCount, DbFieldName.IsLockedOut);
                 }
             }
             else

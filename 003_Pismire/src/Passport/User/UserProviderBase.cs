@@ -373,7 +373,8 @@ namespace Pismire.Passport.User
         /// <returns>返回不低于符合指定的密码最小长度和必须包含的非字母数字字符的最小数量的密码.创建的密码</returns>
         protected virtual string GeneratePassword()
         {
-            return System.Web.Security.Membership.GeneratePassword(this.MinRequiredPasswordLength, this.MinRequiredNonAlphanumericCharacters);
+            // User.Password_Validate takes 6 to 30 characters: an unset (0) or a longer minimum length is kept within them
+            return System.Web.Security.Membership.GeneratePassword(Math.Min(Math.Max(this.MinRequiredPasswordLength, 6), 30), this.MinRequiredNonAlphanumericCharacters);
         }
 
         #endregion
