@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Pismire.Components;
 using Pismire.Querys;
@@ -31,6 +32,32 @@ namespace Pismire.Tests
             like.NickName = "tom";
             like.NickNameIsLike = true;
             Assert.NotEqual(exact.Key, like.Key);
+        }
+
+        [Fact]
+        public void UserDateFiltersOnlyWhenARangeIsAsked()
+        {
+            DateTime min = Caltenix.Convert.MixDateTime, max = Caltenix.Convert.MaxDateTime, day = new DateTime(2020, 1, 1);
+            UserQuery query = new UserQuery();
+            query.CreationDateStart = min;
+            query.LastActivityDateEnd = max;
+            query.LastLockoutDateStart = min;
+            query.LastLoginDateEnd = max;
+            query.LastPasswordChangedDateStart = min;
+            Assert.False(query.HasCreationDate || query.HasLastActivityDate || query.HasLastLockoutDate || query.HasLastLoginDate || query.HasLastPasswordChangedDate);
+
+            // one bound narrowed, the other assigned its default after it
+            query.CreationDateStart = day;
+            query.CreationDateEnd = max;
+            query.LastActivityDateEnd = day;
+            query.LastActivityDateStart = min;
+            query.LastLockoutDateStart = day;
+            query.LastLockoutDateEnd = max;
+            query.LastLoginDateEnd = day;
+            query.LastLoginDateStart = min;
+            query.LastPasswordChangedDateStart = day;
+            query.LastPasswordChangedDateEnd = max;
+            Assert.True(query.HasCreationDate && query.HasLastActivityDate && query.HasLastLockoutDate && query.HasLastLoginDate && query.HasLastPasswordChangedDate);
         }
 
         [Fact]

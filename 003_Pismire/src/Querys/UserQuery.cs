@@ -381,8 +381,8 @@ namespace Pismire.Querys
 
         /// <summary>
         /// The start defaults to Caltenix.Convert.MixDateTime and the end to
-        /// Caltenix.Convert.MaxDateTime. Both setters write the same m_HasCreationDate, so the flag
-        /// reflects whichever bound was assigned last.
+        /// Caltenix.Convert.MaxDateTime. Both setters write the same m_HasCreationDate: it is set
+        /// while the start is later than MixDateTime or the end earlier than MaxDateTime.
         /// </summary>
         private DateTime m_CreationDateStart = Caltenix.Convert.MixDateTime;
         /// <summary>
@@ -397,9 +397,7 @@ namespace Pismire.Querys
             set
             {
                 this.m_CreationDateStart = value;
-                // Worked out from this start value alone, and it overwrites whatever the end
-                // setter left in the flag.
-                this.m_HasCreationDate = ((value > Caltenix.Convert.MixDateTime) || (value < Caltenix.Convert.MaxDateTime));
+                this.m_HasCreationDate = ((this.m_CreationDateStart > Caltenix.Convert.MixDateTime) || (this.m_CreationDateEnd < Caltenix.Convert.MaxDateTime));
             }
         }
 
@@ -416,9 +414,7 @@ namespace Pismire.Querys
             set
             {
                 this.m_CreationDateEnd = value;
-                // Worked out from the end value alone, replacing the flag the start setter
-                // produced.
-                this.m_HasCreationDate = ((value > Caltenix.Convert.MixDateTime) || (value < Caltenix.Convert.MaxDateTime));
+                this.m_HasCreationDate = ((this.m_CreationDateStart > Caltenix.Convert.MixDateTime) || (this.m_CreationDateEnd < Caltenix.Convert.MaxDateTime));
             }
         }
 
@@ -441,7 +437,7 @@ namespace Pismire.Querys
 
         /// <summary>
         /// Same start and end pattern as the creation date: the bounds default to
-        /// Caltenix.Convert.MixDateTime and MaxDateTime, and the last assignment decides
+        /// Caltenix.Convert.MixDateTime and MaxDateTime, and either bound narrowed sets
         /// m_HasLastActivityDate.
         /// </summary>
         private DateTime m_LastActivityDateStart = Caltenix.Convert.MixDateTime;
@@ -457,7 +453,7 @@ namespace Pismire.Querys
             set
             {
                 this.m_LastActivityDateStart = value;
-                this.m_HasLastActivityDate = ((value > Caltenix.Convert.MixDateTime) || (value < Caltenix.Convert.MaxDateTime));
+                this.m_HasLastActivityDate = ((this.m_LastActivityDateStart > Caltenix.Convert.MixDateTime) || (this.m_LastActivityDateEnd < Caltenix.Convert.MaxDateTime));
             }
         }
 
@@ -474,7 +470,7 @@ namespace Pismire.Querys
             set
             {
                 this.m_LastActivityDateEnd = value;
-                this.m_HasLastActivityDate = ((value > Caltenix.Convert.MixDateTime) || (value < Caltenix.Convert.MaxDateTime));
+                this.m_HasLastActivityDate = ((this.m_LastActivityDateStart > Caltenix.Convert.MixDateTime) || (this.m_LastActivityDateEnd < Caltenix.Convert.MaxDateTime));
             }
         }
 
@@ -497,7 +493,7 @@ namespace Pismire.Querys
 
         /// <summary>
         /// Lockout bounds follow the same pattern. Each setter recomputes m_HasLastLockoutDate from
-        /// its own value only.
+        /// both bounds.
         /// </summary>
         private DateTime m_LastLockoutDateStart = Caltenix.Convert.MixDateTime;
         /// <summary>
@@ -512,7 +508,7 @@ namespace Pismire.Querys
             set
             {
                 this.m_LastLockoutDateStart = value;
-                this.m_HasLastLockoutDate = ((value > Caltenix.Convert.MixDateTime) || (value < Caltenix.Convert.MaxDateTime));
+                this.m_HasLastLockoutDate = ((this.m_LastLockoutDateStart > Caltenix.Convert.MixDateTime) || (this.m_LastLockoutDateEnd < Caltenix.Convert.MaxDateTime));
             }
         }
 
@@ -529,7 +525,7 @@ namespace Pismire.Querys
             set
             {
                 this.m_LastLockoutDateEnd = value;
-                this.m_HasLastLockoutDate = ((value > Caltenix.Convert.MixDateTime) || (value < Caltenix.Convert.MaxDateTime));
+                this.m_HasLastLockoutDate = ((this.m_LastLockoutDateStart > Caltenix.Convert.MixDateTime) || (this.m_LastLockoutDateEnd < Caltenix.Convert.MaxDateTime));
             }
         }
 
@@ -552,7 +548,7 @@ namespace Pismire.Querys
 
         /// <summary>
         /// Login date bounds share m_HasLastLoginDate in the same way, so the order of assignment
-        /// decides the final flag.
+        /// does not matter.
         /// </summary>
         private DateTime m_LastLoginDateStart = Caltenix.Convert.MixDateTime;
         /// <summary>
@@ -567,7 +563,7 @@ namespace Pismire.Querys
             set
             {
                 this.m_LastLoginDateStart = value;
-                this.m_HasLastLoginDate = ((value > Caltenix.Convert.MixDateTime) || (value < Caltenix.Convert.MaxDateTime));
+                this.m_HasLastLoginDate = ((this.m_LastLoginDateStart > Caltenix.Convert.MixDateTime) || (this.m_LastLoginDateEnd < Caltenix.Convert.MaxDateTime));
             }
         }
 
@@ -584,7 +580,7 @@ namespace Pismire.Querys
             set
             {
                 this.m_LastLoginDateEnd = value;
-                this.m_HasLastLoginDate = ((value > Caltenix.Convert.MixDateTime) || (value < Caltenix.Convert.MaxDateTime));
+                this.m_HasLastLoginDate = ((this.m_LastLoginDateStart > Caltenix.Convert.MixDateTime) || (this.m_LastLoginDateEnd < Caltenix.Convert.MaxDateTime));
             }
         }
 
@@ -621,7 +617,7 @@ namespace Pismire.Querys
             set
             {
                 this.m_LastPasswordChangedDateStart = value;
-                this.m_HasLastPasswordChangedDate = ((value > Caltenix.Convert.MixDateTime) || (value < Caltenix.Convert.MaxDateTime));
+                this.m_HasLastPasswordChangedDate = ((this.m_LastPasswordChangedDateStart > Caltenix.Convert.MixDateTime) || (this.m_LastPasswordChangedDateEnd < Caltenix.Convert.MaxDateTime));
             }
         }
 
@@ -638,7 +634,7 @@ namespace Pismire.Querys
             set
             {
                 this.m_LastPasswordChangedDateEnd = value;
-                this.m_HasLastPasswordChangedDate = ((value > Caltenix.Convert.MixDateTime) || (value < Caltenix.Convert.MaxDateTime));
+                this.m_HasLastPasswordChangedDate = ((this.m_LastPasswordChangedDateStart > Caltenix.Convert.MixDateTime) || (this.m_LastPasswordChangedDateEnd < Caltenix.Convert.MaxDateTime));
             }
         }
 
