@@ -76,6 +76,25 @@ namespace Pismire.Tests
             Assert.Contains("<span class=\"online\">" + url + "/Default.aspx?Redirect=/Member/Default.aspx</span>", page);
             Assert.Contains("<span class=\"redirect\">/Member/Default.aspx</span>", page);
             Assert.Contains("<span class=\"redirect\">" + url + "</span>", Body("/Default.aspx?Redirect=//elsewhere.example/"));
+
+            // site/Probe.aspx (laid in for this case): its user control's Page_Init runs, and an error
+            // while the page renders goes to the error page
+            string bin = AppDomain.CurrentDomain.BaseDirectory, site = Path.Combine(bin, "../../../../site/");
+            string[] probe = new string[] { "Probe.aspx", "Probe.ascx" };
+            foreach (string name in probe) File.Copy(Path.Combine(bin, "../../site/" + name), site + name, true);
+            try
+            {
+                page = Body("/Probe.aspx?n=1");
+                Assert.Contains("<span class=\"init\">Init</span>", page);
+                Assert.Contains("<span class=\"n\">1</span>", page);
+                using (HttpWebResponse r = Get("/Probe.aspx?n=x"))
+                    Assert.Equal("/Error.aspx", r.Headers["Location"]);
+                Assert.Contains("<p class=\"error\">Input string was not in a correct format.</p>", Body("/Error.aspx"));
+            }
+            finally
+            {
+                foreach (string name in probe) File.Delete(site + name);
+            }
         }
 
         [Fact]

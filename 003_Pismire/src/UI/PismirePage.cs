@@ -204,7 +204,15 @@ namespace Pismire.UI
 
                 base.Render(writer);
             }
-            catch { }
+            catch (System.Threading.ThreadAbortException)
+            {
+                // a redirect (PismireRuntime.Error, Succeed) ends the request
+                throw;
+            }
+            catch (Exception ex)
+            {
+                PismireRuntime.Error(ex as PismireException ?? new PismireException(ex.Message, ex));
+            }
         }
     }
 
