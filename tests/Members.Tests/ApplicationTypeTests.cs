@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Xml;
+using Pismire;
 using Pismire.Components;
 using Xunit;
 
@@ -23,6 +26,23 @@ namespace MembersTests
             blog.Save();
             ApplicationType.Reload();
             Assert.Equal(new DateTime(2021, 2, 3), ApplicationType.Get("Blog").AddTime);
+            blog.Description = "Notes";
+            blog.Save();
+            Assert.Equal("Notes", ApplicationType.Get("Blog").Description);
+
+            // A file that cannot be read is left as it is.
+            string file = PismireRuntime.ConfigPath + "\\ApplicationType.config";
+            string text = File.ReadAllText(file);
+            File.WriteAllText(file, "x" + text);
+            try
+            {
+                Assert.Throws<XmlException>(delegate { blog.Save(); });
+                Assert.Equal("x" + text, File.ReadAllText(file));
+            }
+            finally
+            {
+                File.WriteAllText(file, text);
+            }
 
             // Remove reloads the list; the predefined types stay.
             ApplicationType.Remove("Blog");

@@ -135,6 +135,7 @@ namespace Pismire.Components
                 applicationNode.Attributes["AddTime"].Value = application.AddTime.ToString();
             }
             doc.Save(FilePath);
+            Reload();
         }
 
         public void Save()
@@ -183,6 +184,10 @@ namespace Pismire.Components
             }
             catch
             {
+                if (new FileInfo(FilePath).Length > 0)
+                {
+                    throw;//文件有内容却无法加载时不得以空文档覆盖
+                }
                 doc.AppendChild(doc.CreateXmlDeclaration("1.0", "utf-8", null));
             }
 
