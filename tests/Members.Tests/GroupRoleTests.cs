@@ -6,6 +6,7 @@ using Pismire.Components;
 using Pismire.Exceptions;
 using Pismire.Providers;
 using Pismire.Querys;
+using Pismire.Utils;
 using Xunit;
 using SortOrder = Pismire.Components.SortOrder;
 
@@ -53,6 +54,15 @@ namespace MembersTests
             Assert.Null(Groups.GetGroup(staff.ID));
             Assert.Equal(guests.ID, Members.GetMember(member.ID).GroupID);
             Assert.Throws<StringInputError>(delegate { Groups.Create(MemberTests.NewGroup("G")); });
+
+            // The index of one type is kept apart from another type's under the same query.
+            List<int> groupIndex = new List<int>(new[] { staff.ID }), memberIndex = new List<int>(new[] { member.ID });
+            IndexCacheManage<int>.AddIndex(typeof(Group).ToString(), query, groupIndex);
+            IndexCacheManage<int>.AddIndex(typeof(Member).ToString(), query, memberIndex);
+            Assert.Same(groupIndex, IndexCacheManage<int>.GetIndex(typeof(Group).ToString(), query));
+            IndexCacheManage<int>.ClearIndex(typeof(Member).ToString());
+            Assert.Same(groupIndex, IndexCacheManage<int>.GetIndex(typeof(Group).ToString(), query));
+            IndexCacheManage<int>.ClearIndex(typeof(Group).ToString());
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace Pismire.Utils
         /// <returns>索引键列表</returns>
         public static List<T> GetIndex(string TypeName, QueryBase query)
         {
-            string IndexKey = string.Format(IndexKeyFormat, PismireRuntime.Application.CacheName, "Index", query.Key);
+            string IndexKey = string.Format(IndexKeyFormat, PismireRuntime.Application.CacheName, TypeName, query.Key);
 
             List<T> res = HeyCacher.Caches.Get(IndexKey, CacheTack.Index) as List<T>;
 
@@ -46,7 +46,7 @@ namespace Pismire.Utils
         /// <param name="index">索引集合</param>
         public static void AddIndex(string TypeName, QueryBase query, List<T> index)
         {
-            string IndexKey = string.Format(IndexKeyFormat, PismireRuntime.Application.CacheName, "Index", query.Key);
+            string IndexKey = string.Format(IndexKeyFormat, PismireRuntime.Application.CacheName, TypeName, query.Key);
 
             HeyCacher.Caches.Set(IndexKey, index, CacheTack.Index);
 
