@@ -70,6 +70,10 @@ namespace MembersTests
             Member bob = Members.Create(NewMember("Bob", Users.CreateUser(NewUser("bob")), first.ID), false);
             Assert.Equal("ann", Users.GetUser(ann.UserProviderName, ann.UserProviderKey, false).UserName);
             Assert.Equal("Ann", Load(ann.ID).NickName);
+            Member moved = Load(ann.ID);
+            Assert.Equal("Readers", moved.Group.Name);
+            moved.Group = second;
+            Assert.Equal("Writers", moved.Group.Name);
             Assert.Equal(bob.ID, Members.GetMember("Bob").ID);
             Assert.Equal(ann.ID, Members.GetMember(ann.UserProviderName, ann.UserProviderKey).ID);
             Assert.Null(Members.GetMember("Nobody"));

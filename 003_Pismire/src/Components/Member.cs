@@ -126,7 +126,7 @@ namespace Pismire.Components
                 }
                 return m_Group;
             }
-            set { m_GroupID = value.ID; }
+            set { m_GroupID = value.ID; m_Group = null; }
         }
 
         // Type int
