@@ -75,6 +75,7 @@ namespace MembersTests
         {
             PismireDbOnline db = new PismireDbOnline();
             db.Initialize("db", new System.Collections.Specialized.NameValueCollection { { "TimeOut", "20" } });
+            new System.Configuration.Provider.ProviderCollection().Add(db);
             Online a = db.SetOnline(new Online("db-a", "Home", "/home.aspx"));
             Online b = new Online("db-b", "Home", "/home.aspx");
             b.MemberID = 7;

@@ -32,6 +32,8 @@ namespace Pismire.Providers
 
 		public override void Initialize(string name, NameValueCollection config)
 		{
+			base.Initialize(name, config);
+
 			// A null config or a missing key keeps the default of 30.
 			if (config != null)
 			{

@@ -12,7 +12,7 @@ namespace Pismire.Providers {
 	/// </summary>
 	public class PismireMemoryOnline : OnlineProvider {
 		#region ============ Fields ============
-		private object sync = new object();
+		private static object sync = new object();
 		/// <summary> 在线表名 </summary>
 		private static readonly string OnlineTableName = PismireRuntime.Application.DomainID + "_OnlineTable";
 
