@@ -114,7 +114,7 @@ namespace Pismire.SqlDataProvider
       m_MemberDbFieldName.MyWork = "Work";
     }
     /// <summary>
-    /// The group map starts empty, so every column name is set here.
+    /// Every rafGroup column name is set here, as the group map also names it.
     /// </summary>
     private void InitGroupDbFieldName()
     {

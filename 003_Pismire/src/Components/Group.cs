@@ -30,57 +30,57 @@ namespace Pismire.Components
             /// <summary>
             /// 会员组名称
             /// </summary>
-            public string Name = "";
+            public string Name = "Name";
 
             /// <summary>
             /// 会员组描述
             /// </summary>
-            public string Description = "";
+            public string Description = "Description";
 
             /// <summary>
             /// 是否在线列表显示
             /// </summary>
-            public string OnlineShow = "";
+            public string OnlineShow = "OnlineShow";
 
             /// <summary>
             /// 会员在线显示图标
             /// </summary>
-            public string OnlineIcon = "";
+            public string OnlineIcon = "OnlineIcon";
 
             /// <summary>
             /// 用户上传文件类型
             /// </summary>
-            public string UploadFileType = "";
+            public string UploadFileType = "UploadFileType";
 
             /// <summary>
             /// 上传文件最大大小
             /// </summary>
-            public string UploadMaxSize = "";
+            public string UploadMaxSize = "UploadMaxSize";
 
             /// <summary>
             /// 每天最大上传总文件大小
             /// </summary>
-            public string UploadMaxNumOfDay = "";
+            public string UploadMaxNumOfDay = "UploadMaxNumOfDay";
 
             /// <summary>
             /// 在编辑状态下的 TimeOut
             /// </summary>
-            public string EditTimeOut = "";
+            public string EditTimeOut = "EditTimeOut";
 
             /// <summary>
             /// 单页列表 TimeOut
             /// </summary>
-            public string EditShowTimeOut = "";
+            public string EditShowTimeOut = "EditShowTimeOut";
 
             /// <summary>
             /// 会员组排序值，越小越靠前
             /// </summary>
-            public string GroupOrder = "";
+            public string GroupOrder = "GroupOrder";
 
             /// <summary>
             /// IsSystem
             /// </summary>
-            public string IsSystem = "";
+            public string IsSystem = "IsSystem";
         }
 
         #endregion
