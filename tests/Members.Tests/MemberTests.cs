@@ -85,6 +85,7 @@ namespace MembersTests
             // Only the named fields are written.
             Member read = Load(bob.ID);
             read.Phone = "010-12345678";
+            read.Mobile = "13812345678";
             read.Face = "faces/1.gif";
             read.Score = 5;
             Members.Update(read, PismireDataProvider.Instance().MemberDbFieldNames.Phone, PismireDataProvider.Instance().MemberDbFieldNames.Face);
