@@ -70,6 +70,10 @@ namespace MembersTests
             Member bob = Members.Create(NewMember("Bob", Users.CreateUser(NewUser("bob")), first.ID), false);
             Assert.Equal("ann", Users.GetUser(ann.UserProviderName, ann.UserProviderKey, false).UserName);
             Assert.Equal("Ann", Load(ann.ID).NickName);
+            Member moved = Load(ann.ID);
+            Assert.Equal("Readers", moved.Group.Name);
+            moved.Group = second;
+            Assert.Equal("Writers", moved.Group.Name);
             Assert.Equal(bob.ID, Members.GetMember("Bob").ID);
             Assert.Equal(ann.ID, Members.GetMember(ann.UserProviderName, ann.UserProviderKey).ID);
             Assert.Null(Members.GetMember("Nobody"));
@@ -81,6 +85,7 @@ namespace MembersTests
             // Only the named fields are written.
             Member read = Load(bob.ID);
             read.Phone = "010-12345678";
+            read.Mobile = "13812345678";
             read.Face = "faces/1.gif";
             read.Score = 5;
             Members.Update(read, PismireDataProvider.Instance().MemberDbFieldNames.Phone, PismireDataProvider.Instance().MemberDbFieldNames.Face);
