@@ -52,24 +52,26 @@ namespace HeyCacher
             get { return Get(Key); }
             set
             {
+                initialize();
                 if (defaultProvider.Contains(Key))
                 {
                     realRemove(defaultProvider, Key, null);
-                    Set(Key, value);
                 }
+                Set(Key, value);
             }
         }
 
         public object this[string Key, CacheTack cacheTack]
         {
-            get { return Get(Key); }
+            get { return Get(Key, cacheTack); }
             set
             {
+                initialize();
                 if (defaultProvider.Contains(Key, cacheTack))
                 {
                     realRemove(defaultProvider, Key, cacheTack);
-                    Set(Key, value);
                 }
+                Set(Key, value, cacheTack);
             }
         }
 
@@ -84,8 +86,8 @@ namespace HeyCacher
                 if (provider.Contains(Key, null))
                 {
                     realRemove(provider, Key, null);
-                    realSet(provider, Key, value, null, policySetting.Priority, null, policySetting.Expirations, null);
                 }
+                realSet(provider, Key, value, null, policySetting.Priority, null, policySetting.Expirations, null);
 
             }
         }
@@ -100,8 +102,8 @@ namespace HeyCacher
                 if (provider.Contains(Key, cacheTack))
                 {
                     realRemove(provider, Key, cacheTack);
-                    realSet(provider, Key, value, cacheTack, policySetting.Priority, null, policySetting.Expirations, null);
                 }
+                realSet(provider, Key, value, cacheTack, policySetting.Priority, null, policySetting.Expirations, null);
 
             }
         }
@@ -758,7 +760,7 @@ namespace HeyCacher
                         provider = GetProvider(pc.cacheProvider);
                         if (provider != null)
                         {
-                            if (realSet(provider, key, value, null, priority, RefreshAction, expirations, null))
+                            if (realSet(provider, key, value, cacheTack, priority, RefreshAction, expirations, null))
                             {
                                 result = true;
                             }
@@ -769,7 +771,7 @@ namespace HeyCacher
             }
             else
             {
-                return realSet(defaultProvider, key, value, null, priority, RefreshAction, expirations, null);
+                return realSet(defaultProvider, key, value, cacheTack, priority, RefreshAction, expirations, null);
             }
 
         }

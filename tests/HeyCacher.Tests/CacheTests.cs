@@ -61,6 +61,38 @@ public class CacheTests
         finally { AppDomain.Unload(domain); }
     }
 
+    // the indexers and the CacheTack that each call is given; a serialized value compared with the cached one
+    [Fact]
+    public void H1_IndexersAndTheCacheTackOfEachCall()
+    {
+        Assert.Equal("v", InFreshDomain(IndexerFirst));
+        CacheTack tack = new CacheTack(null);
+        tack.SavePath = "h1/tack.bin";
+        tack.PolicyNames = new string[] { "File" };
+        Caches caches = new Caches();
+        caches["h1i", tack] = "v";
+        Assert.True(File.Exists("FileCache/h1/tack.bin"));
+        Assert.Equal("v", caches["h1i", tack]);
+        Assert.True(Caches.Remove("File", "h1i", tack));
+        Assert.True(Caches.Set("h1r", (object)"w", tack, CacheItemPriority.High, null));
+        Assert.Equal("w", Caches.Get("File", "h1r", tack));
+        Assert.True(Caches.Remove("File", "h1r", tack));
+        // the server's Add answers by comparing the serialized value with the one already cached
+        CacheItem first = new CacheItem("h1v", "v", false, CacheItemPriority.Normal, null);
+        first.SerializeValue();
+        Caches.Add(first);
+        CacheItem again = new CacheItem("h1v", "v", false, CacheItemPriority.Normal, null);
+        again.SerializeValue();
+        Assert.True(again.EqualsValue(Caches.Add(again)));
+        Caches.Remove("h1v");
+    }
+
+    static void IndexerFirst()
+    {
+        new Caches()["h1f"] = "v";
+        AppDomain.CurrentDomain.SetData("result", Caches.Get("h1f"));
+    }
+
     [Fact]
     public void H2_ExpirationsAndPrioritiesFromConfigAndCaller()
     {

@@ -143,7 +143,7 @@ namespace HeyCacher.Components
 
             if (this.ValueIsSerialize)
             {
-                rs = this.m_valuebyte != null && this.m_valuebyte.Equals(value);
+                rs = this.m_valuebyte != null && System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(this.m_valuebyte, value);
             }
             else
             {
