@@ -1048,6 +1048,7 @@ namespace HeyCacher
             string realDependencyCacheKey;
             List<string> 存储数组 = null;
 
+            lock (CacheDependenceTable.SyncRoot)
             foreach (string hostProviderName in hostCacheProviderNames)
             {
                 realCacheKey = string.Format(DependenceKeyFormat, hostProviderName, hostCacheKey);
@@ -1093,6 +1094,7 @@ namespace HeyCacher
             {
                 lock (CacheDependenceTable.SyncRoot)
                 {
+                    if (!CacheDependenceTable.ContainsKey(realCacheKey)) return;
                     存储数组 = (List<string>)CacheDependenceTable[realCacheKey];
                     foreach (string val in 存储数组)
                     {

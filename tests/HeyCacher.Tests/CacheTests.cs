@@ -94,6 +94,20 @@ public class CacheTests
     }
 
     [Fact]
+    public void H3_DependenciesSetWhileTheirHostIsSet()
+    {
+        int failed = 0;
+        Thread[] threads = new Thread[4];
+        for (int i = 0; i < threads.Length; i++)
+        {
+            threads[i] = new Thread(delegate() { try { for (int j = 0; j < 2000; j++) { Caches.SetDependency("h3r" + j, new string[] { "aspnet" }, "h3rh", new string[] { "aspnet" }); Caches.Set("h3rh", "v"); } } catch (Exception) { Interlocked.Increment(ref failed); } });
+            threads[i].Start();
+        }
+        foreach (Thread t in threads) t.Join();
+        Assert.Equal(0, failed);
+    }
+
+    [Fact]
     public void H2_ExpirationsAndPrioritiesFromConfigAndCaller()
     {
         Caches.Set("Sliding", "h2s", "v");
