@@ -134,8 +134,8 @@ namespace HeyCacher.Components
                 ConfigurationPropertyOptions.None);
 
             _Priority = new ConfigurationProperty("Priority",
-                typeof(string),
-                "default",
+                typeof(CacheItemPriority),
+                CacheItemPriority.Default,
                 ConfigurationPropertyOptions.None);
 
             _properties = new ConfigurationPropertyCollection();

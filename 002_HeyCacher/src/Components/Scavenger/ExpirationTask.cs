@@ -73,6 +73,7 @@ namespace HeyCacher.Components.Scavenger
                 }
                 catch(Exception err)
                 {
+                    if (Monitor.IsEntered(cachedItem)) Monitor.Exit(cachedItem);
                     Caches.log.Error("回收器在标记ExpirationItem中的每个失效策略是否达到条件时发生了一个未知错误",err);
                 }
             }
