@@ -129,9 +129,9 @@ namespace Caltenix
             {
                 //第一步，去掉 href="javascript:" 部分
                 //第二步，去掉 onclik、onmouseover 等事件 
-                regex = new System.Text.RegularExpressions.Regex(" href *= *[\\s\\S]*script *:", RegexOptions.IgnoreCase);
+                regex = new System.Text.RegularExpressions.Regex(" href *= *[^>]*script *:", RegexOptions.IgnoreCase);
                 value = regex.Replace(value, "");
-                regex = new System.Text.RegularExpressions.Regex(" on[\\s\\S]*=", RegexOptions.IgnoreCase);
+                regex = new System.Text.RegularExpressions.Regex(" on\\w* *=", RegexOptions.IgnoreCase);
                 value = regex.Replace(value, " _disibledevent=");
                 regex = null;
                 if (value != tempValue)
@@ -144,8 +144,8 @@ namespace Caltenix
             if ((type & Caltenix.Strings.FilterType.FilterScript) > 0)
             {
                 #region 过滤脚本
-                regex = new System.Text.RegularExpressions.Regex("<script(.*)>(.*)</script *>", RegexOptions.IgnoreCase);
-                value = regex.Replace(value, "&lt;script$1&gt;$2&lt;/script&gt;");
+                regex = new System.Text.RegularExpressions.Regex("<(/?)script([^>]*)>", RegexOptions.IgnoreCase);
+                value = regex.Replace(value, "&lt;$1script$2&gt;");
                 regex = null;
                 if (value != tempValue)
                 {
@@ -158,10 +158,10 @@ namespace Caltenix
             if ((type & Caltenix.Strings.FilterType.FilterUnSafeHtml) > 0)
             {
                 #region 过滤不安全的html标签
-                regex = new System.Text.RegularExpressions.Regex("<iframe(.*)>(.*)</iframe *>", RegexOptions.IgnoreCase);
-                value = regex.Replace(value, "&lt;iframe$1&gt;$2&lt;/iframe&gt;");
-                regex = new System.Text.RegularExpressions.Regex("<frameset(.*)>(.*)</frameset *>", RegexOptions.IgnoreCase);
-                value = regex.Replace(value, "&lt;frameset$1&gt;$2&lt;/frameset&gt;");
+                regex = new System.Text.RegularExpressions.Regex("<(/?)iframe([^>]*)>", RegexOptions.IgnoreCase);
+                value = regex.Replace(value, "&lt;$1iframe$2&gt;");
+                regex = new System.Text.RegularExpressions.Regex("<(/?)frameset([^>]*)>", RegexOptions.IgnoreCase);
+                value = regex.Replace(value, "&lt;$1frameset$2&gt;");
                 regex = new System.Text.RegularExpressions.Regex("<meta", RegexOptions.IgnoreCase);
                 value = regex.Replace(value, "&lt;meta");
                 regex = null;

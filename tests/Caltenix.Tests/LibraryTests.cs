@@ -43,9 +43,14 @@ namespace Caltenix.Tests
             Assert.Equal("&lt;script&gt;x&lt;/script&gt;a｜b", Filter("<script>x</script>a|b", 1, 99, FilterType.Script | FilterType.SystemChar | FilterType.UnSafeHtml, false, false, out r, out f));
             Assert.Equal(FailReasons.UnSafe, r);
             Assert.Equal(FilterType.Script | FilterType.SystemChar, f);
+            Assert.Equal("&lt;script&gt;\nx&lt;/script&gt;", Filter("<script>\nx</script>", 1, 99, FilterType.Script, false, false, out r, out f));
+            Assert.Equal("&lt;script src=a&gt;", Filter("<script src=a>", 1, 99, FilterType.Script, false, false, out r, out f));
             Assert.Equal("<a _disibledevent=x>", Filter("<a onclick=x>", 1, 99, FilterType.UnSafeScript | FilterType.SystemChar, false, false, out r, out f));
             Assert.Equal(FilterType.UnSafeScript, f);
+            Assert.Equal("Come on in, a=b", Filter("Come on in, a=b", 1, 99, FilterType.UnSafeScript, false, false, out r, out f));
+            Assert.Equal("<a href=\"/b\">b</a> JavaScript: c", Filter("<a href=\"/b\">b</a> JavaScript: c", 1, 99, FilterType.UnSafeScript, false, false, out r, out f));
             Assert.Equal("&lt;iframe src=a&gt;&lt;/iframe&gt;", Filter("<iframe src=a></iframe>", 1, 99, FilterType.UnSafeHtml, false, false, out r, out f));
+            Assert.Equal("&lt;iframe src=a&gt;", Filter("<iframe src=a>", 1, 99, FilterType.UnSafeHtml, false, false, out r, out f));
             Assert.Equal("ab_1", Filter("a b_1!中", 1, 99, FilterType.NoEnglishAndNumber, false, false, out r, out f));
             Assert.Equal("plain", Filter("plain", 1, 99, FilterType.All & ~FilterType.FilterHtml, false, false, out r, out f));
             Assert.Equal(FailReasons.None, r);
