@@ -15,7 +15,7 @@ namespace Caltenix
         /// <returns></returns>
         public static bool IsEmail(string value)
         {
-            return Regex.IsMatch(value, @"\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*");
+            return Regex.IsMatch(value, @"^\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$");
         }
 
         /// <summary>
@@ -25,7 +25,7 @@ namespace Caltenix
         /// <returns></returns>
         public static bool IsPhone(string value)
         {
-            return Regex.IsMatch(value, @"(\d+-)?(\d{4}-?\d{7}|\d{3}-?\d{8}|^\d{7,8})(-\d+)?");
+            return Regex.IsMatch(value, @"^(\d+-)?(\d{4}-?\d{7}|\d{3}-?\d{8}|\d{7,8})(-\d+)?$");
         }
 
         /// <summary>
@@ -35,10 +35,10 @@ namespace Caltenix
         /// <returns></returns>
         public static bool IsIPAddress(string value)
         {
-            string str = @"(((2[0-4]\d)|(25[0-5]))|(1\d{2})|([1-9]\d)|(\d))" +
+            string str = @"^(((2[0-4]\d)|(25[0-5]))|(1\d{2})|([1-9]\d)|(\d))" +
                 @"[.](((2[0-4]\d)|(25[0-5]))|(1\d{2})|([1-9]\d)|(\d))" +
                 @"[.](((2[0-4]\d)|(25[0-5]))|(1\d{2})|([1-9]\d)|(\d))" +
-                @"[.](((2[0-4]\d)|(25[0-5]))|(1\d{2})|([1-9]\d)|(\d))";
+                @"[.](((2[0-4]\d)|(25[0-5]))|(1\d{2})|([1-9]\d)|(\d))$";
             return Regex.IsMatch(value, str);
         }
 
@@ -77,9 +77,9 @@ namespace Caltenix
             }
             if(cleanStyle)
             {
-                regStr = @"(?<style><style>.*?</style>)|" + regStr;
+                regStr = @"(?<style><style[^>]*?>.*?</style>)|" + regStr;
             }
-            value = Regex.Replace(value, regStr, string.Empty);
+            value = Regex.Replace(value, regStr, string.Empty, RegexOptions.Singleline | RegexOptions.IgnoreCase);
             //当文本清空并且待修复字符串不为空时修复字符串
             if (!string.IsNullOrEmpty(fixBlankString) && string.IsNullOrEmpty(value.Trim()))
             {

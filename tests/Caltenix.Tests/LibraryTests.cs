@@ -66,6 +66,9 @@ namespace Caltenix.Tests
             Assert.True(Strings.IsPhone("010-12345678"));
             Assert.True(Strings.IsIPAddress("127.0.0.1"));
             Assert.False(Strings.IsIPAddress("localhost"));
+            Assert.False(Strings.IsEmail("mail a.b@mail.example.com now"));
+            Assert.False(Strings.IsPhone("order 13800138000 paid"));
+            Assert.False(Strings.IsIPAddress("300.1.1.1"));
         }
 
         [Fact]
@@ -74,6 +77,8 @@ namespace Caltenix.Tests
             Assert.Equal("ab", Strings.HtmlClean("<p>a<script>x</script>b</p>", true, true, true, null));
             Assert.Equal("Styled", Strings.HtmlClean("<style>body{color:red}</style>Styled"));
             Assert.Equal("None", Strings.HtmlClean("<br/>"));
+            Assert.Equal("a", Strings.HtmlClean("<script>\nx\n</script>a"));
+            Assert.Equal("c", Strings.HtmlClean("<STYLE type=\"text/css\">b{}</STYLE>c"));
             Assert.Equal("中文a...", Strings.Substring("中文abc", 5, "..."));
         }
 
