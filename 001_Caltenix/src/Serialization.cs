@@ -34,7 +34,8 @@ namespace Caltenix
         public static string Serialize(object obj, System.Text.Encoding encoding, bool Xml, bool Compress)
         {
             byte[] serialObject = Serialize(obj, Xml, Compress);
-            string Copystr = encoding.GetString(serialObject);
+            //字节无法按该编码转为字符时抛出异常，而不是替换为无法反序列化的字符
+            string Copystr = System.Text.Encoding.GetEncoding(encoding.CodePage, EncoderFallback.ExceptionFallback, DecoderFallback.ExceptionFallback).GetString(serialObject);
             return Copystr;
         }
 

@@ -97,6 +97,7 @@ namespace Caltenix.Tests
             Assert.Equal(value, (int[])Serialization.Deserialize(Serialization.Serialize(value, true), true));
             System.Text.Encoding latin1 = System.Text.Encoding.GetEncoding("iso-8859-1");
             Assert.Equal("s", Serialization.Deserialize(Serialization.Serialize("s", latin1, false, true), latin1, false, true));
+            Assert.Throws<System.Text.DecoderFallbackException>(delegate { Serialization.Serialize("s", System.Text.Encoding.UTF8, false, true); });
         }
 
         [Fact]
