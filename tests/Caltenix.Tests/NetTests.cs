@@ -148,6 +148,7 @@ namespace Caltenix.Tests
                         writer.WriteLine("250 " + reader.ReadLine());
                         writer.Write(new string('x', 300));
                         reader.ReadLine();
+                        writer.Write("end");
                     }
                 });
                 TcpSocket socket = new TcpSocket();
@@ -159,6 +160,7 @@ namespace Caltenix.Tests
                 Assert.Throws<OperationTimeoutException>(delegate { socket.ReceiveByte(); });
                 socket.SendData("bye\r\n");
                 peer.Wait();
+                Assert.Equal("end", Encoding.ASCII.GetString(socket.ReceiveByte()));
                 socket.Close();
             }
             finally { listener.Stop(); }
@@ -178,6 +180,8 @@ namespace Caltenix.Tests
                 Assert.Equal("pong", Encoding.ASCII.GetString(socket.Receive()));
                 socket.ReceiveTimeout = 300;
                 Assert.Throws<OperationTimeoutException>(delegate { socket.Receive(); });
+                peer.Send(Encoding.ASCII.GetBytes("late"), 4, from);
+                Assert.Equal("late", Encoding.ASCII.GetString(socket.Receive()));
             }
         }
     }

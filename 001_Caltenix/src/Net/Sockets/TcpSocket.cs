@@ -21,6 +21,8 @@ namespace Caltenix.Net.Sockets {
 
 		private int _receiveBufferSize = 128;
 		private int _sendBufferSize = 128;
+		private IAsyncResult _receiveResult = null;
+		private byte[] _receiveBuffer = null;
 
 		Encoding _encoding = Encoding.Default;
 		#endregion
@@ -300,14 +302,22 @@ namespace Caltenix.Net.Sockets {
 		////////////////////////////////////////////////////////////////////////////
 		protected int AsyncReceive(ref byte[] receiveBuffer)
 		{
-			IAsyncResult iar=_socket.BeginReceive(receiveBuffer,0,receiveBuffer.Length,
-				SocketFlags.None,null,null);
+			//a receive that timed out is still pending: the next call waits for it and hands back its buffer
+			if (_receiveResult == null)
+			{
+				_receiveBuffer = receiveBuffer;
+				_receiveResult = _socket.BeginReceive(receiveBuffer,0,receiveBuffer.Length,
+					SocketFlags.None,null,null);
+			}
 
-			if(!iar.AsyncWaitHandle.WaitOne(_receiveWaitTime,true))
+			if(!_receiveResult.AsyncWaitHandle.WaitOne(_receiveWaitTime,true))
 			{
 				//timed out
 				throw new OperationTimeoutException("Receive operation timedout.");
 			}
+			IAsyncResult iar = _receiveResult;
+			_receiveResult = null;
+			receiveBuffer = _receiveBuffer;
 			return _socket.EndReceive(iar);
 		}
 		////////////////////////////////////////////////////////////////////////////

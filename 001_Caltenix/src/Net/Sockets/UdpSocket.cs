@@ -15,6 +15,8 @@ namespace Caltenix.Net.Sockets
         private Socket _socket;
         public EndPoint remotePoint;
         bool CanReceive;
+        byte[] _reveiveBuffer;
+        IAsyncResult _receiveAsyncResult;
 
 
         /// <summary>
@@ -99,13 +101,19 @@ namespace Caltenix.Net.Sockets
         /// </summary>
         public byte[] Receive()
         {
-            byte[] _reveiveBuffer = new byte[65536];
-            IAsyncResult _receiveAsyncResult = _socket.BeginReceiveFrom(_reveiveBuffer, 0, 65536, SocketFlags.None, ref remotePoint, null, null);
+            //a receive that timed out is still pending: the next call waits for it rather than starting another
+            if (_receiveAsyncResult == null)
+            {
+                _reveiveBuffer = new byte[65536];
+                _receiveAsyncResult = _socket.BeginReceiveFrom(_reveiveBuffer, 0, 65536, SocketFlags.None, ref remotePoint, null, null);
+            }
             if(!_receiveAsyncResult.AsyncWaitHandle.WaitOne(_receiveWaitTime, false))
             {
                 throw new OperationTimeoutException();
             }
-            int receiveCount = _socket.EndReceiveFrom(_receiveAsyncResult, ref remotePoint);
+            IAsyncResult receiveAsyncResult = _receiveAsyncResult;
+            _receiveAsyncResult = null;
+            int receiveCount = _socket.EndReceiveFrom(receiveAsyncResult, ref remotePoint);
             if (receiveCount >= 65536)
             {
                 return _reveiveBuffer;
