@@ -114,12 +114,19 @@ namespace Caltenix.Tests
                     }
                 });
                 SendMail mail = new SendMail { HostName = "sender.test", FromMail = "from@sender.test", Recipient = "to@caltenix.test", Subject = "Hello", Body = "邮件正文", ServerPort = Port(smtp) };
-                Assert.True(mail.Send(), mail.ErrorMessage);
+                string attachment = Path.Combine(Path.GetTempPath(), "caltenix-" + Guid.NewGuid().ToString("N") + ".txt");
+                File.WriteAllText(attachment, "attached text");
+                mail.Attachments.Add(attachment);
+                try { Assert.True(mail.Send(), mail.ErrorMessage); }
+                finally { File.Delete(attachment); }
                 string text = received.Result;
                 Assert.Contains("MAIL FROM: <from@sender.test>", text);
                 Assert.Contains("RCPT TO: <to@caltenix.test>", text);
                 Assert.Contains("Subject: Hello", text);
                 Assert.Contains(Text.Encoding.Base64.Encode("邮件正文", "GB2312"), text);
+                Assert.Contains("MIME-Version:1.0", text);
+                Assert.Contains("filename=\"" + Path.GetFileName(attachment) + "\"", text);
+                Assert.Contains(System.Convert.ToBase64String(Encoding.ASCII.GetBytes("attached text")), text);
             }
             finally
             {

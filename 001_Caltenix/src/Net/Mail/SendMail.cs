@@ -555,7 +555,7 @@ namespace Caltenix.Net.Mail
                     cmdSendData = cmdSendData + "Date: " + time + "\r\n";
 
                     cmdSendData = cmdSendData + "Message-ID: " + StripLineBreaks(MessageID) + "@" + StripLineBreaks(HostName) + "\r\n";
-                    cmdSendData += "MIME_Version:1.0\r\n";
+                    cmdSendData += "MIME-Version:1.0\r\n";
                     if (Attachments.Count > 0)
                     {
                         cmdSendData += "Content-type:multipart/mixed;";
@@ -599,6 +599,14 @@ namespace Caltenix.Net.Mail
                         cmdSendData = cmdSendData + Base64.Encode(Body, LanguageEncoding) + "\r\n";
                     }
 
+                    foreach (string attachment in Attachments)
+                    {
+                        cmdSendData += "------=_NextPart_000_0043_01C5FF37.803A8490\r\n";
+                        cmdSendData = cmdSendData + "Content-Type: application/octet-stream;\r\n\tname=\"" + StripLineBreaks(Path.GetFileName(attachment)) + "\"\r\n";
+                        cmdSendData += "Content-Transfer-Encoding: base64\r\n";
+                        cmdSendData = cmdSendData + "Content-Disposition: attachment;\r\n\tfilename=\"" + StripLineBreaks(Path.GetFileName(attachment)) + "\"\r\n\r\n";
+                        cmdSendData = cmdSendData + System.Convert.ToBase64String(File.ReadAllBytes(attachment), Base64FormattingOptions.InsertLineBreaks) + "\r\n";
+                    }
 
                     cmdSendData += "------=_NextPart_000_0043_01C5FF37.803A8490--\r\n";
 
