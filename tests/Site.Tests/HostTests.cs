@@ -26,7 +26,8 @@ namespace Pismire.Tests
             HttpWebRequest request = (HttpWebRequest)System.Net.WebRequest.Create(url + path);
             request.AllowAutoRedirect = false;
             request.CookieContainer = cookies;
-            if (range != null) request.AddRange(int.Parse(range));
+            if (range != null && range.IndexOf('-') > 0) request.AddRange(int.Parse(range.Split('-')[0]), int.Parse(range.Split('-')[1]));
+            else if (range != null) request.AddRange(int.Parse(range));
             try { return (HttpWebResponse)request.GetResponse(); }
             catch (WebException e) { return (HttpWebResponse)e.Response; }
         }
@@ -141,6 +142,20 @@ namespace Pismire.Tests
                 string text = new StreamReader(r.GetResponseStream()).ReadToEnd();
                 Assert.Equal(32, text.Length);
                 Assert.StartsWith("0003 Pismire", text);
+            }
+            // Mono's AddRange sends a negative range as "bytes=0-16", so the last 16 bytes are asked for by hand
+            using (System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient("127.0.0.1", new Uri(url).Port))
+            {
+                byte[] request = System.Text.Encoding.ASCII.GetBytes("GET /Download.ashx?name=readme.txt HTTP/1.0\r\nHost: 127.0.0.1\r\nRange: bytes=-16\r\n\r\n");
+                client.GetStream().Write(request, 0, request.Length);
+                string answer = new StreamReader(client.GetStream()).ReadToEnd();
+                Assert.Contains("bytes 112-127/128", answer);
+                Assert.EndsWith("\r\n\r\nnload test line\n", answer);
+            }
+            using (HttpWebResponse r = Get("/Download.ashx?name=readme.txt", "0-3"))
+            {
+                Assert.Equal("bytes 0-3/128", r.Headers["Content-Range"].Trim());
+                Assert.Equal("0000", new StreamReader(r.GetResponseStream()).ReadToEnd());
             }
             using (HttpWebResponse r = Get("/Download.ashx?name=none.txt"))
                 Assert.Equal(HttpStatusCode.NotFound, r.StatusCode);

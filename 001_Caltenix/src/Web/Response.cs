@@ -46,6 +46,7 @@ namespace Caltenix.Web
                             long FileLength = File.Length;
                             System.Text.Encoding encoding = Caltenix.Text.Encoding.Main.GetEncoding(File, System.Text.Encoding.UTF8);
                             long StartPos = 0;
+                            long EndPos = FileLength - 1;
 
                             //DontClearResponse 真实流
                             if (!DontClearResponse)
@@ -67,15 +68,17 @@ namespace Caltenix.Web
                             {
                                 Context_Response.StatusCode = 206;
                                 Range = Context_Request.Headers["Range"].Split(new char[] { '=', '-' });
-                                StartPos = System.Convert.ToInt64(Range[1]);
+                                //bytes=起始-, bytes=起始-结束 或 bytes=-末尾长度
+                                StartPos = Range[1] == string.Empty ? Math.Max(0, FileLength - System.Convert.ToInt64(Range[2])) : System.Convert.ToInt64(Range[1]);
+                                if (Range[1] != string.Empty && Range[2] != string.Empty) EndPos = Math.Min(System.Convert.ToInt64(Range[2]), FileLength - 1);
                             }//End
 
                             //添加头部Content-Length 指定内容长度
-                            Context_Response.AddHeader("Content-Length", (FileLength - StartPos).ToString());
+                            Context_Response.AddHeader("Content-Length", (EndPos + 1 - StartPos).ToString());
 
-                            if (StartPos != 0)
+                            if (Context_Response.StatusCode == 206)
                             {
-                                Context_Response.AddHeader("Content-Range", string.Format(" bytes {0}-{1}/{2}", StartPos, FileLength - 1, FileLength));
+                                Context_Response.AddHeader("Content-Range", string.Format(" bytes {0}-{1}/{2}", StartPos, EndPos, FileLength));
                             }
 
                             Context_Response.AddHeader("Connection", "Keep-Alive");
@@ -90,13 +93,13 @@ namespace Caltenix.Web
                             }
 
                             BReader.BaseStream.Seek(StartPos, SeekOrigin.Begin);
-                            int MaxLoop = (int)(Math.Floor((double)((FileLength - StartPos) / MaxCount)) + 1);
+                            int MaxLoop = (int)(Math.Floor((double)((EndPos + 1 - StartPos) / MaxCount)) + 1);
 
                             for (int task = 0; task < MaxLoop; task++)
                             {
                                 if (Context_Response.IsClientConnected)
                                 {
-                                    Context_Response.BinaryWrite(BReader.ReadBytes(MaxCount));
+                                    Context_Response.BinaryWrite(BReader.ReadBytes((int)Math.Min(MaxCount, EndPos + 1 - BReader.BaseStream.Position)));
 
                                     Thread.Sleep(SleepPer);
                                 }
