@@ -23,7 +23,7 @@ namespace Caltenix.Management
         /// <returns></returns>
         [DllImport("kernel32.dll")]
 		static extern int SetProcessWorkingSetSize(IntPtr hProcess, 
-			int dwMinimumWorkingSetSize, int dwMaximumWorkingSetSize);
+			IntPtr dwMinimumWorkingSetSize, IntPtr dwMaximumWorkingSetSize);
 
         /// <summary>
         /// 释放空闲内存
@@ -34,7 +34,7 @@ namespace Caltenix.Management
         {
             if (Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
-                return SetProcessWorkingSetSize(SetProcess, -1, -1);
+                return SetProcessWorkingSetSize(SetProcess, new IntPtr(-1), new IntPtr(-1));
             }
             else return -1;
         }
