@@ -43,9 +43,14 @@ namespace Caltenix.Tests
             Assert.Equal("&lt;script&gt;x&lt;/script&gt;a｜b", Filter("<script>x</script>a|b", 1, 99, FilterType.Script | FilterType.SystemChar | FilterType.UnSafeHtml, false, false, out r, out f));
             Assert.Equal(FailReasons.UnSafe, r);
             Assert.Equal(FilterType.Script | FilterType.SystemChar, f);
+            Assert.Equal("&lt;script&gt;\nx&lt;/script&gt;", Filter("<script>\nx</script>", 1, 99, FilterType.Script, false, false, out r, out f));
+            Assert.Equal("&lt;script src=a&gt;", Filter("<script src=a>", 1, 99, FilterType.Script, false, false, out r, out f));
             Assert.Equal("<a _disibledevent=x>", Filter("<a onclick=x>", 1, 99, FilterType.UnSafeScript | FilterType.SystemChar, false, false, out r, out f));
             Assert.Equal(FilterType.UnSafeScript, f);
+            Assert.Equal("Come on in, a=b", Filter("Come on in, a=b", 1, 99, FilterType.UnSafeScript, false, false, out r, out f));
+            Assert.Equal("<a href=\"/b\">b</a> JavaScript: c", Filter("<a href=\"/b\">b</a> JavaScript: c", 1, 99, FilterType.UnSafeScript, false, false, out r, out f));
             Assert.Equal("&lt;iframe src=a&gt;&lt;/iframe&gt;", Filter("<iframe src=a></iframe>", 1, 99, FilterType.UnSafeHtml, false, false, out r, out f));
+            Assert.Equal("&lt;iframe src=a&gt;", Filter("<iframe src=a>", 1, 99, FilterType.UnSafeHtml, false, false, out r, out f));
             Assert.Equal("ab_1", Filter("a b_1!中", 1, 99, FilterType.NoEnglishAndNumber, false, false, out r, out f));
             Assert.Equal("plain", Filter("plain", 1, 99, FilterType.All & ~FilterType.FilterHtml, false, false, out r, out f));
             Assert.Equal(FailReasons.None, r);
@@ -61,6 +66,9 @@ namespace Caltenix.Tests
             Assert.True(Strings.IsPhone("010-12345678"));
             Assert.True(Strings.IsIPAddress("127.0.0.1"));
             Assert.False(Strings.IsIPAddress("localhost"));
+            Assert.False(Strings.IsEmail("mail a.b@mail.example.com now"));
+            Assert.False(Strings.IsPhone("order 13800138000 paid"));
+            Assert.False(Strings.IsIPAddress("300.1.1.1"));
         }
 
         [Fact]
@@ -69,6 +77,8 @@ namespace Caltenix.Tests
             Assert.Equal("ab", Strings.HtmlClean("<p>a<script>x</script>b</p>", true, true, true, null));
             Assert.Equal("Styled", Strings.HtmlClean("<style>body{color:red}</style>Styled"));
             Assert.Equal("None", Strings.HtmlClean("<br/>"));
+            Assert.Equal("a", Strings.HtmlClean("<script>\nx\n</script>a"));
+            Assert.Equal("c", Strings.HtmlClean("<STYLE type=\"text/css\">b{}</STYLE>c"));
             Assert.Equal("中文a...", Strings.Substring("中文abc", 5, "..."));
         }
 
@@ -87,6 +97,7 @@ namespace Caltenix.Tests
             Assert.Equal(value, (int[])Serialization.Deserialize(Serialization.Serialize(value, true), true));
             System.Text.Encoding latin1 = System.Text.Encoding.GetEncoding("iso-8859-1");
             Assert.Equal("s", Serialization.Deserialize(Serialization.Serialize("s", latin1, false, true), latin1, false, true));
+            Assert.Throws<System.Text.DecoderFallbackException>(delegate { Serialization.Serialize("s", System.Text.Encoding.UTF8, false, true); });
         }
 
         [Fact]

@@ -114,12 +114,19 @@ namespace Caltenix.Tests
                     }
                 });
                 SendMail mail = new SendMail { HostName = "sender.test", FromMail = "from@sender.test", Recipient = "to@caltenix.test", Subject = "Hello", Body = "邮件正文", ServerPort = Port(smtp) };
-                Assert.True(mail.Send(), mail.ErrorMessage);
+                string attachment = Path.Combine(Path.GetTempPath(), "caltenix-" + Guid.NewGuid().ToString("N") + ".txt");
+                File.WriteAllText(attachment, "attached text");
+                mail.Attachments.Add(attachment);
+                try { Assert.True(mail.Send(), mail.ErrorMessage); }
+                finally { File.Delete(attachment); }
                 string text = received.Result;
                 Assert.Contains("MAIL FROM: <from@sender.test>", text);
                 Assert.Contains("RCPT TO: <to@caltenix.test>", text);
                 Assert.Contains("Subject: Hello", text);
                 Assert.Contains(Text.Encoding.Base64.Encode("邮件正文", "GB2312"), text);
+                Assert.Contains("MIME-Version:1.0", text);
+                Assert.Contains("filename=\"" + Path.GetFileName(attachment) + "\"", text);
+                Assert.Contains(System.Convert.ToBase64String(Encoding.ASCII.GetBytes("attached text")), text);
             }
             finally
             {
@@ -148,6 +155,7 @@ namespace Caltenix.Tests
                         writer.WriteLine("250 " + reader.ReadLine());
                         writer.Write(new string('x', 300));
                         reader.ReadLine();
+                        writer.Write("end");
                     }
                 });
                 TcpSocket socket = new TcpSocket();
@@ -159,6 +167,7 @@ namespace Caltenix.Tests
                 Assert.Throws<OperationTimeoutException>(delegate { socket.ReceiveByte(); });
                 socket.SendData("bye\r\n");
                 peer.Wait();
+                Assert.Equal("end", Encoding.ASCII.GetString(socket.ReceiveByte()));
                 socket.Close();
             }
             finally { listener.Stop(); }
@@ -178,6 +187,8 @@ namespace Caltenix.Tests
                 Assert.Equal("pong", Encoding.ASCII.GetString(socket.Receive()));
                 socket.ReceiveTimeout = 300;
                 Assert.Throws<OperationTimeoutException>(delegate { socket.Receive(); });
+                peer.Send(Encoding.ASCII.GetBytes("late"), 4, from);
+                Assert.Equal("late", Encoding.ASCII.GetString(socket.Receive()));
             }
         }
     }
