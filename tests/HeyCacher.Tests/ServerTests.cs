@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -68,10 +69,21 @@ public class ServerTests : IDisposable
     [Fact]
     public void H6_AServerStopsAtTheEndOfItsInput()
     {
-        Process other = Start(FreePort());
-        other.StandardInput.Close();
-        try { Assert.True(other.WaitForExit(10000)); }
-        finally { if (!other.HasExited) other.Kill(); }
+        // also with a client connected and idle
+        using (TcpClient idle = new TcpClient("127.0.0.1", port))
+        {
+            Thread.Sleep(500);
+            server.StandardInput.Close();
+            Assert.True(server.WaitForExit(10000));
+        }
+    }
+
+    [Fact]
+    public void H6_AFrameThatArrivesInPieces()
+    {
+        // cut inside the first size field, then inside the command
+        Assert.Equal("0", Raw(Frame("Count"), 5));
+        Assert.Equal("0", Raw(Frame("Count"), 38));
     }
 
     [Fact]
@@ -93,6 +105,31 @@ public class ServerTests : IDisposable
     }
 
     [Fact]
+    public void H7_AServerThatStopsInTheMiddleOfItsReply()
+    {
+        TcpListener fake = new TcpListener(IPAddress.Loopback, 0);
+        fake.Start();
+        TcpClient accepted = null;
+        Thread peer = new Thread(delegate()
+        {
+            accepted = fake.AcceptTcpClient();
+            accepted.GetStream().Read(new byte[4096], 0, 4096);
+            // the header gives 8 bytes, 3 come and the server sends no more
+            byte[] reply = Encoding.ASCII.GetBytes("8" + new string('\0', 11) + "1,2");
+            accepted.GetStream().Write(reply, 0, reply.Length);
+            accepted.Client.Shutdown(SocketShutdown.Send);
+        });
+        peer.Start();
+        try { Assert.True(InClient(((IPEndPoint)fake.LocalEndpoint).Port, "").SetFails()); }
+        finally
+        {
+            peer.Join(5000);
+            if (accepted != null) accepted.Close();
+            fake.Stop();
+        }
+    }
+
+    [Fact]
     public void H7_WithNoServerFlushEndsAndCountIsMinusOne()
     {
         Assert.Equal(-1, InClient(FreePort(), "").FlushAndCount());
@@ -104,7 +141,7 @@ public class ServerTests : IDisposable
         TcpClient[] held = new TcpClient[10];
         for (int i = 0; i < held.Length; i++) held[i] = new TcpClient("127.0.0.1", port);
         Thread.Sleep(500);
-        try { Assert.True(InClient(port, " ReceiveTimeout='1000'").SetEnds()); }
+        try { Assert.True(InClient(port, " ReceiveTimeout='1000'").SetFails()); }
         finally { foreach (TcpClient c in held) c.Close(); }
     }
 
@@ -148,11 +185,14 @@ public class ServerTests : IDisposable
             return Caches.Count();
         }
 
-        public bool SetEnds()
+        // the Set ends within 5 s and reports failure
+        public bool SetFails()
         {
-            Thread t = new Thread(delegate() { Caches.Set("t", "v"); });
+            bool set = true;
+            Thread t = new Thread(delegate() { set = Caches.Set("t", "v"); });
+            t.IsBackground = true;
             t.Start();
-            return t.Join(5000);
+            return t.Join(5000) && !set;
         }
 
         public void Run()
@@ -165,9 +205,13 @@ public class ServerTests : IDisposable
             Assert.True(Caches.Remove("k"));
             Assert.False(Caches.Contains("k"));
             Caches.Set("e", (object)"v", new AbsoluteTime(TimeSpan.FromSeconds(1)));
+            // set again without an expiration: the first one no longer holds
+            Caches.Set("r", (object)"v", new AbsoluteTime(TimeSpan.FromSeconds(1)));
+            Caches.Set("r", "w");
             Assert.Equal("v", Caches.Get("e"));
             Thread.Sleep(1500);
             Assert.Null(Caches.Get("e"));
+            Assert.Equal("w", Caches.Get("r"));
             Caches.Set("f", "v");
             Caches.Flush();
             Assert.Equal(0, Caches.Count());
@@ -177,16 +221,34 @@ public class ServerTests : IDisposable
     [Fact]
     public void H6_ClientsThatDisconnectOrQuitFreeTheirHandlers()
     {
-        // more clients than the server's 10 handler threads: each must give its slot back
-        for (int i = 0; i < 12; i++)
+        // ten clients of each kind, as many as the server's handler threads: each must give its slot back.
+        // One that quits stays connected: the server ends it. One leaves inside the data its header promised.
+        byte[] cut = Frame("Contains");
+        cut[12] = (byte)'9';
+        List<TcpClient> quit = new List<TcpClient>();
+        try
         {
-            using (TcpClient c = new TcpClient("127.0.0.1", port))
+            for (int i = 0; i < 30; i++)
             {
-                if (i % 2 == 0) c.GetStream().Write(Frame("Quit"), 0, 40);
+                TcpClient c = new TcpClient("127.0.0.1", port);
+                if (i % 3 == 0)
+                {
+                    c.GetStream().Write(Frame("Quit"), 0, 40);
+                    quit.Add(c);
+                    continue;
+                }
+                if (i % 3 == 1) c.GetStream().Write(cut, 0, cut.Length);
+                c.Close();
+            }
+            Thread.Sleep(1000);
+            Assert.Equal("0", Raw("Count"));
+            foreach (TcpClient c in quit)
+            {
+                c.ReceiveTimeout = 5000;
+                Assert.Equal(0, c.GetStream().Read(new byte[1], 0, 1));
             }
         }
-        Thread.Sleep(500);
-        Assert.Equal("0", Raw("Count"));
+        finally { foreach (TcpClient c in quit) c.Close(); }
     }
 
     static byte[] Frame(string cmd)
@@ -200,15 +262,30 @@ public class ServerTests : IDisposable
 
     string Raw(string cmd)
     {
+        return Raw(Frame(cmd), 36 + cmd.Length);
+    }
+
+    // sends the frame's first bytes, and after a pause the rest
+    string Raw(byte[] frame, int first)
+    {
         using (TcpClient c = new TcpClient("127.0.0.1", port))
         {
             c.ReceiveTimeout = 5000;
             NetworkStream s = c.GetStream();
-            s.Write(Frame(cmd), 0, 36 + cmd.Length);
+            s.Write(frame, 0, first);
+            if (first < frame.Length)
+            {
+                Thread.Sleep(300);
+                s.Write(frame, first, frame.Length - first);
+            }
             byte[] buf = new byte[64];
             int n = 0;
             while (n < 12 || n < 12 + int.Parse(Encoding.ASCII.GetString(buf, 0, 12).TrimEnd('\0')))
-                n += s.Read(buf, n, buf.Length - n);
+            {
+                int read = s.Read(buf, n, buf.Length - n);
+                if (read == 0) throw new EndOfStreamException();
+                n += read;
+            }
             return Encoding.UTF8.GetString(buf, 12, n - 12);
         }
     }

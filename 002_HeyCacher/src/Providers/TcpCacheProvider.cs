@@ -173,7 +173,11 @@ namespace HeyCacher.Providers
                 lock (ExpirationItemTable.SyncRoot)
                 {
                     if (!ExpirationItemTable.ContainsKey(Key))
+                    {
+                        // 等锁期间该项已被移除，不能再退出它的锁
+                        expirationItem = null;
                         break;
+                    }
 
                     expirationItem = (ExpirationItem)ExpirationItemTable[Key];
                     lockTaken = Monitor.TryEnter(expirationItem);
@@ -253,6 +257,8 @@ namespace HeyCacher.Providers
             if (Replace)
             {
                 Cmd = "Set";
+                // 覆盖写入时旧的过期策略不再有效，由InsertCacheItemExpiration按新的登记
+                ExpirationItemTable.Remove(ci.Key);
             }
             else
             {
@@ -379,7 +385,10 @@ namespace HeyCacher.Providers
                     lock (ExpirationItemTable.SyncRoot)
                     {
                         if (!ExpirationItemTable.ContainsKey(Key))
+                        {
+                            expirationItem = null;
                             break;
+                        }
 
                         expirationItem = (ExpirationItem)ExpirationItemTable[Key];
                         lockTaken = Monitor.TryEnter(expirationItem);
@@ -709,6 +718,12 @@ namespace HeyCacher.Providers
                                     //↓↓↓ WHILE ↓↓↓ TRUE ↓↓↓ LOOP ↓↓↓ BREAK ↓↓↓
                                     break;
                                 }
+                            }
+                            else
+                            {
+                                // 服务端在应答未收全时结束了连接
+                                returnValue = null;
+                                break;
                             }
                         }
                         catch (System.IO.IOException ex)

@@ -110,7 +110,7 @@ namespace HeyCacher.TcpServer
                         {
                             case DataProcessStep.ReadCmdSize:
                                 ReadBytes = new byte[12];
-                                ReadSize = ns.Read(ReadBytes, 0, 12);
+                                ReadSize = ReadFull(ns, ReadBytes, 12);
 
                                 if (ReadSize <= 0)
                                 {
@@ -131,7 +131,7 @@ namespace HeyCacher.TcpServer
                             case DataProcessStep.ReadDataSize:
                                 ReceiveDataBytes = null;
                                 ReadBytes = new byte[12];
-                                ReadSize = ns.Read(ReadBytes, 0, 12);
+                                ReadSize = ReadFull(ns, ReadBytes, 12);
 
                                 if (ReadSize <= 0)
                                 {
@@ -158,7 +158,7 @@ namespace HeyCacher.TcpServer
                             case DataProcessStep.ReadTrckSize:
                                 ReceiveTrckBytes = null;
                                 ReadBytes = new byte[12];
-                                ReadSize = ns.Read(ReadBytes, 0, 12);
+                                ReadSize = ReadFull(ns, ReadBytes, 12);
 
                                 if (ReadSize <= 0)
                                 {
@@ -184,7 +184,7 @@ namespace HeyCacher.TcpServer
                                 break;
                             case DataProcessStep.ReadCmd:
                                 ReadBytes = new byte[ReceiveCmdSize];
-                                ReadSize = ns.Read(ReadBytes, 0, ReceiveCmdSize);
+                                ReadSize = ReadFull(ns, ReadBytes, ReceiveCmdSize);
 
                                 if (ReadSize <= 0)
                                 {
@@ -527,6 +527,21 @@ namespace HeyCacher.TcpServer
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// 读满size个字节（长度头或命令可能分几次到达），连接结束时返回已读到的字节数
+        /// </summary>
+        private static int ReadFull(NetworkStream ns, byte[] buffer, int size)
+        {
+            int read = 0;
+            int last = 1;
+            while (read < size && last > 0)
+            {
+                last = ns.Read(buffer, read, size - read);
+                read += last;
+            }
+            return read;
         }
 
         private void Next()
