@@ -139,8 +139,49 @@ public class CacheTests
         Thread.Sleep(3000);
         Assert.False(Caches.Contains("File", "h4s"));
         Assert.Equal("v", Caches.Get("File", "h4f", null));
-        Caches.Flush("File");
+        // the working directory on another volume than the cache root
+        string cwd = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = "/dev/shm";
+        try { Caches.Flush("File"); }
+        finally { Environment.CurrentDirectory = cwd; }
         Assert.False(Directory.Exists("FileCache"));
+    }
+
+    [Fact]
+    public void H4_FileAddAndSetAtASavePathAndReadsWhileWriting()
+    {
+        // Add and Set look at the SavePath's file: Add keeps what is there, Set drops the old expiration
+        CacheTack tack = new CacheTack("h4/kept.bin");
+        Assert.True(Caches.Set("File", "h4k", (object)"a", tack, new AbsoluteTime(TimeSpan.FromSeconds(1))));
+        Assert.Equal("a", Caches.Add("File", "h4k", "b", tack));
+        Assert.True(Caches.Set("File", "h4k", "c", tack));
+        CacheTack expired = new CacheTack("h4/expired.bin");
+        Caches.Set("File", "h4e", (object)"a", expired, new AbsoluteTime(TimeSpan.FromSeconds(1)));
+        Thread.Sleep(1500);
+        Assert.Equal("c", Caches.Get("File", "h4k", tack));
+        // Add over an expired item whose file is still there stores the new value
+        Assert.Equal("b", Caches.Add("File", "h4e", "b", expired));
+        // a file name longer than the file system takes: the write ends and reports failure
+        bool written = true;
+        Thread longName = new Thread(delegate() { written = Caches.Set("File", "h4l", "v", new CacheTack(new string('l', 300) + ".bin")); });
+        longName.IsBackground = true;
+        longName.Start();
+        Assert.True(longName.Join(5000) && !written);
+        // reads while another thread sets the same key give the value or nothing, never an error
+        string big = new string('x', 100000);
+        bool stop = false;
+        Thread writer = new Thread(delegate() { while (!stop) Caches.Set("File", "h4w", big); });
+        writer.IsBackground = true;
+        writer.Start();
+        try
+        {
+            for (int i = 0; i < 1000; i++)
+            {
+                object read = Caches.Get("File", "h4w", null);
+                Assert.True(read == null || big.Equals(read));
+            }
+        }
+        finally { stop = true; writer.Join(5000); }
     }
 
     [Fact]

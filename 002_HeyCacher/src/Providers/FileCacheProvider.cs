@@ -5,8 +5,8 @@
  * remove first works out the file path. That path is a caller-given SavePath under the root, or
  * else a hashed key spread over nested folders. Get and Remove take a per-item monitor on the
  * table's ExpirationItem before acting, so they take turns with the background expiration work.
- * File I/O retries on IOException until it succeeds, and any other exception is logged and
- * reported as failure.
+ * File I/O retries for a short while when another handle holds the file (a sharing or lock
+ * conflict); any other exception, or a conflict that lasts, is logged and reported as failure.
  */
 using System;
 using System.Text;
@@ -215,7 +215,9 @@ namespace HeyCacher.Providers
                         }
                         else
                         {
-                            // if the thing doesn't exist, stop trying
+                            // if the thing doesn't exist, stop trying (an entry seen in an earlier
+                            // pass was removed meanwhile, and its lock was never taken)
+                            eitem = null;
                             break;
                         }
 
@@ -298,10 +300,11 @@ namespace HeyCacher.Providers
         }
 
         /// <summary>
-        /// Stores ci on disk. When the key already exists and Replace is false, nothing is written,
-        /// the existing value is returned and Insertd stays false. With Replace true, the old item
-        /// is removed first. The return value is ci.realValue on a successful write, otherwise
-        /// null.
+        /// Stores ci on disk, at the file Contains picks for the key and tack. When the key already
+        /// exists and Replace is false, nothing is written, the existing value is returned and
+        /// Insertd stays false; an existing item that has expired is dropped and ci is written.
+        /// With Replace true, the old item is removed first. The return value is ci.realValue on a
+        /// successful write, otherwise null.
         /// </summary>
         protected override object innerInsert(bool Replace, CacheItem ci, CacheTack cacheTack, out bool Insertd)
         {
@@ -310,16 +313,19 @@ namespace HeyCacher.Providers
 
             ICacheItemExpiration[] eiarr;
 
-            if (Contains(ci.Key))
+            if (Contains(ci.Key, cacheTack))
             {
 
                 if (Replace)
                 {
-                    Remove(ci.Key);
+                    Remove(ci.Key, cacheTack);
                 }
                 else
                 {
-                    return GetCacheItem(ci.Key, null).realValue;
+                    // 已过期的项在读取时被删除，照常写入新项
+                    CacheItem old = GetCacheItem(ci.Key, cacheTack);
+                    if (old != null)
+                        return old.realValue;
                 }
             }
             
@@ -440,6 +446,7 @@ namespace HeyCacher.Providers
                     if (!ExpirationItemTable.ContainsKey(Key))
                     {
                         // there is no item in the arrays
+                        ei = null;
                         break;
                     }
 
@@ -568,22 +575,51 @@ namespace HeyCacher.Providers
         }
 
         /// <summary>
-        /// Reads the whole file into one buffer sized from the stream length.
+        /// Reads the whole file into one buffer sized from the stream length. While another
+        /// thread writes the file, the open is retried as in WriteFile; a file deleted since the
+        /// caller saw it gives null.
         /// </summary>
         private byte[] ReadFile(string filename)
         {
-            FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
-            byte[] buffer = new byte[fs.Length];
-            fs.Read(buffer, 0, (int)fs.Length);
-            fs.Close();
-            return buffer;
+            DateTime giveUp = DateTime.Now.AddSeconds(1);
+            while (true)
+            {
+                try
+                {
+                    using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    {
+                        byte[] buffer = new byte[fs.Length];
+                        fs.Read(buffer, 0, (int)fs.Length);
+                        return buffer;
+                    }
+                }
+                catch (IOException err) when (IsTransient(err, giveUp))
+                {
+                    Thread.Sleep(1);
+                }
+                catch (FileNotFoundException)
+                {
+                    // 检查之后文件被另一线程删除（删除或覆盖写入该项），按不存在处理
+                    return null;
+                }
+            }
         }
 
         /// <summary>
-        /// Writes the bytes, replacing any existing file (FileMode.Create) while still letting
-        /// readers open it (FileShare.Read). It returns false when Caltenix's directory check
-        /// fails. An IOException such as a sharing conflict is retried every millisecond until the
-        /// write succeeds. Any other exception is logged and gives false.
+        /// True for a sharing or lock conflict (another handle holds the file) until giveUp; any
+        /// other IOException, such as a full disk or a too-long path, is not worth a retry.
+        /// </summary>
+        private static bool IsTransient(IOException err, DateTime giveUp)
+        {
+            int code = err.HResult & 0xFFFF;
+            return (code == 32 || code == 33) && DateTime.Now < giveUp;
+        }
+
+        /// <summary>
+        /// Writes the bytes, replacing any existing file (FileMode.Create); no reader opens it
+        /// before it is whole (FileShare.None). It returns false when Caltenix's directory check
+        /// fails. A sharing conflict is retried every millisecond for up to a second. Any other
+        /// exception, or a conflict that lasts, is logged and gives false.
         /// </summary>
         private bool WriteFile(string filename, byte[] Context)
         {
@@ -591,18 +627,20 @@ namespace HeyCacher.Providers
 
             bool brd = false;
             FileStream fs;
+            DateTime giveUp = DateTime.Now.AddSeconds(1);
             do
             {
                 try
                 {
-                    fs = new FileStream(filename, FileMode.Create, FileAccess.Write, FileShare.Read);
-                    fs.Write(Context, 0, Context.Length);
-                    fs.Close();
+                    using (fs = new FileStream(filename, FileMode.Create, FileAccess.Write, FileShare.None))
+                    {
+                        fs.Write(Context, 0, Context.Length);
+                    }
                     brd = true;
                 }
-                catch (IOException)
+                catch (IOException err) when (IsTransient(err, giveUp))
                 {
-                    // 操作系统级别IO错误重试方案
+                    // 文件被占用时重试
                     Thread.Sleep(1);
                     continue;
                 }
@@ -632,6 +670,7 @@ namespace HeyCacher.Providers
             }
 
             bool brd = false;
+            DateTime giveUp = DateTime.Now.AddSeconds(1);
             do
             {
                 try
@@ -639,9 +678,9 @@ namespace HeyCacher.Providers
                     File.Delete(filename);
                     brd = true;
                 }
-                catch (IOException)
+                catch (IOException err) when (IsTransient(err, giveUp))
                 {
-                    // 操作系统级别IO错误重试方案
+                    // 文件被占用时重试
                     Thread.Sleep(1);
                     continue;
                 }
@@ -660,13 +699,15 @@ namespace HeyCacher.Providers
 
         /// <summary>
         /// Returns false when the directory does not exist, and true once it has been renamed to a
-        /// GUID name and deleted recursively. IOException is retried with the same GUID name.
+        /// GUID name beside it and deleted recursively. A sharing conflict is retried with the
+        /// same GUID name as in WriteFile; any other error is logged and gives false.
         /// </summary>
         private bool DeleteDirectory(string directoryName)
         {
             if (!Directory.Exists(directoryName)) return false;
 
             bool brd = false;
+            DateTime giveUp = DateTime.Now.AddSeconds(1);
 
             string tmpName = Path.Combine(Path.GetDirectoryName(directoryName.TrimEnd('\\', '/')), Guid.NewGuid().ToString());
             do
@@ -679,9 +720,9 @@ namespace HeyCacher.Providers
                     Directory.Delete(tmpName, true);
                     brd = true;
                 }
-                catch (IOException)
+                catch (IOException err) when (IsTransient(err, giveUp))
                 {
-                    // 操作系统级别IO错误重试方案
+                    // 文件被占用时重试
                     Thread.Sleep(1);
                     continue;
                 }
