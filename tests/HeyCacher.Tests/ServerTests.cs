@@ -49,7 +49,7 @@ public class ServerTests : IDisposable
 
     static Process Start(int port)
     {
-        string exe = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory + "/../../../../002_HeyCacher/Server/bin/Debug/HeyCacher.Server.exe");
+        string exe = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory + "/../../../../HeyCacher/Server/bin/Debug/HeyCacher.Server.exe");
         return Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
     }
 
