@@ -12,9 +12,7 @@ namespace HeyCacher.Components.Scavenger
 
         public object Dequeue()
         {
-            object obj2;
-            Monitor.Enter(obj2 = this.lockObject);
-            try
+            lock (this.lockObject)
             {
                 // Wait until there is an item in the queue
                 while (this.queue.Count == 0)
@@ -29,26 +27,16 @@ namespace HeyCacher.Components.Scavenger
                 // Pop an item off the queue and return it
                 return this.queue.Dequeue();
             }
-            finally
-            {
-                Monitor.Exit(obj2);
-            }
         }
 
         public void Enqueue(object queueItem)
         {
-            object obj2;
-            Monitor.Enter(obj2 = this.lockObject);
-            try
+            lock (this.lockObject)
             {
                 // Add the item to the queue, and pulse the monitor
                 // to wake up any thread blocked in Monitor.Wait()
                 this.queue.Enqueue(queueItem);
                 Monitor.Pulse(this.lockObject);
-            }
-            finally
-            {
-                Monitor.Exit(obj2);
             }
         }
 
