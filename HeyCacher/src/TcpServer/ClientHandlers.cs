@@ -67,7 +67,7 @@ namespace HeyCacher.TcpServer
             {
                 if (!ContinueProcess)
                 {
-                    return 1;
+                    return ClientState.Ready;
                 }
                 else if (ClientThread != null && ClientThread.IsAlive)
                 {
@@ -75,7 +75,7 @@ namespace HeyCacher.TcpServer
                 }
                 else if (ClientThread == null || !Client.Connected)
                 {
-                    return 3;
+                    return ClientState.Closed;
                 }
                 else
                 { 
@@ -87,14 +87,14 @@ namespace HeyCacher.TcpServer
         private void DataProcess()
         {
             int ReadSize = 0;
-            int FirstLeftSize = 0;
-            int SecondLeftSize = 0;
-            int ThirdLeftSize = 0;
+            int ChunkSize = 0;
+            int DataReceived = 0;
+            int TrckReceived = 0;
             // 客户端断开或发送quit后结束处理
             bool ClientClosed = false;
 
             byte[] ReadBytes;
-            byte[] regToClient;
+            byte[] replyToClient;
 
             NetworkStream ns;
 
@@ -194,8 +194,8 @@ namespace HeyCacher.TcpServer
                                 }
 
                                 string strCommand = Caltenix.Text.Encoding.Main.ByteToString(ReadBytes, Encoding.ASCII);
-                                CmdStatus CmdStatue = CheckCmd(strCommand);
-                                if (CmdStatue == CmdStatus.Error)
+                                CmdStatus cmdStatus = CheckCmd(strCommand);
+                                if (cmdStatus == CmdStatus.Error)
                                 {
                                     Caches.log.Warn("获取到的命令格式无效，判定为非法请求，strCommand为：" + strCommand);
                                     Reset();
@@ -214,26 +214,26 @@ namespace HeyCacher.TcpServer
                             case DataProcessStep.ReadData:
                                 if (ReceiveDataSize <= 0)
                                 {
-                                    FirstLeftSize = 0;
-                                    SecondLeftSize = 0;
+                                    ChunkSize = 0;
+                                    DataReceived = 0;
                                     Next();
                                     break;
                                 }
 
-                                if (FirstLeftSize == 0)
+                                if (ChunkSize == 0)
                                 {
                                     if (ReceiveDataSize <= Client.ReceiveBufferSize)
                                     {
-                                        FirstLeftSize = ReceiveDataSize;
+                                        ChunkSize = ReceiveDataSize;
                                     }
                                     else
                                     {
-                                        FirstLeftSize = Client.ReceiveBufferSize;
+                                        ChunkSize = Client.ReceiveBufferSize;
                                     }
                                 }
 
-                                ReadBytes = new byte[FirstLeftSize];
-                                ReadSize = ns.Read(ReadBytes, 0, FirstLeftSize);
+                                ReadBytes = new byte[ChunkSize];
+                                ReadSize = ns.Read(ReadBytes, 0, ChunkSize);
 
                                 if (ReadSize <= 0)
                                 {
@@ -241,44 +241,44 @@ namespace HeyCacher.TcpServer
                                     break;
                                 }
 
-                                Buffer.BlockCopy(ReadBytes, 0, ReceiveDataBytes, SecondLeftSize, ReadSize);
-                                SecondLeftSize += ReadSize;
+                                Buffer.BlockCopy(ReadBytes, 0, ReceiveDataBytes, DataReceived, ReadSize);
+                                DataReceived += ReadSize;
 
-                                if (SecondLeftSize == ReceiveDataSize)
+                                if (DataReceived == ReceiveDataSize)
                                 {
-                                    SecondLeftSize = 0;
-                                    FirstLeftSize = 0;
+                                    DataReceived = 0;
+                                    ChunkSize = 0;
                                     Next();
                                 }
-                                else if (SecondLeftSize + FirstLeftSize > ReceiveDataSize)
+                                else if (DataReceived + ChunkSize > ReceiveDataSize)
                                 {
-                                    FirstLeftSize = ReceiveDataSize - SecondLeftSize;
+                                    ChunkSize = ReceiveDataSize - DataReceived;
                                 }
 
                                 break;
                             case DataProcessStep.ReadTrck:
                                 if (ReceiveTrckSize <= 0)
                                 {
-                                    FirstLeftSize = 0;
-                                    ThirdLeftSize = 0;
+                                    ChunkSize = 0;
+                                    TrckReceived = 0;
                                     Next();
                                     break;
                                 }
 
-                                if (FirstLeftSize == 0)
+                                if (ChunkSize == 0)
                                 {
                                     if (ReceiveTrckSize <= Client.ReceiveBufferSize)
                                     {
-                                        FirstLeftSize = ReceiveTrckSize;
+                                        ChunkSize = ReceiveTrckSize;
                                     }
                                     else
                                     {
-                                        FirstLeftSize = Client.ReceiveBufferSize;
+                                        ChunkSize = Client.ReceiveBufferSize;
                                     }
                                 }
 
-                                ReadBytes = new byte[FirstLeftSize];
-                                ReadSize = ns.Read(ReadBytes, 0, FirstLeftSize);
+                                ReadBytes = new byte[ChunkSize];
+                                ReadSize = ns.Read(ReadBytes, 0, ChunkSize);
 
                                 if (ReadSize <= 0)
                                 {
@@ -286,18 +286,18 @@ namespace HeyCacher.TcpServer
                                     break;
                                 }
 
-                                Buffer.BlockCopy(ReadBytes, 0, ReceiveTrckBytes, ThirdLeftSize, ReadSize);
-                                ThirdLeftSize += ReadSize;
+                                Buffer.BlockCopy(ReadBytes, 0, ReceiveTrckBytes, TrckReceived, ReadSize);
+                                TrckReceived += ReadSize;
 
-                                if (ThirdLeftSize == ReceiveTrckSize)
+                                if (TrckReceived == ReceiveTrckSize)
                                 {
-                                    ThirdLeftSize = 0;
-                                    FirstLeftSize = 0;
+                                    TrckReceived = 0;
+                                    ChunkSize = 0;
                                     Next();
                                 }
-                                else if (ThirdLeftSize + FirstLeftSize > ReceiveTrckSize)
+                                else if (TrckReceived + ChunkSize > ReceiveTrckSize)
                                 {
-                                    FirstLeftSize = ReceiveTrckSize - ThirdLeftSize;
+                                    ChunkSize = ReceiveTrckSize - TrckReceived;
                                 }
 
                                 break;
@@ -312,16 +312,16 @@ namespace HeyCacher.TcpServer
 
                                 byte[] ResultSizeData = Encoding.ASCII.GetBytes(ResultSize.ToString());
 
-                                regToClient = new byte[ResultSize + 12];
+                                replyToClient = new byte[ResultSize + 12];
 
-                                Buffer.BlockCopy(ResultSizeData, 0, regToClient, 0, ResultSizeData.Length);
+                                Buffer.BlockCopy(ResultSizeData, 0, replyToClient, 0, ResultSizeData.Length);
 
                                 if (Result != null)
                                 {
-                                    Buffer.BlockCopy(Result, 0, regToClient, 12, Result.Length);
+                                    Buffer.BlockCopy(Result, 0, replyToClient, 12, Result.Length);
                                 }
 
-                                ns.Write(regToClient, 0, regToClient.Length);
+                                ns.Write(replyToClient, 0, replyToClient.Length);
 
                                 Reset();
                                 break;
@@ -361,7 +361,6 @@ namespace HeyCacher.TcpServer
         {
             string key = null;
             object result = null;
-            byte[] resultData = null;
             CacheItem item = null;
             CacheTack trck = null;
 
@@ -403,8 +402,7 @@ namespace HeyCacher.TcpServer
                         if (item == null)
                             return null;
 
-                        resultData = Caltenix.Serialization.Serialize(item, XmlSerialize, false);
-                        return resultData;
+                        return Caltenix.Serialization.Serialize(item, XmlSerialize, false);
                     case CmdType.Get_C:
                         key = m_Encoding.GetString(ReceiveDataBytes);
                         trck = null;
@@ -419,8 +417,7 @@ namespace HeyCacher.TcpServer
                         if (item == null)
                             return null;
 
-                        resultData = Caltenix.Serialization.Serialize(item, XmlSerialize, true);
-                        return resultData;
+                        return Caltenix.Serialization.Serialize(item, XmlSerialize, true);
                     case CmdType.Add:
                         item = (CacheItem)(Caltenix.Serialization.Deserialize(ReceiveDataBytes, XmlSerialize, false));
                         trck = null;
