@@ -107,8 +107,7 @@ namespace HeyCacher.Providers
             catch
             { }
 
-            ExpirationTask expirationTask;
-            BackgroundScheduler expirationScheduler = new BackgroundScheduler(expirationTask = new ExpirationTask(this));
+            BackgroundScheduler expirationScheduler = new BackgroundScheduler(new ExpirationTask(this));
             expirationScheduler.Start();
 
             ScavengerTimer expirationPollTimer = new ScavengerTimer();
@@ -236,9 +235,7 @@ namespace HeyCacher.Providers
 
             try
             {
-                object ret = null;
-                ret = Serialization.Deserialize(responses, base.XmlSerialize, base.DataCompress);
-                cacheItem = ret as CacheItem;
+                cacheItem = Serialization.Deserialize(responses, base.XmlSerialize, base.DataCompress) as CacheItem;
                 cacheItem.DeserializeValue();
             }
             catch (Exception ex)
@@ -334,8 +331,8 @@ namespace HeyCacher.Providers
             {
                 if (expiration is INetCacheItemExpiration)
                 {
-                    bool v = Helper.ValidateAvailableIn(((INetCacheItemExpiration)(object)expiration).AvailableIn());
-                    if (v)
+                    bool available = Helper.ValidateAvailableIn(((INetCacheItemExpiration)expiration).AvailableIn());
+                    if (available)
                     {
                         CacheItemExpiration.Add(expiration);
                     }
@@ -351,11 +348,11 @@ namespace HeyCacher.Providers
                 }
             }
 
-            ICacheItemExpiration[] ce = null;
+            ICacheItemExpiration[] localExpirations = null;
             if (CacheItemExpiration.Count > 0)
             {
-                ce = new ICacheItemExpiration[CacheItemExpiration.Count];
-                CacheItemExpiration.CopyTo(ce);
+                localExpirations = new ICacheItemExpiration[CacheItemExpiration.Count];
+                CacheItemExpiration.CopyTo(localExpirations);
             }
 
             if (RemoteCacheItemExpiration.Count > 0)
@@ -367,15 +364,15 @@ namespace HeyCacher.Providers
             lock (ExpirationItemTable.SyncRoot)
             {
                 if (!ExpirationItemTable.ContainsKey(key))
-                    ExpirationItemTable.Add(key, new ExpirationItem(key, priority, RefreshAction, ce));
+                    ExpirationItemTable.Add(key, new ExpirationItem(key, priority, RefreshAction, localExpirations));
             }
         }
 
         public override bool Remove(string Key, CacheTack cacheTack, CacheItemRemovedReason removalReason)
         {
-            bool Rm = realRemove(Key, cacheTack);
+            bool removed = realRemove(Key, cacheTack);
 
-            if (Rm)
+            if (removed)
             {
                 ExpirationItem expirationItem = null;
                 bool lockTaken;
@@ -409,7 +406,7 @@ namespace HeyCacher.Providers
                     Monitor.Exit(expirationItem);
             }
 
-            return Rm;
+            return removed;
         }
 
         private bool realRemove(string Key, CacheTack cacheTack)
@@ -589,7 +586,7 @@ namespace HeyCacher.Providers
                 if (m_tcpClient == null)
                     m_tcpClient = new TcpClient();
 
-                if (!m_tcpClient.Connected && lastConnectFailTime.AddSeconds((double)m_param.ReConnectTimespan) < DateTime.Now)
+                if (!m_tcpClient.Connected && lastConnectFailTime.AddSeconds(m_param.ReConnectTimespan) < DateTime.Now)
                 {
                     try
                     {
@@ -626,8 +623,7 @@ namespace HeyCacher.Providers
             public byte[] SendString(string Cmd, string CacheKey, CacheTack cacheTack , bool XmlSerialize, bool DataCompress)
             {
                 byte[] byteCacheKey = m_Encoding.GetBytes(CacheKey);
-                byte[] Receive = Send(Cmd, byteCacheKey, cacheTack, XmlSerialize, DataCompress);
-                return Receive;
+                return Send(Cmd, byteCacheKey, cacheTack, XmlSerialize, DataCompress);
             }
 
             public byte[] Send(string Cmd, byte[] byteCacheItem, CacheTack cacheTack, bool XmlSerialize, bool DataCompress)
@@ -637,13 +633,13 @@ namespace HeyCacher.Providers
                 lock (SyncLock)
                 {
                     // 第三方传入数据的长度
-                    int l = 0;
+                    int length = 0;
                     // 缓存标签数据的长度
-                    int l3 = 0;
+                    int tackLength = 0;
                     // 已接收的数据长度
-                    int rl = 0;
+                    int received = 0;
                     // 服务端发送过来数据的总长度
-                    int tl = 0;
+                    int total = 0;
                     byte[] returnValue = null;
                     //命令名
                     byte[] CmdByte = System.Text.Encoding.ASCII.GetBytes(Cmd);
@@ -653,23 +649,23 @@ namespace HeyCacher.Providers
 
 
                     if (byteCacheItem != null)
-                    { l = byteCacheItem.Length; }
+                    { length = byteCacheItem.Length; }
                     if (TackByte != null)
-                    { l3 = TackByte.Length; }
+                    { tackLength = TackByte.Length; }
 
-                    byte[] CmdsByte = System.Text.Encoding.ASCII.GetBytes(CmdByte.Length.ToString());
-                    byte[] bs = System.Text.Encoding.ASCII.GetBytes(l.ToString());
-                    byte[] bs3 = System.Text.Encoding.ASCII.GetBytes(l3.ToString());
-                    byte[] data = new byte[36 + CmdByte.Length + l + l3];
+                    byte[] CmdLengthByte = System.Text.Encoding.ASCII.GetBytes(CmdByte.Length.ToString());
+                    byte[] lengthBytes = System.Text.Encoding.ASCII.GetBytes(length.ToString());
+                    byte[] tackLengthBytes = System.Text.Encoding.ASCII.GetBytes(tackLength.ToString());
+                    byte[] data = new byte[36 + CmdByte.Length + length + tackLength];
 
                     //命令长度记录
-                    System.Buffer.BlockCopy(CmdsByte, 0, data, 0, CmdsByte.Length);
+                    System.Buffer.BlockCopy(CmdLengthByte, 0, data, 0, CmdLengthByte.Length);
 
                     // 将要发送的数据长度保存到 缓存 字节数组里
-                    System.Buffer.BlockCopy(bs, 0, data, 12, bs.Length);
+                    System.Buffer.BlockCopy(lengthBytes, 0, data, 12, lengthBytes.Length);
 
                     // 将缓存标签数据的长度保存到 缓存 字节数组里
-                    System.Buffer.BlockCopy(bs3, 0, data, 24, bs3.Length);
+                    System.Buffer.BlockCopy(tackLengthBytes, 0, data, 24, tackLengthBytes.Length);
 
                     //命令
                     System.Buffer.BlockCopy(CmdByte, 0, data, 36, CmdByte.Length);
@@ -680,7 +676,7 @@ namespace HeyCacher.Providers
 
                     //缓存标签
                     if (TackByte != null)
-                        System.Buffer.BlockCopy(TackByte, 0, data, 36 + CmdByte.Length + l, TackByte.Length);
+                        System.Buffer.BlockCopy(TackByte, 0, data, 36 + CmdByte.Length + length, TackByte.Length);
 
 
                     networkStream.Write(data, 0, data.Length);
@@ -688,32 +684,32 @@ namespace HeyCacher.Providers
                     {
                         try
                         {
-                            if (tl == 0)
+                            if (total == 0)
                             {
                                 data = new byte[12];
-                                l = networkStream.Read(data, 0, 12);
-                                if (l <= 0)
+                                length = networkStream.Read(data, 0, 12);
+                                if (length <= 0)
                                 { break; }
-                                bool b1 = int.TryParse(System.Text.Encoding.ASCII.GetString(data), out tl);
-                                if (!b1)
-                                { break; }
-
-                                if (tl <= 0)
+                                bool parsed = int.TryParse(System.Text.Encoding.ASCII.GetString(data), out total);
+                                if (!parsed)
                                 { break; }
 
-                                returnValue = new byte[tl];
+                                if (total <= 0)
+                                { break; }
+
+                                returnValue = new byte[total];
                             }
 
                             data = new byte[m_tcpClient.ReceiveBufferSize];
-                            l = networkStream.Read(data, 0, m_tcpClient.ReceiveBufferSize);
-                            if (l > 0)
+                            length = networkStream.Read(data, 0, m_tcpClient.ReceiveBufferSize);
+                            if (length > 0)
                             {
-                                Buffer.BlockCopy(data, 0, returnValue, rl, l);
-                                rl += l;
-                                if (rl == tl)
+                                Buffer.BlockCopy(data, 0, returnValue, received, length);
+                                received += length;
+                                if (received == total)
                                 {
-                                    tl = 0;
-                                    rl = 0;
+                                    total = 0;
+                                    received = 0;
 
                                     //↓↓↓ WHILE ↓↓↓ TRUE ↓↓↓ LOOP ↓↓↓ BREAK ↓↓↓
                                     break;
