@@ -213,8 +213,7 @@ namespace HeyCacher.Providers {
             bool succeeded;
             // Passes Replace=false, so an existing entry with the same key is kept. The succeeded
             // flag is dropped, and only innerInsert's return value reaches the caller.
-            object re= innerInsert(false, ci, null, out succeeded);
-            return re;
+            return innerInsert(false, ci, null, out succeeded);
         }
         /// <summary>
         /// 添加一个缓存项
@@ -224,8 +223,7 @@ namespace HeyCacher.Providers {
         /// <returns>返回旧值，如果不存在返回null</returns>
         public object Add(CacheItem ci, CacheTack cacheTack) {
             bool succeeded;
-            object re = innerInsert(false, ci, cacheTack, out succeeded);
-            return re;
+            return innerInsert(false, ci, cacheTack, out succeeded);
         }
         /// <summary>
         /// 添加一个缓存项
@@ -238,8 +236,7 @@ namespace HeyCacher.Providers {
             // The item is built with the provider's XmlSerialize flag and with the priority and
             // expirations from Policy, with no refresh action. Policy must not be null.
             CacheItem ci = new CacheItem(key, value, XmlSerialize, Policy.Priority, null, Policy.Expirations);
-            object re= innerInsert(false, ci, cacheTack, out succeeded);
-            return re;
+            return innerInsert(false, ci, cacheTack, out succeeded);
         }
 
         /// <summary>
@@ -255,8 +252,7 @@ namespace HeyCacher.Providers {
             // Works like the PolicySetting overload, but priority, refresh action and expirations
             // come straight from the arguments; because of params, expirations may be left empty.
             CacheItem ci = new CacheItem(key, value,XmlSerialize ,priority, RefreshAction, expirations);
-            object re = innerInsert(false, ci, cacheTack, out succeeded);
-            return re;
+            return innerInsert(false, ci, cacheTack, out succeeded);
         }
         #endregion
 
