@@ -18,7 +18,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 
 using System.Web;
-using calteNix = Caltenix.Serialization;
 using System.IO;
 using System.Security.Cryptography;
 using HeyCacher.Components;
@@ -133,8 +132,8 @@ namespace HeyCacher.Providers
 
             // The task scans this provider's items; the scheduler runs it, and the timer below
             // triggers the scheduler every scavengPollSeconds.
-            ExpirationTask ExpirationTask = new ExpirationTask(this);
-            BackgroundScheduler scheduler = new BackgroundScheduler(ExpirationTask);
+            ExpirationTask expirationTask = new ExpirationTask(this);
+            BackgroundScheduler scheduler = new BackgroundScheduler(expirationTask);
 
             scheduler.Start();
 
@@ -192,7 +191,7 @@ namespace HeyCacher.Providers
 
             ExpirationItem eitem = null;
 
-            bool expirationLockAquired;
+            bool expirationLockAcquired;
 
             // this do-loop tries to get the expiration lock for this item. It exists to avoid
             // race conditions that can happen if two threads can be trying to access the given
@@ -229,16 +228,16 @@ namespace HeyCacher.Providers
 
                     // TryEnter, not Enter, is used while the table lock is held, so a thread
                     // already owning the item's monitor is never waited on inside the table lock.
-                    expirationLockAquired = System.Threading.Monitor.TryEnter(eitem);
+                    expirationLockAcquired = System.Threading.Monitor.TryEnter(eitem);
                 }
 
-                if (!expirationLockAquired)
+                if (!expirationLockAcquired)
                 {
                     // someone else has the lock right now (favor scavengers over getters),
                     // yield to the OS and try again
                     System.Threading.Thread.Sleep(0);
                 }
-            } while (!expirationLockAquired);
+            } while (!expirationLockAcquired);
 
             
             if (eitem != null)
@@ -290,10 +289,10 @@ namespace HeyCacher.Providers
             CacheItem ci = null;
             if (File.Exists(filename))
             {
-                byte[] context = ReadFile(filename);
-                if (context != null)
+                byte[] content = ReadFile(filename);
+                if (content != null)
                 {
-                    ci = calteNix.Deserialize(context, XmlSerialize, DataCompress) as CacheItem;
+                    ci = Caltenix.Serialization.Deserialize(content, XmlSerialize, DataCompress) as CacheItem;
                 }
             }
             return ci;
@@ -311,7 +310,7 @@ namespace HeyCacher.Providers
             Insertd = false;
             string fileFullPath = null;
 
-            ICacheItemExpiration[] eiarr;
+            ICacheItemExpiration[] localExpirations;
 
             if (Contains(ci.Key, cacheTack))
             {
@@ -330,7 +329,7 @@ namespace HeyCacher.Providers
             }
             
             // no items exists, simply add
-            InsertCacheItemExpiration(ci, out eiarr);
+            InsertCacheItemExpiration(ci, out localExpirations);
 
            
             if (cacheTack == null || string.IsNullOrEmpty(cacheTack.SavePath))
@@ -343,9 +342,9 @@ namespace HeyCacher.Providers
             }
 
             
-            byte[] context = calteNix.Serialize(ci, XmlSerialize, DataCompress);
+            byte[] content = Caltenix.Serialization.Serialize(ci, XmlSerialize, DataCompress);
             // Insertd reflects only whether the file write succeeded.
-            Insertd = WriteFile(fileFullPath, context);
+            Insertd = WriteFile(fileFullPath, content);
            
             if (Insertd)
             {
@@ -376,8 +375,8 @@ namespace HeyCacher.Providers
             {
                 if (item is INetCacheItemExpiration)
                 {
-                    bool isAb = Helper.ValidateAvailableIn(((INetCacheItemExpiration)item).AvailableIn());
-                    if (isAb)
+                    bool available = Helper.ValidateAvailableIn(((INetCacheItemExpiration)item).AvailableIn());
+                    if (available)
                     {
                         ListCacheItemExpiration.Add(item);
                     }
@@ -433,7 +432,7 @@ namespace HeyCacher.Providers
                 ci = GetCacheItem(Key, cacheTack);
             }
 
-            bool expirationLockAquired;
+            bool expirationLockAcquired;
 
             // this do-loop tries to get the expiration lock for this item. It exists to avoid
             // race conditions that can happen if two threads can be trying to access the given
@@ -452,17 +451,17 @@ namespace HeyCacher.Providers
 
                     ei = (ExpirationItem)ExpirationItemTable[Key];
 
-                    expirationLockAquired = System.Threading.Monitor.TryEnter(ei);
+                    expirationLockAcquired = System.Threading.Monitor.TryEnter(ei);
                 }
 
-                if (!expirationLockAquired)
+                if (!expirationLockAcquired)
                 {
                     // someone else has the lock right now (favor scavengers over getters),
                     // yield to the OS and try again
                     System.Threading.Thread.Sleep(0);
                 }
 
-            } while (!expirationLockAquired);
+            } while (!expirationLockAcquired);
 
             
             if (ei != null)
@@ -621,11 +620,11 @@ namespace HeyCacher.Providers
         /// fails. A sharing conflict is retried every millisecond for up to a second. Any other
         /// exception, or a conflict that lasts, is logged and gives false.
         /// </summary>
-        private bool WriteFile(string filename, byte[] Context)
+        private bool WriteFile(string filename, byte[] content)
         {
             if (!Caltenix.IO.Directory.Exists(Path.GetDirectoryName(filename.Replace('\\', Path.DirectorySeparatorChar)), true)) return false;
 
-            bool brd = false;
+            bool done = false;
             FileStream fs;
             DateTime giveUp = DateTime.Now.AddSeconds(1);
             do
@@ -634,9 +633,9 @@ namespace HeyCacher.Providers
                 {
                     using (fs = new FileStream(filename, FileMode.Create, FileAccess.Write, FileShare.None))
                     {
-                        fs.Write(Context, 0, Context.Length);
+                        fs.Write(content, 0, content.Length);
                     }
-                    brd = true;
+                    done = true;
                 }
                 catch (IOException err) when (IsTransient(err, giveUp))
                 {
@@ -652,7 +651,7 @@ namespace HeyCacher.Providers
                 }
 
 
-            } while (!brd);
+            } while (!done);
 
             return true;
         }
@@ -669,14 +668,14 @@ namespace HeyCacher.Providers
                 return false;
             }
 
-            bool brd = false;
+            bool done = false;
             DateTime giveUp = DateTime.Now.AddSeconds(1);
             do
             {
                 try
                 {
                     File.Delete(filename);
-                    brd = true;
+                    done = true;
                 }
                 catch (IOException err) when (IsTransient(err, giveUp))
                 {
@@ -692,7 +691,7 @@ namespace HeyCacher.Providers
                 }
 
 
-            } while (!brd);
+            } while (!done);
 
             return true;
         }
@@ -706,7 +705,7 @@ namespace HeyCacher.Providers
         {
             if (!Directory.Exists(directoryName)) return false;
 
-            bool brd = false;
+            bool done = false;
             DateTime giveUp = DateTime.Now.AddSeconds(1);
 
             string tmpName = Path.Combine(Path.GetDirectoryName(directoryName.TrimEnd('\\', '/')), Guid.NewGuid().ToString());
@@ -718,7 +717,7 @@ namespace HeyCacher.Providers
                     Directory.Move(directoryName, tmpName);
                     // 删除目录文件
                     Directory.Delete(tmpName, true);
-                    brd = true;
+                    done = true;
                 }
                 catch (IOException err) when (IsTransient(err, giveUp))
                 {
@@ -734,7 +733,7 @@ namespace HeyCacher.Providers
                 }
 
 
-            } while (!brd);
+            } while (!done);
 
             return true;
         }
