@@ -152,14 +152,14 @@ namespace HeyCacher
                         s_Providers.SetReadOnly();
 
                         PolicySectionHandler policySection = (PolicySectionHandler)config.GetSection("HeyCachePolicy");
-                        s_Policys = policySection.PolicySettings;
-                        if (s_Policys[policySection.DefaultPolicy] != null)
+                        s_Policies = policySection.PolicySettings;
+                        if (s_Policies[policySection.DefaultPolicy] != null)
                         {
-                            defaultPolicy = s_Policys[policySection.DefaultPolicy];
+                            defaultPolicy = s_Policies[policySection.DefaultPolicy];
                         }
-                        else if (s_Policys.Count > 0)
+                        else if (s_Policies.Count > 0)
                         {
-                            defaultPolicy = s_Policys[0];
+                            defaultPolicy = s_Policies[0];
                         }
 
                     }
@@ -181,7 +181,7 @@ namespace HeyCacher
         /// <summary>
         /// 策略的集合
         /// </summary>
-        private static PolicySettingsCollection s_Policys;
+        private static PolicySettingsCollection s_Policies;
 
         private static PolicySetting defaultPolicy;
 
@@ -190,9 +190,9 @@ namespace HeyCacher
             if (string.IsNullOrEmpty(PolicyName) || PolicyName == "default")
                 return defaultPolicy;
             PolicySetting policySetting = null;
-            if (s_Policys[PolicyName] != null)
+            if (s_Policies[PolicyName] != null)
             {
-                policySetting = s_Policys[PolicyName];
+                policySetting = s_Policies[PolicyName];
 
             }
             else
@@ -1030,23 +1030,23 @@ namespace HeyCacher
         public static bool SetDependency(string dependencyCacheKey, string hostCacheKey, bool onlySetDefaultProvider)
         {
             initialize();
-            string[] casheNames1 = new string[1];
+            string[] providerNames = new string[1];
             if (onlySetDefaultProvider)
             {
-                casheNames1[0] = s_Provider.Name;
+                providerNames[0] = s_Provider.Name;
             }
             else
             {
-                casheNames1[0] = "{t*w}";
+                providerNames[0] = "{t*w}";
             }
-            return SetDependency(dependencyCacheKey, casheNames1, hostCacheKey, casheNames1);
+            return SetDependency(dependencyCacheKey, providerNames, hostCacheKey, providerNames);
         }
 
         public static bool SetDependency(string dependencyCacheKey, string[] dependencyCacheProviderNames, string hostCacheKey, string[] hostCacheProviderNames)
         {
             string realCacheKey;
             string realDependencyCacheKey;
-            List<string> 存储数组 = null;
+            List<string> dependentKeys = null;
 
             lock (CacheDependenceTable.SyncRoot)
             foreach (string hostProviderName in hostCacheProviderNames)
@@ -1054,18 +1054,18 @@ namespace HeyCacher
                 realCacheKey = string.Format(DependenceKeyFormat, hostProviderName, hostCacheKey);
                 if (CacheDependenceTable.ContainsKey(realCacheKey))
                 {
-                    存储数组 = (List<string>)CacheDependenceTable[realCacheKey];
+                    dependentKeys = (List<string>)CacheDependenceTable[realCacheKey];
                 }
                 else
                 {
-                    存储数组 = new List<string>();
-                    CacheDependenceTable.Add(realCacheKey, 存储数组);
+                    dependentKeys = new List<string>();
+                    CacheDependenceTable.Add(realCacheKey, dependentKeys);
                 }
 
                 foreach (string dependencyProviderName in dependencyCacheProviderNames)
                 {
                     realDependencyCacheKey = string.Format(DependenceKeyFormat, dependencyProviderName, dependencyCacheKey);
-                    存储数组.Add(realDependencyCacheKey);
+                    dependentKeys.Add(realDependencyCacheKey);
                 }
             }
 
@@ -1087,33 +1087,33 @@ namespace HeyCacher
 
         private static void RemoveDependenceCache(string realCacheKey, CacheTack cacheTack)
         {
-            string[] casheKeys;
+            string[] keyParts;
             CacheProvider provider;
-            List<string> 存储数组 = null;
+            List<string> dependentKeys = null;
             if (CacheDependenceTable.ContainsKey(realCacheKey))
             {
                 lock (CacheDependenceTable.SyncRoot)
                 {
                     if (!CacheDependenceTable.ContainsKey(realCacheKey)) return;
-                    存储数组 = (List<string>)CacheDependenceTable[realCacheKey];
-                    foreach (string val in 存储数组)
+                    dependentKeys = (List<string>)CacheDependenceTable[realCacheKey];
+                    foreach (string val in dependentKeys)
                     {
-                        casheKeys = val.Split(new string[] { "[t|w]" }, StringSplitOptions.None);
-                        if (casheKeys.Length == 2)
+                        keyParts = val.Split(new string[] { "[t|w]" }, StringSplitOptions.None);
+                        if (keyParts.Length == 2)
                         {
-                            if (casheKeys[0] == "{t*w}")
+                            if (keyParts[0] == "{t*w}")
                             {
                                 foreach (CacheProvider p in s_Providers)
                                 {
-                                    realRemove(p, casheKeys[1], cacheTack);
+                                    realRemove(p, keyParts[1], cacheTack);
                                 }
                             }
                             else
                             {
-                                provider = s_Providers[casheKeys[0]];
+                                provider = s_Providers[keyParts[0]];
                                 if (provider != null)
                                 {
-                                    realRemove(provider, casheKeys[1], cacheTack);
+                                    realRemove(provider, keyParts[1], cacheTack);
                                 }
                             }
 
