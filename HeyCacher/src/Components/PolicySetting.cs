@@ -155,25 +155,25 @@ namespace HeyCacher.Components
 
             this._properties.Add(prop);
 
-            string tpName = "HeyCacher.Components.Expirations." + name + ", HeyCacher";
-            string[] invokeArrs = value.Split(',');
+            string typeName = "HeyCacher.Components.Expirations." + name + ", HeyCacher";
+            string[] parameters = value.Split(',');
 
-            Type t = Type.GetType(tpName);
+            Type type = Type.GetType(typeName);
 
-            ICacheItemExpiration aie;
+            ICacheItemExpiration expiration;
 
             try
             {
-                aie = (ICacheItemExpiration)Activator.CreateInstance(t);
+                expiration = (ICacheItemExpiration)Activator.CreateInstance(type);
             }
             catch (Exception err)
             {
                 throw err;
             }
 
-            aie.Create(invokeArrs);
+            expiration.Create(parameters);
 
-            this.m_ExpirationsCollection.Add(aie);
+            this.m_ExpirationsCollection.Add(expiration);
 
             return true;
         }
