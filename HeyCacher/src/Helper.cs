@@ -41,8 +41,8 @@ namespace HeyCacher {
             bool pass = false;
 
             foreach (string s in AvailableIn) {
-                foreach (string machename in AppSetting.Mark) {
-                    if (s == machename)
+                foreach (string mark in AppSetting.Mark) {
+                    if (s == mark)
                         pass = true;
                 }
             }

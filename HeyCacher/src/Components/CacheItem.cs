@@ -139,23 +139,23 @@ namespace HeyCacher.Components
         /// <returns>相等返回True，否则false</returns>
         public bool EqualsValue(object value)
         {
-            bool rs;
+            bool isEqual;
 
             if (this.ValueIsSerialize)
             {
-                rs = this.m_valuebyte != null && System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(this.m_valuebyte, value);
+                isEqual = this.m_valuebyte != null && System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(this.m_valuebyte, value);
             }
             else
             {
-                rs = this.m_value != null && this.m_value.Equals(value);
+                isEqual = this.m_value != null && this.m_value.Equals(value);
             }
 
-            if (!rs && this.m_valuebyte == null && this.m_value == null && value == null)
+            if (!isEqual && this.m_valuebyte == null && this.m_value == null && value == null)
             {
-                rs = true;
+                isEqual = true;
             }
 
-            return rs;
+            return isEqual;
         }
     }
 }

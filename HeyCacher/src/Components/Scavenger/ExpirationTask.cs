@@ -113,7 +113,7 @@ namespace HeyCacher.Components.Scavenger
         /// <returns>删除成功返回true。否则返回false.</returns>
         private bool RemoveItemFromCache(ExpirationItem itemToRemove)
         {
-            bool flag = false;
+            bool removed = false;
 
             bool lockTaken = false;
 
@@ -131,7 +131,7 @@ namespace HeyCacher.Components.Scavenger
             {
                 try
                 {
-                    flag = true;
+                    removed = true;
                     this.cacheOperations.RemoveItemFromCache(
                         itemToRemove.Key, CacheItemRemovedReason.Expired);
                 }
@@ -143,7 +143,7 @@ namespace HeyCacher.Components.Scavenger
 
             Monitor.Exit(itemToRemove);
 
-            return flag;
+            return removed;
         }
     }
 }
