@@ -40,11 +40,11 @@ namespace HeyCacher.Providers
             return (CacheItem)cacheManage.Get(Key);
         }
 
-        protected override object innerInsert(bool Replace, CacheItem ci,CacheTack cacheTack, out bool Insertd)
+        protected override object innerInsert(bool Replace, CacheItem ci,CacheTack cacheTack, out bool inserted)
         {
-            Insertd = false;
+            inserted = false;
             // Same existing-key rule as the other providers: without Replace the stored value is
-            // returned and Insertd stays false.
+            // returned and inserted stays false.
             if (Contains(ci.Key))
             {
                 if (Replace)
@@ -87,7 +87,7 @@ namespace HeyCacher.Providers
 
             // no items exists, simply add
             cacheManage.Insert(ci.Key, ci, fileDependency, absoluteExpiration, slidingExpiration, priority, onRemovedCallback);
-            Insertd = true;
+            inserted = true;
             return ci.realValue;
         }
 

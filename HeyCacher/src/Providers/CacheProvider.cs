@@ -65,9 +65,9 @@ namespace HeyCacher.Providers {
         /// </summary>
         /// <param name="Replace">True强制写入，否则如果存在相同Key时中止写入缓存 </param>
         /// <param name="item">具体缓存项对象</param>
-        /// <param name="Insertd">buf</param>
+        /// <param name="inserted">buf</param>
         /// <returns>返回旧值，如果不存在返回null</returns>
-        abstract protected object innerInsert(bool Replace, CacheItem ci, CacheTack cacheTack, out bool Insertd);
+        abstract protected object innerInsert(bool Replace, CacheItem ci, CacheTack cacheTack, out bool inserted);
         /// <summary>
         /// 删除一个缓存项
         /// </summary>

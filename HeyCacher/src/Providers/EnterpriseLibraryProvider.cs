@@ -83,9 +83,9 @@ namespace HeyCacher.Providers
         /// wrapper itself is stored, so GetCacheItem can cast the result straight back. No refresh
         /// action is passed to the block.
         /// </summary>
-        protected override object innerInsert(bool Replace, CacheItem ci, CacheTack cacheTack, out bool Insertd)
+        protected override object innerInsert(bool Replace, CacheItem ci, CacheTack cacheTack, out bool inserted)
         {
-            Insertd = false;
+            inserted = false;
             if (Contains(ci.Key))
             {
                 if (Replace)
@@ -104,7 +104,7 @@ namespace HeyCacher.Providers
 
             // no items exists, simply add
             cacheManage.Add(ci.Key, ci, priority, null, expirations);
-            Insertd = true;
+            inserted = true;
             return ci.realValue;
                 
         }

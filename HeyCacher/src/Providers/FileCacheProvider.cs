@@ -301,13 +301,13 @@ namespace HeyCacher.Providers
         /// <summary>
         /// Stores ci on disk, at the file Contains picks for the key and tack. When the key already
         /// exists and Replace is false, nothing is written, the existing value is returned and
-        /// Insertd stays false; an existing item that has expired is dropped and ci is written.
+        /// inserted stays false; an existing item that has expired is dropped and ci is written.
         /// With Replace true, the old item is removed first. The return value is ci.realValue on a
         /// successful write, otherwise null.
         /// </summary>
-        protected override object innerInsert(bool Replace, CacheItem ci, CacheTack cacheTack, out bool Insertd)
+        protected override object innerInsert(bool Replace, CacheItem ci, CacheTack cacheTack, out bool inserted)
         {
-            Insertd = false;
+            inserted = false;
             string fileFullPath = null;
 
             ICacheItemExpiration[] localExpirations;
@@ -343,10 +343,10 @@ namespace HeyCacher.Providers
 
             
             byte[] content = Caltenix.Serialization.Serialize(ci, XmlSerialize, DataCompress);
-            // Insertd reflects only whether the file write succeeded.
-            Insertd = WriteFile(fileFullPath, content);
+            // inserted reflects only whether the file write succeeded.
+            inserted = WriteFile(fileFullPath, content);
            
-            if (Insertd)
+            if (inserted)
             {
                 return ci.realValue;
             }

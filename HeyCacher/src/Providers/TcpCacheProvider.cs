@@ -246,9 +246,9 @@ namespace HeyCacher.Providers
             return cacheItem;
         }
 
-        protected override object innerInsert(bool Replace, CacheItem ci, CacheTack cacheTack, out bool Insertd)
+        protected override object innerInsert(bool Replace, CacheItem ci, CacheTack cacheTack, out bool inserted)
         {
-            Insertd = false;
+            inserted = false;
 
             string Cmd;
             if (Replace)
@@ -272,7 +272,7 @@ namespace HeyCacher.Providers
             if (cacheItem == null)
                 return null;
 
-            Insertd = true;
+            inserted = true;
             return cacheItem.realValue;
         }
 
