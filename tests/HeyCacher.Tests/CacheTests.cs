@@ -12,7 +12,7 @@ using Xunit;
 public class CacheTests
 {
     [Fact]
-    public void H1_AspnetByDefaultPolicyNamedPolicyAndCacheTack()
+    public void AspnetByDefaultPolicyNamedPolicyAndCacheTack()
     {
         Caches.Flush();
         Assert.Equal("a", Caches.Add("h1", "a"));
@@ -34,7 +34,7 @@ public class CacheTests
     }
 
     [Fact]
-    public void H1_EightThreadsMakingTheirFirstCallsAtOnce()
+    public void EightThreadsMakingTheirFirstCallsAtOnce()
     {
         Assert.Equal(0, InFreshDomain(EightFirstCalls));
     }
@@ -63,7 +63,7 @@ public class CacheTests
 
     // the indexers and the CacheTack that each call is given; a serialized value compared with the cached one
     [Fact]
-    public void H1_IndexersAndTheCacheTackOfEachCall()
+    public void IndexersAndTheCacheTackOfEachCall()
     {
         Assert.Equal("v", InFreshDomain(IndexerFirst));
         CacheTack tack = new CacheTack(null);
@@ -94,7 +94,7 @@ public class CacheTests
     }
 
     [Fact]
-    public void H3_DependenciesSetWhileTheirHostIsSet()
+    public void DependenciesSetWhileTheirHostIsSet()
     {
         int failed = 0;
         Thread[] threads = new Thread[4];
@@ -108,7 +108,7 @@ public class CacheTests
     }
 
     [Fact]
-    public void H2_ExpirationsAndPrioritiesFromConfigAndCaller()
+    public void ExpirationsAndPrioritiesFromConfigAndCaller()
     {
         Caches.Set("Sliding", "h2s", "v");
         CacheItem item = Caches.GetCacheItem("Sliding", "h2s", null);
@@ -133,7 +133,7 @@ public class CacheTests
     }
 
     [Fact]
-    public void H3_DependencyAliasAndRefreshEvent()
+    public void DependencyAliasAndRefreshEvent()
     {
         string seen = "";
         CacheRefreshHandler handler = delegate(object s, RefreshEventArgs e) { seen += e.CacheKey + ":" + e.RefreshType + ";"; };
@@ -152,7 +152,7 @@ public class CacheTests
     }
 
     [Fact]
-    public void H3_SetDependencyAsTheFirstCall()
+    public void SetDependencyAsTheFirstCall()
     {
         Assert.Equal(true, InFreshDomain(SetDependencyFirst));
     }
@@ -163,7 +163,7 @@ public class CacheTests
     }
 
     [Fact]
-    public void H3_DependencyInAProviderThatDoesNotExist()
+    public void DependencyInAProviderThatDoesNotExist()
     {
         Caches.SetDependency("h3d", new string[] { "nosuch" }, "h3n", new string[] { "aspnet" });
         Assert.True(Caches.Set("h3n", "v"));
@@ -171,7 +171,7 @@ public class CacheTests
     }
 
     [Fact]
-    public void H4_FileProviderOnDiskAndScavenger()
+    public void FileProviderOnDiskAndScavenger()
     {
         CacheTack tack = new CacheTack("h4/item.bin");
         Assert.True(Caches.Set("File", "h4", "v", tack));
@@ -194,7 +194,7 @@ public class CacheTests
     }
 
     [Fact]
-    public void H4_FileAddAndSetAtASavePathAndReadsWhileWriting()
+    public void FileAddAndSetAtASavePathAndReadsWhileWriting()
     {
         // Add and Set look at the SavePath's file: Add keeps what is there, Set drops the old expiration
         CacheTack tack = new CacheTack("h4/kept.bin");
@@ -231,7 +231,7 @@ public class CacheTests
     }
 
     [Fact]
-    public void H4_FileItemsExpireOnTheirOwnAndReadsRenewSlidingOnes()
+    public void FileItemsExpireOnTheirOwnAndReadsRenewSlidingOnes()
     {
         Caches.Set("FileSliding", "h4a", "v");
         Caches.Set("FileSliding", "h4b", "v");
@@ -244,7 +244,7 @@ public class CacheTests
     }
 
     [Fact]
-    public void H5_EnterpriseLibraryProvider()
+    public void EnterpriseLibraryProvider()
     {
         Caches.Flush("Ent");
         Assert.Equal("a", Caches.Add("Ent", "h5", "a"));

@@ -10,7 +10,7 @@ using HeyCacher;
 using HeyCacher.Components.Expirations;
 using Xunit;
 
-// H6/H7: the server program on a free loopback port; the client runs in its own AppDomain whose
+// The server program on a free loopback port; the client runs in its own AppDomain whose
 // HeyCacher.config puts TcpCacheProvider (pointed at that port) behind the default policy.
 public class ServerTests : IDisposable
 {
@@ -54,7 +54,7 @@ public class ServerTests : IDisposable
     }
 
     [Fact]
-    public void H6_ASecondServerOnAPortInUseEnds()
+    public void ASecondServerOnAPortInUseEnds()
     {
         Process second = Start(port);
         try
@@ -67,7 +67,7 @@ public class ServerTests : IDisposable
     }
 
     [Fact]
-    public void H6_AServerStopsAtTheEndOfItsInput()
+    public void AServerStopsAtTheEndOfItsInput()
     {
         // also with a client connected and idle
         using (TcpClient idle = new TcpClient("127.0.0.1", port))
@@ -79,7 +79,7 @@ public class ServerTests : IDisposable
     }
 
     [Fact]
-    public void H6_AFrameThatArrivesInPieces()
+    public void AFrameThatArrivesInPieces()
     {
         // cut inside the first size field, then inside the command
         Assert.Equal("0", Raw(Frame("Count"), 5));
@@ -87,25 +87,25 @@ public class ServerTests : IDisposable
     }
 
     [Fact]
-    public void H7_TcpCacheProviderThroughCaches()
+    public void TcpCacheProviderThroughCaches()
     {
         InClient(port, "").Run();
     }
 
     [Fact]
-    public void H4_ReadsRenewASlidingTcpItem()
+    public void ReadsRenewASlidingTcpItem()
     {
         Assert.Equal("v", InClient(port, "").ReadEveryHalfSecond());
     }
 
     [Fact]
-    public void H7_AddOfANewKeyGivesTheValue()
+    public void AddOfANewKeyGivesTheValue()
     {
         Assert.Equal("v", InClient(port, "").Add("a", "v"));
     }
 
     [Fact]
-    public void H7_AServerThatStopsInTheMiddleOfItsReply()
+    public void AServerThatStopsInTheMiddleOfItsReply()
     {
         TcpListener fake = new TcpListener(IPAddress.Loopback, 0);
         fake.Start();
@@ -130,13 +130,13 @@ public class ServerTests : IDisposable
     }
 
     [Fact]
-    public void H7_WithNoServerFlushEndsAndCountIsMinusOne()
+    public void WithNoServerFlushEndsAndCountIsMinusOne()
     {
         Assert.Equal(-1, InClient(FreePort(), "").FlushAndCount());
     }
 
     [Fact]
-    public void H7_AClientPastTheServersHandlersTimesOut()
+    public void AClientPastTheServersHandlersTimesOut()
     {
         TcpClient[] held = new TcpClient[10];
         for (int i = 0; i < held.Length; i++) held[i] = new TcpClient("127.0.0.1", port);
@@ -219,7 +219,7 @@ public class ServerTests : IDisposable
     }
 
     [Fact]
-    public void H6_ClientsThatDisconnectOrQuitFreeTheirHandlers()
+    public void ClientsThatDisconnectOrQuitFreeTheirHandlers()
     {
         // ten clients of each kind, as many as the server's handler threads: each must give its slot back.
         // One that quits stays connected: the server ends it. One leaves inside the data its header promised.
