@@ -211,13 +211,13 @@ namespace Microsoft.Practices.EnterpriseLibrary.Caching.Expirations
 
         public ExtendedFormatTime(string timeFormat)
         {
-            string[] f = timeFormat.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            if (f.Length != 5) throw new ArgumentException("Invalid extended format: " + timeFormat, "timeFormat");
+            string[] fields = timeFormat.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (fields.Length != 5) throw new ArgumentException("Invalid extended format: " + timeFormat, "timeFormat");
             DateTime now = DateTime.Now;
             DateTime t = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, 0).AddMinutes(1);
             for (int i = 0; i < 366 * 24 * 60; i++, t = t.AddMinutes(1))
             {
-                if (Fits(f[0], t.Minute) && Fits(f[1], t.Hour) && Fits(f[2], t.Day) && Fits(f[3], t.Month) && Fits(f[4], (int)t.DayOfWeek))
+                if (Fits(fields[0], t.Minute) && Fits(fields[1], t.Hour) && Fits(fields[2], t.Day) && Fits(fields[3], t.Month) && Fits(fields[4], (int)t.DayOfWeek))
                 {
                     expirationTime = t;
                     break;
