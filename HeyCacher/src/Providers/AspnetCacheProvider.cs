@@ -17,27 +17,27 @@ namespace HeyCacher.Providers
 {
     public class AspnetCacheProvider : CacheProvider
     {
-        Cache cacheManage;
+        Cache cacheManager;
         public AspnetCacheProvider()
         {
             // HttpRuntime.Cache is used rather than HttpContext.Current.Cache, so it is available
             // outside a request as well.
-            this.cacheManage = HttpRuntime.Cache;
+            this.cacheManager = HttpRuntime.Cache;
         }
 
         public override int Count
         {
-            get { return cacheManage.Count; }
+            get { return cacheManager.Count; }
         }
 
         public override bool Contains(string Key,CacheTack cacheTack)
         {
-            return !(cacheManage[Key] == null);
+            return !(cacheManager[Key] == null);
         }
 
         public override CacheItem GetCacheItem(string Key,CacheTack cacheTack)
         {
-            return (CacheItem)cacheManage.Get(Key);
+            return (CacheItem)cacheManager.Get(Key);
         }
 
         protected override object innerInsert(bool Replace, CacheItem ci,CacheTack cacheTack, out bool inserted)
@@ -86,7 +86,7 @@ namespace HeyCacher.Providers
 
 
             // no items exists, simply add
-            cacheManage.Insert(ci.Key, ci, fileDependency, absoluteExpiration, slidingExpiration, priority, onRemovedCallback);
+            cacheManager.Insert(ci.Key, ci, fileDependency, absoluteExpiration, slidingExpiration, priority, onRemovedCallback);
             inserted = true;
             return ci.realValue;
         }
@@ -96,7 +96,7 @@ namespace HeyCacher.Providers
         /// </summary>
         public override bool Remove(string Key,CacheTack cacheTack, CacheItemRemovedReason removalReason)
         {
-            if (cacheManage.Remove(Key) != null)
+            if (cacheManager.Remove(Key) != null)
             {
                 return true;
             }
@@ -111,7 +111,7 @@ namespace HeyCacher.Providers
         /// </summary>
         public override void Flush()
         {
-            IDictionaryEnumerator CacheEnum = cacheManage.GetEnumerator();
+            IDictionaryEnumerator CacheEnum = cacheManager.GetEnumerator();
             while (CacheEnum.MoveNext())
             {
                 HttpRuntime.Cache.Remove(CacheEnum.Key.ToString());
@@ -120,7 +120,7 @@ namespace HeyCacher.Providers
 
         internal override IDictionaryEnumerator CreateEnumerator()
         {
-            return cacheManage.GetEnumerator();
+            return cacheManager.GetEnumerator();
         }
 
 

@@ -32,7 +32,7 @@ namespace HeyCacher.Providers
         /// Created in Initialize; every other member depends on it, and it stays null when creation
         /// fails.
         /// </summary>
-        CacheManager cacheManage;
+        CacheManager cacheManager;
 
         /// <summary>
         /// 系统init的时候创建，主要是创建一个缓存管理器
@@ -53,8 +53,8 @@ namespace HeyCacher.Providers
             try
             {
                 // A failure is logged as fatal and not rethrown, so initialization completes, but
-                // later calls find cacheManage null.
-                cacheManage = m_ManagerName == null ? CacheFactory.GetCacheManager() : CacheFactory.GetCacheManager(m_ManagerName);
+                // later calls find cacheManager null.
+                cacheManager = m_ManagerName == null ? CacheFactory.GetCacheManager() : CacheFactory.GetCacheManager(m_ManagerName);
             }
             catch (Exception ex)
             {
@@ -64,17 +64,17 @@ namespace HeyCacher.Providers
 
         public override int Count
         {
-            get { return cacheManage.Count; }
+            get { return cacheManager.Count; }
         }
 
         public override bool Contains(string Key, CacheTack cacheTack)
         {
-            return cacheManage.Contains(Key);
+            return cacheManager.Contains(Key);
         }
 
         public override CacheItem GetCacheItem(string Key, CacheTack cacheTack)
         {
-            return (CacheItem)cacheManage.GetData(Key);
+            return (CacheItem)cacheManager.GetData(Key);
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace HeyCacher.Providers
             Microsoft.Practices.EnterpriseLibrary.Caching.ICacheItemExpiration[] expirations = this.ConvertExpiration(ci.Expirations);
 
             // no items exists, simply add
-            cacheManage.Add(ci.Key, ci, priority, null, expirations);
+            cacheManager.Add(ci.Key, ci, priority, null, expirations);
             inserted = true;
             return ci.realValue;
                 
@@ -117,7 +117,7 @@ namespace HeyCacher.Providers
         {
             try
             {
-                cacheManage.Remove(Key);
+                cacheManager.Remove(Key);
                 return true;
             }
             catch
@@ -128,7 +128,7 @@ namespace HeyCacher.Providers
 
         public override void Flush()
         {
-            cacheManage.Flush();
+            cacheManager.Flush();
         }
 
         internal override IDictionaryEnumerator CreateEnumerator()
