@@ -29,7 +29,7 @@ namespace MembersTests
         static int RoleID(Role role) { return role.ID; }
 
         [Fact]
-        public void Groups_()
+        public void GroupsCreateGetListUpdateDelete()
         {
             Group staff = MemberTests.NewGroup("Staff"), guests = MemberTests.NewGroup("Guests");
             Groups.Create(staff);
@@ -66,7 +66,7 @@ namespace MembersTests
         }
 
         [Fact]
-        public void Roles_()
+        public void RolesCreateGetListUpdateDelete()
         {
             Role editors = Roles.Create(NewRole("Editors", 0));
             Role juniors = Roles.Create(NewRole("Juniors", editors.ID));

@@ -43,7 +43,7 @@ namespace MembersTests
         }
 
         [Fact]
-        public void Permissions_()
+        public void PermissionsCreateGetListUpdateDelete()
         {
             Permission post = NewPermission("Post", 1, 0, "read", "write");
             Permission reply = NewPermission("Reply", 2, post.ID);

@@ -48,7 +48,7 @@ namespace Passport.Tests
         }
 
         [Fact]
-        public void P5_SignedInUntilSignedOut()
+        public void SignedInUntilSignedOut()
         {
             Do("create&member=1&name=" + n + "&password=pass" + n);
             Assert.StartsWith("False", Do("whoami"));
@@ -62,14 +62,14 @@ namespace Passport.Tests
         }
 
         [Fact]
-        public void P5_ADamagedCookieIsAnonymousAndCleared()
+        public void ADamagedCookieIsAnonymousAndCleared()
         {
             browser.Add(new Cookie("PismireAuth", "00FF00FF00FF00FF00FF00FF00FF00FF", "/", "127.0.0.1"));
             Assert.StartsWith("False", Do("whoami"));
         }
 
         [Fact]
-        public void P6_UsersInTheSite()
+        public void UsersInTheSite()
         {
             string a = n + "a", b = n + "b";
             string keyA = Do("create&name=" + a + "&password=pass" + a).Split(' ')[0];

@@ -39,7 +39,7 @@ namespace Pismire.Tests
         }
 
         [Fact]
-        public void P1_EveryRequestPassesThePismireModule()
+        public void EveryRequestPassesThePismireModule()
         {
             using (HttpWebResponse r = Get("/Article/abc.aspx"))
                 Assert.Equal("1.0", r.Headers["Pismire"]);
@@ -49,14 +49,14 @@ namespace Pismire.Tests
         }
 
         [Fact]
-        public void P2_LoginServiceAndLoginControl()
+        public void LoginServiceAndLoginControl()
         {
             Assert.Equal("Hello World", Body("/Member/LoginService.ashx"));
             Assert.Contains("href=\"/Member/LoginService.ashx\"", Body("/"));
         }
 
         [Fact]
-        public void P3_ErrorAndSucceedPages()
+        public void ErrorAndSucceedPages()
         {
             using (HttpWebResponse r = Get("/Member/Default.aspx"))
                 Assert.Equal("/Error.aspx", r.Headers["Location"]);
@@ -70,7 +70,7 @@ namespace Pismire.Tests
         }
 
         [Fact]
-        public void P4_PageAndUserControl()
+        public void PageAndUserControl()
         {
             string page = Body("/Default.aspx?Redirect=/Member/Default.aspx");
             Assert.Contains("action=\"" + url + "/Default.aspx?Redirect=/Member/Default.aspx\"", page);
@@ -99,13 +99,13 @@ namespace Pismire.Tests
         }
 
         [Fact]
-        public void P4_AQueryOfTwoParametersIsRecordedOnline()
+        public void AQueryOfTwoParametersIsRecordedOnline()
         {
             Assert.Contains("<span class=\"online\">" + url + "/Default.aspx?a=1&amp;b=2</span>", Body("/Default.aspx?a=1&b=2"));
         }
 
         [Fact]
-        public void P12_TenNewVisitorsAtOnceAndAfter()
+        public void TenNewVisitorsAtOnceAndAfter()
         {
             for (int round = 0; round < 3; round++)
             {
@@ -137,12 +137,12 @@ namespace Pismire.Tests
         }
 
         [Fact]
-        public void P13_AUsersLanguageIsReadBack()
+        public void AUsersLanguageIsReadBack()
         {
             Site.Enter();
             Providers.PismireDataProvider db = Providers.PismireDataProvider.Instance();
             Components.User user = new Components.User("pismire", null);
-            user.UserName = "p13" + DateTime.Now.Ticks % 100000000;
+            user.UserName = "lang" + DateTime.Now.Ticks % 100000000;
             user.Email = user.UserName + "@example.com";
             user.Language = "en";
             user.CreationDate = DateTime.Now;
@@ -152,7 +152,7 @@ namespace Pismire.Tests
         }
 
         [Fact]
-        public void C18_DownloadResumesFromARange()
+        public void DownloadResumesFromARange()
         {
             using (HttpWebResponse r = Get("/Download.ashx?name=readme.txt", "96"))
             {
@@ -181,7 +181,7 @@ namespace Pismire.Tests
         }
 
         [Fact]
-        public void C20_UrlTransmitRedirects()
+        public void UrlTransmitRedirects()
         {
             using (HttpWebResponse r = Get("/Old/Default.aspx"))
                 Assert.Equal(url + "/Default.aspx", r.Headers["Location"]);

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Pismire.Tests
 {
-    /// <summary>Site jobs that an HttpContext suffices for, on the site's own PismireConfig.</summary>
+    /// <summary>Site features that an HttpContext suffices for, on the site's own PismireConfig.</summary>
     public class InProcessTests
     {
         static readonly string Base = AppDomain.CurrentDomain.BaseDirectory;
@@ -25,21 +25,21 @@ namespace Pismire.Tests
         }
 
         [Fact]
-        public void P12_SiteSettingsAreCreatedAndLoaded()
+        public void SiteSettingsAreCreatedAndLoaded()
         {
-            string file = Path.Combine(Base, "PismireConfig/SiteSettings_p12.config");
+            string file = Path.Combine(Base, "PismireConfig/SiteSettings_created.config");
             File.Delete(file);
-            SiteSettings settings = SiteSettings.GetSiteSettings("p12");
+            SiteSettings settings = SiteSettings.GetSiteSettings("created");
             Assert.True(File.Exists(file));
-            Assert.Equal("p12", settings.SiteSettingName);
+            Assert.Equal("created", settings.SiteSettingName);
             Assert.Equal("default", PismireRuntime.CurrentSiteSettings.SiteSettingName);
         }
 
         [Fact]
-        public void P12_SettingsReadTogetherAfterAStart()
+        public void SettingsReadTogetherAfterAStart()
         {
             PismireRuntime.CurrentSiteSettings.Save();
-            File.Copy(Path.Combine(Base, "PismireConfig/SiteSettings_default.config"), Path.Combine(Base, "PismireConfig/SiteSettings_p12b.config"), true);
+            File.Copy(Path.Combine(Base, "PismireConfig/SiteSettings_default.config"), Path.Combine(Base, "PismireConfig/SiteSettings_together.config"), true);
             ManualResetEvent go = new ManualResetEvent(false);
             List<Thread> threads = new List<Thread>();
             int failed = 0;
@@ -48,7 +48,7 @@ namespace Pismire.Tests
                 threads.Add(new Thread(delegate ()
                 {
                     go.WaitOne();
-                    try { SiteSettings.GetSiteSettings("p12b"); }
+                    try { SiteSettings.GetSiteSettings("together"); }
                     catch (ArgumentException) { Interlocked.Increment(ref failed); }
                 }));
                 threads[i].Start();
@@ -59,7 +59,7 @@ namespace Pismire.Tests
         }
 
         [Fact]
-        public void P13_ResourceStringsByLanguage()
+        public void ResourceStringsByLanguage()
         {
             Assert.Equal("本页只供会员访问, 请先登录", ResourceManager.GetString("PageIsMemberOnly"));
             Assert.Equal("未知错误", ResourceManager.GetString("UnknowError", "en", false));
@@ -67,7 +67,7 @@ namespace Pismire.Tests
         }
 
         [Fact]
-        public void P13_NoContextErrorIsReadWithoutRecursion()
+        public void NoContextErrorIsReadWithoutRecursion()
         {
             System.Web.HttpContext.Current = null;
             PismireContext.Unload();
@@ -76,24 +76,24 @@ namespace Pismire.Tests
         }
 
         [Fact]
-        public void P14_TestModuleEditsLoadedRewriteRules()
+        public void TestModuleEditsLoadedRewriteRules()
         {
             UrlRewriter.Rules rule = new UrlRewriter.Rules();
             rule.LookFor = @".*/Article/\*\.aspx";
-            Caches.Set("P14Rules", new List<UrlRewriter.Rules> { rule }, Components.CacheTack.Normal);
-            PismireEvents.UrlRewriteConfigLoaded("P14Rules", Components.CacheTack.Normal);
+            Caches.Set("TestModuleRules", new List<UrlRewriter.Rules> { rule }, Components.CacheTack.Normal);
+            PismireEvents.UrlRewriteConfigLoaded("TestModuleRules", Components.CacheTack.Normal);
             Assert.Equal(@".*/Article/(.[^/^\\]{0,32})\.aspx", rule.LookFor);
         }
 
         [Fact]
-        public void P14_AModuleThatDoesNotLoadIsLogged()
+        public void AModuleThatDoesNotLoadIsLogged()
         {
             string file = Path.Combine(Base, "PismireConfig/ApplicationSetting.config");
             string text = File.ReadAllText(file);
             try
             {
-                File.WriteAllText(file, text.Replace("<modules>", "<modules><add name=\"p14\" type=\"P14.Missing, Pismire\" />"));
-                Assert.True(SpinWait.SpinUntil(delegate { return PismireRuntime.Application != null && File.ReadAllText(Path.Combine(Base, "App_Data/Pismire.log")).Contains("P14.Missing"); }, 10000));
+                File.WriteAllText(file, text.Replace("<modules>", "<modules><add name=\"missing\" type=\"Missing.Module, Pismire\" />"));
+                Assert.True(SpinWait.SpinUntil(delegate { return PismireRuntime.Application != null && File.ReadAllText(Path.Combine(Base, "App_Data/Pismire.log")).Contains("Missing.Module"); }, 10000));
             }
             finally
             {
@@ -102,7 +102,7 @@ namespace Pismire.Tests
         }
 
         [Fact]
-        public void P15_EventsReachPlugIns()
+        public void EventsReachPlugIns()
         {
             List<string> seen = new List<string>();
             User user = new User("pismire", Guid.NewGuid());
@@ -130,7 +130,7 @@ namespace Pismire.Tests
         }
 
         [Fact]
-        public void P16_LogGoesToTheLogFile()
+        public void LogGoesToTheLogFile()
         {
             string mark = Guid.NewGuid().ToString();
             PismireRuntime.WriteLog(LogType.Warn, mark);
@@ -138,15 +138,15 @@ namespace Pismire.Tests
         }
 
         [Fact]
-        public void P17_SettingsReloadWhenTheFileChanges()
+        public void SettingsReloadWhenTheFileChanges()
         {
             string file = Path.Combine(Base, "PismireConfig/ApplicationSetting.config");
             string text = File.ReadAllText(file);
             Assert.Equal("default", PismireRuntime.CurrentSiteSettings.SiteSettingName);
             try
             {
-                File.WriteAllText(file, text.Replace("\"CurrentSiteSettingsName\" value=\"default\"", "\"CurrentSiteSettingsName\" value=\"p17\""));
-                Assert.True(SpinWait.SpinUntil(delegate { return PismireRuntime.CurrentSiteSettings.SiteSettingName == "p17"; }, 10000));
+                File.WriteAllText(file, text.Replace("\"CurrentSiteSettingsName\" value=\"default\"", "\"CurrentSiteSettingsName\" value=\"reloaded\""));
+                Assert.True(SpinWait.SpinUntil(delegate { return PismireRuntime.CurrentSiteSettings.SiteSettingName == "reloaded"; }, 10000));
             }
             finally
             {
@@ -181,7 +181,7 @@ namespace Pismire.Tests
         }
 
         [Fact]
-        public void P19_TrackbackRdfAndWebRequest()
+        public void TrackbackRdfAndWebRequest()
         {
             Assert.Equal("http://127.0.0.1/ping", RDF.Get("<html>" + rdf + "</html>", "http://127.0.0.1/other"));
             Assert.Null(RDF.Get("<html>" + rdf + "</html>", "http://127.0.0.1/ping"));
@@ -193,7 +193,7 @@ namespace Pismire.Tests
         }
 
         [Fact]
-        public void P19_TheCharsetOfTheResponseIsRead()
+        public void TheCharsetOfTheResponseIsRead()
         {
             string text = Helper.WebRequest.GetResponseText(Helper.WebRequest.CreateRequest(Listen() + "gbk"));
             listener.Stop();
@@ -201,13 +201,13 @@ namespace Pismire.Tests
         }
 
         [Fact]
-        public void P19_APageThatHoldsTheUrlWithAQueryIsFound()
+        public void APageThatHoldsTheUrlWithAQueryIsFound()
         {
             Assert.Null(RDF.Get("<html>" + rdf + "</html>", "http://127.0.0.1/page?id=1"));
         }
 
         [Fact]
-        public void P20_FacesIconsFontsFileTypesLinkTargets()
+        public void FacesIconsFontsFileTypesLinkTargets()
         {
             Assert.Equal(new[] { "Default.gif", "Man.gif", "Woman.gif" }, new SortedSet<string>(Faces.Get().Keys));
             Assert.Equal(new[] { "Default.gif" }, Icons.Get().Keys);
