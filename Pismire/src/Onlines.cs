@@ -61,22 +61,22 @@ namespace Pismire
                     if (s_Initialized) return;
                     try
                     {
-                        ProviderSectionHandler ApplicationSettings = (ProviderSectionHandler)PismireRuntime.Application.Configuration.GetSection("OnlineProvider");
-                        if (ApplicationSettings.DefaultProvider == null || ApplicationSettings.Providers == null || ApplicationSettings.Providers.Count < 1)
+                        ProviderSectionHandler section = (ProviderSectionHandler)PismireRuntime.Application.Configuration.GetSection("OnlineProvider");
+                        if (section.DefaultProvider == null || section.Providers == null || section.Providers.Count < 1)
                             throw (new ProviderException(ResourceManager.GetString("OnlineProviderConfigError")));
 
                         ProviderSettings settings = null;
-                        if (ApplicationSettings.Providers.Count > 1)
+                        if (section.Providers.Count > 1)
                         {
-                            foreach (ProviderSettings item in ApplicationSettings.Providers)
+                            foreach (ProviderSettings item in section.Providers)
                             {
-                                if (item.Name == ApplicationSettings.DefaultProvider)
+                                if (item.Name == section.DefaultProvider)
                                     settings = item;
                             }
                         }
                         else
                         {
-                            foreach (ProviderSettings item in ApplicationSettings.Providers)
+                            foreach (ProviderSettings item in section.Providers)
                             {
                                 settings = item;
                             }

@@ -36,9 +36,9 @@ namespace Pismire.HttpModules
             HttpContext context = app.Context;
             PismireContext pContext = PismireContext.Current;
 
-            User m_User = pContext.Member.User;
+            User user = pContext.Member.User;
 
-            PismireEvents.UserKnown(m_User);
+            PismireEvents.UserKnown(user);
 
             UrlRewriter.RewriteUrl(pContext);
 

@@ -109,12 +109,12 @@ namespace Pismire.Passport
         public static Components.User GetUser()
         {
             Initialize();
-            Identity user = Authentications.GetIdentity();
-            if (user == null || !user.IsAuthenticated)
+            Identity identity = Authentications.GetIdentity();
+            if (identity == null || !identity.IsAuthenticated)
             {
                 return new Components.User(m_Provider.Name, Guid.NewGuid());
             }
-            return m_Provider.GetUser(user.UserName, false);
+            return m_Provider.GetUser(identity.UserName, false);
         }
 
         /// <summary>

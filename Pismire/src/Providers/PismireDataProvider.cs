@@ -231,14 +231,14 @@ namespace Pismire.Providers
                         ProviderSettings setting = null;
                         if (config.Providers.Count > 1)
                         {
-                            foreach (ProviderSettings setting1 in config.Providers)
-                                if (setting1.Name == config.DefaultProvider)
-                                    setting = setting1;
+                            foreach (ProviderSettings item in config.Providers)
+                                if (item.Name == config.DefaultProvider)
+                                    setting = item;
                         }
                         else
                         {
-                            foreach (ProviderSettings setting1 in config.Providers)
-                                setting = setting1;
+                            foreach (ProviderSettings item in config.Providers)
+                                setting = item;
                         }
                         //获取实例
                         if (setting == null)

@@ -74,16 +74,16 @@ namespace Pismire.Providers
 
         public override List<PermissionOperate> GetPermissionOperates(int permissionID)
         {
-            string keyFormat = OperatesKey(permissionID);
+            string key = OperatesKey(permissionID);
             
-            List<PermissionOperate> ops = Caches.Get(keyFormat, CacheTack.Normal) as List<PermissionOperate>;
+            List<PermissionOperate> ops = Caches.Get(key, CacheTack.Normal) as List<PermissionOperate>;
             if (ops == null)
             {
                 ops = PismireDataProvider.Instance().GetPermissionOperates(permissionID);                
                 
                 if (ops == null)                
                     return null;
-                Caches.Set(keyFormat, ops, CacheTack.Normal);
+                Caches.Set(key, ops, CacheTack.Normal);
             }
 
             return ops;
@@ -91,8 +91,8 @@ namespace Pismire.Providers
 
         private static string OperatesKey(int permissionID)
         {
-            string preKeyFormat = string.Format(Pismire.Components.Permission.IDKeyFormat, permissionID);
-            return string.Format("{0}_PermissionOperates_Key{1}", PismireRuntime.Application.CacheName, preKeyFormat);
+            string idKey = string.Format(Pismire.Components.Permission.IDKeyFormat, permissionID);
+            return string.Format("{0}_PermissionOperates_Key{1}", PismireRuntime.Application.CacheName, idKey);
         }
 
         public override Permission Create(Permission permission)

@@ -149,21 +149,21 @@ namespace Pismire.Providers
             string key = string.Format("{0}_PermissionCheck_RoleID{1}_Key{2}"
                 , PismireRuntime.Application.CacheName, role.ID, query.Key);
 
-            object o = Caches.Get(key, CacheTack.Index);
+            object cached = Caches.Get(key, CacheTack.Index);
 
-            if (o != null && o is bool)
+            if (cached != null && cached is bool)
             {
-                return (bool)o;
+                return (bool)cached;
             }
 
-            bool b = PismireDataProvider.Instance().PermissionCheck(role, query);
-            Caches.Set(key, b, CacheTack.Index);
+            bool hasPermission = PismireDataProvider.Instance().PermissionCheck(role, query);
+            Caches.Set(key, hasPermission, CacheTack.Index);
 
             //设置对角色key的依赖
             string roleKey = Cache.GetKey(role.ID);
             Caches.SetDependency(key, roleKey);
 
-            return b;
+            return hasPermission;
         }
 
         #endregion override

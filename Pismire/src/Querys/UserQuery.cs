@@ -60,13 +60,13 @@ namespace Pismire.Querys
                 // Placeholders 0 to 22 match the arguments below in order. A new criterion needs
                 // both a placeholder here and an argument there, because a placeholder index with
                 // no argument makes string.Format throw FormatException.
-                string key = "UserQuery_PUK{0}UN{1}UNI{2}EM{3}EMI{4}CM{5}CMI{6}IAD{7}ILO{8}CDS{9}CDE{10}LADS{11}LADE{12}LLDS{13}LLDE{14}LODS{15}LODE{16}LPCDS{17}LPCDE{18}LLIS{19}LLIE{20}SB{21}OD{22}";
+                string keyFormat = "UserQuery_PUK{0}UN{1}UNI{2}EM{3}EMI{4}CM{5}CMI{6}IAD{7}ILO{8}CDS{9}CDE{10}LADS{11}LADE{12}LLDS{13}LLDE{14}LODS{15}LODE{16}LPCDS{17}LPCDE{18}LLIS{19}LLIE{20}SB{21}OD{22}";
                 // Each argument is written with its ToString: null becomes empty text, bools
                 // become True or False, enums become their names, and dates use the current
                 // culture's format. For example, UserName tom with UserNameIsLike set puts
                 // UNtomUNITrue into the key. FirstResult, MaxResults and ReadRecordCount are left
                 // out, so two queries that differ only by page produce the same key.
-                return string.Format(key
+                return string.Format(keyFormat
                 , this.ProviderUserKey
                 , this.UserName
                 , this.UserNameIsLike

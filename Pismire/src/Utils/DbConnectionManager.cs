@@ -45,17 +45,17 @@ namespace Pismire.Utils
 
         public static DbConnectionManager Instance(string ConnectionString, CreateConnectionHandler handler)
         {
-            DbConnectionManager m = PismireContext.Current[string.Format(Key, ConnectionString)] as DbConnectionManager;
-            if (m != null)
+            DbConnectionManager manager = PismireContext.Current[string.Format(Key, ConnectionString)] as DbConnectionManager;
+            if (manager != null)
             {
-                return m;
+                return manager;
             }
 
-            m = new DbConnectionManager(handler());
-            if (m != null)
+            manager = new DbConnectionManager(handler());
+            if (manager != null)
             {
-                PismireContext.Current[string.Format(Key, ConnectionString)] = m;
-                return m;
+                PismireContext.Current[string.Format(Key, ConnectionString)] = manager;
+                return manager;
             }
             return null;
         }

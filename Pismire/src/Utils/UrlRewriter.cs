@@ -69,7 +69,7 @@ namespace Pismire.Utils
         private static void RewriteUrl(HttpContext context, string sendToUrl)
         {
             string queryString = string.Empty;            
-            string oldPath = sendToUrl;
+            string path = sendToUrl;
 
             if (context.Request.QueryString.Count > 0)
             {
@@ -81,15 +81,15 @@ namespace Pismire.Utils
             }
 
             queryString = string.Empty;
-            oldPath = sendToUrl;
+            path = sendToUrl;
 
             if (sendToUrl.IndexOf('?') > 0)
             {
-                oldPath = sendToUrl.Substring(0, sendToUrl.IndexOf('?'));
+                path = sendToUrl.Substring(0, sendToUrl.IndexOf('?'));
                 queryString = sendToUrl.Substring(sendToUrl.IndexOf('?') + 1);
             }
 
-            context.RewritePath(oldPath, string.Empty, queryString);
+            context.RewritePath(path, string.Empty, queryString);
         }
 
 
