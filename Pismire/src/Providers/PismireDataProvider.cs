@@ -134,7 +134,7 @@ namespace Pismire.Providers
 
         public abstract List<int> GetPermissionIDs(PermissionQuery query);
 
-        public abstract List<Permission> GetPermissions(params int[] RolesIDs);
+        public abstract List<Permission> GetPermissions(params int[] PermissionIDs);
 
         public abstract List<Permission> GetPermissions(PermissionQuery query, out int recordCount);
 
@@ -144,7 +144,7 @@ namespace Pismire.Providers
 
         public abstract Permission UpdatePermission(Permission permission, string[] updateFields);
 
-        public abstract void DeletePermission(Permission permission, bool deletePermission);
+        public abstract void DeletePermission(Permission permission, bool deleteChildPermissions);
         #endregion
 
         #region 在线
