@@ -47,7 +47,6 @@ namespace Pismire.HttpModules
 
         void Application_AuthorizeRequest(object sender, EventArgs e)
         {
-            HttpApplication app = (HttpApplication)sender;
         }
 
         #endregion

@@ -265,8 +265,7 @@ namespace Pismire.Providers {
 		/// <param name="query"></param>
 		/// <returns>SQL语句</returns>
 		private static string GetOrderSql(OnileQuery query) {
-			string order = query.SortBy + (query.Order == SortOrder.Descending ? " DESC" : " ASC");
-			return order;
+			return query.SortBy + (query.Order == SortOrder.Descending ? " DESC" : " ASC");
 		}
 	}
 }

@@ -200,8 +200,7 @@ namespace Pismire.Providers
             /// <returns>角色</returns>
             public static Role Get(int roleID)
             {
-                object o = Caches.Get(GetKey(roleID), CacheTack.Normal);
-                return o as Role;
+                return Caches.Get(GetKey(roleID), CacheTack.Normal) as Role;
             }
 
             /// <summary>

@@ -157,7 +157,7 @@ namespace Pismire.Querys
                 this.m_UserName = value;
                 // Same emptiness test as ProviderUserKey. The value is stored exactly as given,
                 // untrimmed, and only the flag uses the trimmed form.
-                this.m_HasUserName = ((null != value) && (value.ToString().Trim().Length > 0));
+                this.m_HasUserName = ((null != value) && (value.Trim().Length > 0));
             }
         }
 
@@ -211,7 +211,7 @@ namespace Pismire.Querys
                 this.m_Email = value;
                 // A null or whitespace-only address clears HasEmail, even if an address was set
                 // earlier.
-                this.m_HasEmail = ((null != value) && (value.ToString().Trim().Length > 0));
+                this.m_HasEmail = ((null != value) && (value.Trim().Length > 0));
             }
         }
 
@@ -265,7 +265,7 @@ namespace Pismire.Querys
                 this.m_Comment = value;
                 // Same null-or-blank test as the other text filters, so " " leaves HasComment
                 // false.
-                m_HasComment = ((null!=value) && value.ToString().Trim().Length>0);
+                m_HasComment = ((null!=value) && value.Trim().Length>0);
             }
         }
 

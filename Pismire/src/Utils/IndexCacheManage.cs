@@ -33,9 +33,7 @@ namespace Pismire.Utils
         {
             string IndexKey = string.Format(IndexKeyFormat, PismireRuntime.Application.CacheName, TypeName, query.Key);
 
-            List<T> res = HeyCacher.Caches.Get(IndexKey, CacheTack.Index) as List<T>;
-
-            return res;
+            return HeyCacher.Caches.Get(IndexKey, CacheTack.Index) as List<T>;
         }
 
         /// <summary>

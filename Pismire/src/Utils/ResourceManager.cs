@@ -50,8 +50,7 @@ namespace Pismire.Utils {
 		/// <param name="defaultOnly">是否只是用默认语言</param>
 		/// <returns>资源内容</returns>
 		public static string GetString(string name, string language, string fileName, bool defaultOnly) {
-			Hashtable resource = null;
-			resource = ResourceManager.GetResource(language, fileName, defaultOnly);
+			Hashtable resource = ResourceManager.GetResource(language, fileName, defaultOnly);
 			string text = resource[name] as string;
 			if (text == null) {
 				text = name;
