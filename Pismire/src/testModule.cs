@@ -19,7 +19,7 @@ namespace Pismire
 
 		}
 
-		public void aa(object obj, UrlRewriteConfigEventArgs e)
+		public void aa(object sender, UrlRewriteConfigEventArgs e)
 		{
 			object cacherObject = Caches.Get(e.CacheKey, e.CacheTack);
 
