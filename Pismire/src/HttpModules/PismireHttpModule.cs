@@ -36,9 +36,9 @@ namespace Pismire.HttpModules
             HttpContext context = app.Context;
             PismireContext pContext = PismireContext.Current;
 
-            User m_User = pContext.Member.User;
+            User user = pContext.Member.User;
 
-            PismireEvents.UserKnown(m_User);
+            PismireEvents.UserKnown(user);
 
             UrlRewriter.RewriteUrl(pContext);
 
@@ -47,7 +47,6 @@ namespace Pismire.HttpModules
 
         void Application_AuthorizeRequest(object sender, EventArgs e)
         {
-            HttpApplication app = (HttpApplication)sender;
         }
 
         #endregion

@@ -134,7 +134,7 @@ namespace Pismire.Providers
 
         public abstract List<int> GetPermissionIDs(PermissionQuery query);
 
-        public abstract List<Permission> GetPermissions(params int[] RolesIDs);
+        public abstract List<Permission> GetPermissions(params int[] PermissionIDs);
 
         public abstract List<Permission> GetPermissions(PermissionQuery query, out int recordCount);
 
@@ -144,7 +144,7 @@ namespace Pismire.Providers
 
         public abstract Permission UpdatePermission(Permission permission, string[] updateFields);
 
-        public abstract void DeletePermission(Permission permission, bool deletePermission);
+        public abstract void DeletePermission(Permission permission, bool deleteChildPermissions);
         #endregion
 
         #region 在线
@@ -231,14 +231,14 @@ namespace Pismire.Providers
                         ProviderSettings setting = null;
                         if (config.Providers.Count > 1)
                         {
-                            foreach (ProviderSettings setting1 in config.Providers)
-                                if (setting1.Name == config.DefaultProvider)
-                                    setting = setting1;
+                            foreach (ProviderSettings item in config.Providers)
+                                if (item.Name == config.DefaultProvider)
+                                    setting = item;
                         }
                         else
                         {
-                            foreach (ProviderSettings setting1 in config.Providers)
-                                setting = setting1;
+                            foreach (ProviderSettings item in config.Providers)
+                                setting = item;
                         }
                         //获取实例
                         if (setting == null)
