@@ -10,7 +10,7 @@ using FailReasons = Caltenix.Strings.FailReasons;
 
 namespace Caltenix.Tests
 {
-    // In-process jobs C1-C11, C19, C21, C22 and the rules they rest on.
+    // In-process jobs and the rules they rest on.
     public class LibraryTests
     {
         static string Filter(string value, int min, int max, FilterType type, bool allowNull, bool substring, out FailReasons reasons, out FilterType failed)
@@ -19,7 +19,7 @@ namespace Caltenix.Tests
         }
 
         [Fact]
-        public void C1_FilterLengthAndNullRules()
+        public void FilterLengthAndNullRules()
         {
             FailReasons r; FilterType f;
             Assert.Equal("default", Filter(null, 1, 9, FilterType.NoFilter, false, false, out r, out f));
@@ -37,7 +37,7 @@ namespace Caltenix.Tests
         }
 
         [Fact]
-        public void C1_FilterTypesReportWhatTheyChanged()
+        public void FilterTypesReportWhatTheyChanged()
         {
             FailReasons r; FilterType f;
             Assert.Equal("&lt;script&gt;x&lt;/script&gt;a｜b", Filter("<script>x</script>a|b", 1, 99, FilterType.Script | FilterType.SystemChar | FilterType.UnSafeHtml, false, false, out r, out f));
@@ -60,7 +60,7 @@ namespace Caltenix.Tests
         }
 
         [Fact]
-        public void C2_FormatChecks()
+        public void FormatChecks()
         {
             Assert.True(Strings.IsEmail("a.b@mail.example.com"));
             Assert.True(Strings.IsPhone("010-12345678"));
@@ -72,7 +72,7 @@ namespace Caltenix.Tests
         }
 
         [Fact]
-        public void C3_C4_HtmlCleanAndSubstring()
+        public void HtmlCleanAndSubstring()
         {
             Assert.Equal("ab", Strings.HtmlClean("<p>a<script>x</script>b</p>", true, true, true, null));
             Assert.Equal("Styled", Strings.HtmlClean("<style>body{color:red}</style>Styled"));
@@ -83,14 +83,14 @@ namespace Caltenix.Tests
         }
 
         [Fact]
-        public void C5_RandomCode()
+        public void RandomCode()
         {
             string code = Caltenix.Random.Next(6);
             Assert.Matches("^[2-9A-HJ-NP-UW-Z]{6}$", code);
         }
 
         [Fact]
-        public void C6_SerializeRoundTrips()
+        public void SerializeRoundTrips()
         {
             int[] value = { 1, 2, 3 };
             Assert.Equal(value, (int[])Serialization.Deserialize(Serialization.Serialize(value, false, true), false, true));
@@ -101,7 +101,7 @@ namespace Caltenix.Tests
         }
 
         [Fact]
-        public void C7_DesRoundTrip()
+        public void DesRoundTrip()
         {
             string cipher = Security.Cryptography.DES.DesEncode("user=42;中文");
             Assert.Matches("^[0-9A-F]+$", cipher);
@@ -115,7 +115,7 @@ namespace Caltenix.Tests
         }
 
         [Fact]
-        public void C8_C9_Base64AndXmlContent()
+        public void Base64AndXmlContent()
         {
             Assert.Equal("1tDOxA==", Text.Encoding.Base64.Encode("中文", "gb2312"));
             Assert.Equal("中文", Text.Encoding.Base64.Decode("5Lit5paH", ""));
@@ -124,7 +124,7 @@ namespace Caltenix.Tests
         }
 
         [Fact]
-        public void C10_TypeCheck()
+        public void TypeCheckIntAndBoolean()
         {
             DataType.TypeCheck check = new DataType.TypeCheck();
             Assert.True(check.IsInt32("12", 0, 100));
@@ -134,7 +134,7 @@ namespace Caltenix.Tests
         }
 
         [Fact]
-        public void C11_ConvertRangesAndDefaults()
+        public void ConvertRangesAndDefaults()
         {
             Assert.Equal(50, Convert.ToInt32("50", 0, 100, 7));
             Assert.Equal(7, Convert.ToInt32("150", 0, 100, 7));
@@ -147,7 +147,7 @@ namespace Caltenix.Tests
         }
 
         [Fact]
-        public void C19_IncreaseNodeUnderValue()
+        public void IncreaseNodeUnderValue()
         {
             TreeNode root = new TreeNode("root", "1");
             root.ChildNodes.Add(new TreeNode("a", "2"));
@@ -167,7 +167,7 @@ namespace Caltenix.Tests
         }
 
         [Fact]
-        public void C21_TextReplaceRulesFromConfig()
+        public void TextReplaceRulesFromConfig()
         {
             string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "web");
             if (Directory.Exists(dir)) Directory.Delete(dir, true);
@@ -180,7 +180,7 @@ namespace Caltenix.Tests
         }
 
         [Fact]
-        public void C22_BitmapAndThumbnail()
+        public void BitmapAndThumbnail()
         {
             Bitmap map = Drawing.Image.BuildBitmap(2, 2, new[] { "ff0000", "00ff00", "", "0000ff" });
             Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), map.GetPixel(0, 0).ToArgb());

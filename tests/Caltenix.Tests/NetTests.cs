@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Caltenix.Tests
 {
-    // C14-C17 against local peers on 127.0.0.1: an HTTP server, dnsmasq answering MX, an SMTP receiver, TCP and UDP peers.
+    // Network jobs against local peers on 127.0.0.1: an HTTP server, dnsmasq answering MX, an SMTP receiver, TCP and UDP peers.
     public class NetTests
     {
         static TcpListener Listen()
@@ -50,7 +50,7 @@ namespace Caltenix.Tests
         }
 
         [Fact]
-        public void C14_CallWebGetPostAndProxy()
+        public void CallWebGetPostAndProxy()
         {
             TcpListener listener = Listen();
             try
@@ -69,7 +69,7 @@ namespace Caltenix.Tests
         }
 
         [Fact]
-        public void C15_SendMailThroughMxFromDnsmasq()
+        public void SendMailThroughMxFromDnsmasq()
         {
             int dnsPort;
             using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) dnsPort = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
@@ -139,7 +139,7 @@ namespace Caltenix.Tests
         }
 
         [Fact]
-        public void C16_TcpSocketConnectSendReceive()
+        public void TcpSocketConnectSendReceive()
         {
             TcpListener listener = Listen();
             try
@@ -174,7 +174,7 @@ namespace Caltenix.Tests
         }
 
         [Fact]
-        public void C17_UdpSocketSendReceive()
+        public void UdpSocketSendReceive()
         {
             using (UdpClient peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             using (UdpSocket socket = new UdpSocket())
