@@ -173,8 +173,7 @@ namespace Caltenix.Net.Sockets {
                 case 10060://WSAETIMEDOUT
                 case 10061://WSAECONNREFUSED
                 case 10064://WSAEHOSTDOWN
-                    OperationTimeoutException ote = new OperationTimeoutException();
-                    throw ote;
+                    throw new OperationTimeoutException();
                 case 10091://WSAENOTINITIALISED
                 case 11001://HOST_NOT_FOUND
                     throw new ConnectionException("Host Not Found");
@@ -273,8 +272,7 @@ namespace Caltenix.Net.Sockets {
 					}
 				}
 			}
-			string value = Receive();
-			return value;
+			return Receive();
 		}
 		////////////////////////////////////////////////////////////////////////////
 		/// <summary>

@@ -15,7 +15,7 @@ namespace Caltenix.Net.Sockets
         private Socket _socket;
         public EndPoint remotePoint;
         bool CanReceive;
-        byte[] _reveiveBuffer;
+        byte[] _receiveBuffer;
         IAsyncResult _receiveAsyncResult;
 
 
@@ -104,8 +104,8 @@ namespace Caltenix.Net.Sockets
             //a receive that timed out is still pending: the next call waits for it rather than starting another
             if (_receiveAsyncResult == null)
             {
-                _reveiveBuffer = new byte[65536];
-                _receiveAsyncResult = _socket.BeginReceiveFrom(_reveiveBuffer, 0, 65536, SocketFlags.None, ref remotePoint, null, null);
+                _receiveBuffer = new byte[65536];
+                _receiveAsyncResult = _socket.BeginReceiveFrom(_receiveBuffer, 0, 65536, SocketFlags.None, ref remotePoint, null, null);
             }
             if(!_receiveAsyncResult.AsyncWaitHandle.WaitOne(_receiveWaitTime, false))
             {
@@ -116,12 +116,12 @@ namespace Caltenix.Net.Sockets
             int receiveCount = _socket.EndReceiveFrom(receiveAsyncResult, ref remotePoint);
             if (receiveCount >= 65536)
             {
-                return _reveiveBuffer;
+                return _receiveBuffer;
             }
             else
             {
                 byte[] b = new byte[receiveCount];
-                System.Buffer.BlockCopy(_reveiveBuffer, 0, b, 0, receiveCount);
+                System.Buffer.BlockCopy(_receiveBuffer, 0, b, 0, receiveCount);
                 return b;
             }
             
