@@ -13,7 +13,6 @@ namespace Caltenix.Management
         public static string GetCPUID()
         {
             string cpu = string.Empty;
-            string str = string.Empty;
 
             ManagementClass managementClass = new ManagementClass("Win32_Processor");
             ManagementObjectCollection managementObjectCollection = managementClass.GetInstances();
