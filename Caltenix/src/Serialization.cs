@@ -35,8 +35,7 @@ namespace Caltenix
         {
             byte[] serialObject = Serialize(obj, Xml, Compress);
             //字节无法按该编码转为字符时抛出异常，而不是替换为无法反序列化的字符
-            string Copystr = System.Text.Encoding.GetEncoding(encoding.CodePage, EncoderFallback.ExceptionFallback, DecoderFallback.ExceptionFallback).GetString(serialObject);
-            return Copystr;
+            return System.Text.Encoding.GetEncoding(encoding.CodePage, EncoderFallback.ExceptionFallback, DecoderFallback.ExceptionFallback).GetString(serialObject);
         }
 
         /// <summary>
@@ -78,10 +77,10 @@ namespace Caltenix
             if (Compress)
             {
                 memoryStream = new MemoryStream();
-                GZipStream GZipString = new GZipStream(memoryStream, CompressionMode.Compress);
-                GZipString.Write(serializedObject, 0, serializedObject.Length);
-                GZipString.Close();
-                GZipString.Dispose();
+                GZipStream gzipStream = new GZipStream(memoryStream, CompressionMode.Compress);
+                gzipStream.Write(serializedObject, 0, serializedObject.Length);
+                gzipStream.Close();
+                gzipStream.Dispose();
                 serializedObject = memoryStream.ToArray();
                 memoryStream.Close();
                 memoryStream.Dispose();
@@ -137,15 +136,15 @@ namespace Caltenix
             if (Decompress)
             {
                 byte[] data = new byte[4096];
-                GZipStream GZipString = new GZipStream(new MemoryStream(Byte), CompressionMode.Decompress);
+                GZipStream gzipStream = new GZipStream(new MemoryStream(Byte), CompressionMode.Decompress);
                 memoryStream = new MemoryStream();
                 int len;
-                while ((len = GZipString.Read(data, 0, data.Length)) != 0)
+                while ((len = gzipStream.Read(data, 0, data.Length)) != 0)
                 {
                     memoryStream.Write(data, 0, len);
                 }
-                GZipString.Close();
-                GZipString.Dispose();
+                gzipStream.Close();
+                gzipStream.Dispose();
             }
             else
             {
@@ -164,10 +163,10 @@ namespace Caltenix
                 formatter = new BinaryFormatter();
             }
 
-            object data1 = formatter.Deserialize(memoryStream);
+            object result = formatter.Deserialize(memoryStream);
             memoryStream.Close();
             memoryStream.Dispose();
-            return data1;
+            return result;
         }//End
     }//End class
 }//End namespace
