@@ -35,8 +35,7 @@ namespace Caltenix.Web.HttpModule
                   ConfigurationSettings
                   .GetConfig("UrlTransmitConfig"));
             }
-            UrlTransmitConfiguration cfg = (UrlTransmitConfiguration)HttpContext.Current.Cache["UrlTransmitConfig"];
-            return cfg;
+            return (UrlTransmitConfiguration)HttpContext.Current.Cache["UrlTransmitConfig"];
         }
     }
 }
