@@ -16,12 +16,12 @@ namespace Caltenix.DataType
             }
             else
             {
-                int T;
-                if (!int.TryParse(Value, out T))
+                int number;
+                if (!int.TryParse(Value, out number))
                 {
                     return false;
                 }
-                if (T < MinValue || T > MaxValue)
+                if (number < MinValue || number > MaxValue)
                 {
                     return false;
                 }
@@ -32,8 +32,8 @@ namespace Caltenix.DataType
 
         public bool IsBoolean(string Value)
         {
-            string T = Value.ToLower();
-            if (T == "true" || T == "false" || T == "1" || T == "0")
+            string lower = Value.ToLower();
+            if (lower == "true" || lower == "false" || lower == "1" || lower == "0")
             {
                 return true;
             }
