@@ -13,24 +13,24 @@ namespace Caltenix
             string[] VcArray = Vchar.Split(',');
             string VNum = "";
 
-            int temp = -1;
+            int lastIndex = -1;
             System.Random rand = new System.Random();
 
             for (int i = 1; i < VcodeNum + 1; i++)
             {
-                if (temp != -1)
+                if (lastIndex != -1)
                 {
-                    rand = new System.Random(i * temp * (int)System.DateTime.Now.Ticks);
+                    rand = new System.Random(i * lastIndex * (int)System.DateTime.Now.Ticks);
                 }
 
-                int t = rand.Next(VcArray.Length);
-                if (temp != -1 && temp == t)
+                int index = rand.Next(VcArray.Length);
+                if (lastIndex != -1 && lastIndex == index)
                 {
                     return Next(VcodeNum);
                 }
 
-                temp = t;
-                VNum += VcArray[t];
+                lastIndex = index;
+                VNum += VcArray[index];
             }
 
             return VNum;
