@@ -17,10 +17,10 @@ namespace Caltenix.Drawing
             int IdealWidth = Width;
             int IdealHeight = ColorData.Length / IdealWidth;
             int i = 0;
-            int Worker = IdealWidth * IdealHeight;
+            int pixelCount = IdealWidth * IdealHeight;
             for (int h = 0; h < IdealHeight; h++)
             {
-                for(int w=0;w<IdealWidth && i<Worker;w++)
+                for(int w=0;w<IdealWidth && i<pixelCount;w++)
                 {
                     if (!string.IsNullOrEmpty(ColorData[i]))
                     {
