@@ -47,10 +47,10 @@ namespace Caltenix.Web.HttpModule
             string url = context.Request.Url.AbsoluteUri;
 
             //查看匹配的地方
-            IEnumerator node = UrlTransmitConfiguration.GetConfig().Rules.GetEnumerator();
-            while (node.MoveNext())
+            IEnumerator enumerator = UrlTransmitConfiguration.GetConfig().Rules.GetEnumerator();
+            while (enumerator.MoveNext())
             {
-                UrlTransmitRules rule = (UrlTransmitRules)node.Current;
+                UrlTransmitRules rule = (UrlTransmitRules)enumerator.Current;
 
                 //根据匹配替换后的URL
                 string location = url.Replace(rule.LookFor, rule.SendTo);
@@ -63,7 +63,7 @@ namespace Caltenix.Web.HttpModule
                 }
             }
 
-            IDisposable disposable = node as IDisposable;
+            IDisposable disposable = enumerator as IDisposable;
 
             if (disposable != null)
             {
