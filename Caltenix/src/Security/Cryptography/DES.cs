@@ -109,8 +109,7 @@ namespace Caltenix.Security.Cryptography
 			}
 
 
-			byte[] bytIn = resultbyte;
-			MemoryStream ms = new MemoryStream(bytIn, 0, bytIn.Length);
+			MemoryStream ms = new MemoryStream(resultbyte, 0, resultbyte.Length);
 			TripleDESCryptoServiceProvider des=new TripleDESCryptoServiceProvider();
 			//为解密设置密钥和向量
 			ICryptoTransform desDecrypt= des.CreateDecryptor(rgbKey,rgbIV);
