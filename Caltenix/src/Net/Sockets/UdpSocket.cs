@@ -85,13 +85,13 @@ namespace Caltenix.Net.Sockets
                 {
                     sentBufferSize = sendBuffer.Length - sentBufferCount + 1;
                 }
-                IAsyncResult _sendAsyncResult;
-                _sendAsyncResult = _socket.BeginSendTo(sendBuffer, sentBufferCount - 1, sentBufferSize, SocketFlags.None, remotePoint, null , null);
-                if(!_sendAsyncResult.AsyncWaitHandle.WaitOne(_sendWaitTime, false))
+                IAsyncResult sendAsyncResult;
+                sendAsyncResult = _socket.BeginSendTo(sendBuffer, sentBufferCount - 1, sentBufferSize, SocketFlags.None, remotePoint, null , null);
+                if(!sendAsyncResult.AsyncWaitHandle.WaitOne(_sendWaitTime, false))
                 {
                     throw new OperationTimeoutException();
                 }
-                _socket.EndSendTo(_sendAsyncResult);
+                _socket.EndSendTo(sendAsyncResult);
             }
         }
 
