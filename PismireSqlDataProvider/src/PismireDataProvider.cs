@@ -642,11 +642,11 @@ namespace Pismire.SqlDataProvider
       return GetIDs(cmd);
     }
 
-    public override List<Pismire.Components.Permission> GetPermissions(params int[] RolesIDs)
+    public override List<Pismire.Components.Permission> GetPermissions(params int[] PermissionIDs)
     {
-      if (RolesIDs == null || RolesIDs.Length < 1) return null;
+      if (PermissionIDs == null || PermissionIDs.Length < 1) return null;
       SqlCommand cmd = new SqlCommand();
-      cmd.CommandText = "select " + PermissionColumns + " from rafPermission where " + InSql(cmd, "ID", RolesIDs);
+      cmd.CommandText = "select " + PermissionColumns + " from rafPermission where " + InSql(cmd, "ID", PermissionIDs);
       int recordCount;
       return GetList(cmd, PopulatePermissionFromIDataReader, out recordCount);
     }
@@ -710,11 +710,11 @@ namespace Pismire.SqlDataProvider
       return permission;
     }
 
-    public override void DeletePermission(Permission permission, bool deletePermission)
+    public override void DeletePermission(Permission permission, bool deleteChildPermissions)
     {
       SqlCommand cmd = new SqlCommand("select ID from rafPermission where ParentID=@ID");
       cmd.Parameters.Add("ID", SqlDbType.Int).Value = permission.ID;
-      if (deletePermission)
+      if (deleteChildPermissions)
       {
         // The child permissions go first, each with its own children.
         foreach (int childID in GetIDs(cmd))
