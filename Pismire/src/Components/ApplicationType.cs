@@ -210,8 +210,7 @@ namespace Pismire.Components
         //获取特定节点
         private static XmlNode GetApplicationTypeNode(XmlDocument doc, string applicationName)
         {
-            XmlNode applicationNode = doc.SelectSingleNode(string.Format("/ApplicationType/add[@ApplicationName=\"{0}\"]", XmlContent.Encode(applicationName)));
-            return applicationNode;
+            return doc.SelectSingleNode(string.Format("/ApplicationType/add[@ApplicationName=\"{0}\"]", XmlContent.Encode(applicationName)));
         }
 
         #endregion

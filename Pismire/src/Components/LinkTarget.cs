@@ -24,8 +24,8 @@ namespace Pismire.Components
             if (dictLinkTarget == null)
             {
                 dictLinkTarget = new Dictionary<string, string>();
-                dictLinkTarget.Add("", "" + "无");
-                dictLinkTarget.Add("_blank", "" + "新窗口");
+                dictLinkTarget.Add("", "无");
+                dictLinkTarget.Add("_blank", "新窗口");
                 dictLinkTarget.Add("_top", "_top");
 
                 if (useCache)
