@@ -69,8 +69,8 @@ namespace Pismire.Components
                     {
                         // The extension is taken from the last dot and lower-cased, so Smile.GIF
                         // matches but Smile.jpeg does not.
-                        string Prefix = Files[i].Substring(Files[i].LastIndexOf('.')).ToLower();
-                        if (Prefix == ".gif" || Prefix == ".png" || Prefix == ".jpg")
+                        string extName = Files[i].Substring(Files[i].LastIndexOf('.')).ToLower();
+                        if (extName == ".gif" || extName == ".png" || extName == ".jpg")
                         {
                             if (-1 != Files[i].LastIndexOf(System.IO.Path.DirectorySeparatorChar))
                             {

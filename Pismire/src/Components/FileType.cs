@@ -20,11 +20,11 @@ namespace Pismire.Components
             get
             {
                 Dictionary<string, string> datas = null;
-                bool ok;
+                bool useCache;
                 string key = null;
 
-                ok = PismireRuntime.Application.CheckObjectCache(ObjectCache.Low);
-                if (ok)
+                useCache = PismireRuntime.Application.CheckObjectCache(ObjectCache.Low);
+                if (useCache)
                 {
                     key = PismireRuntime.Application.CacheName + "_" + typeof(FileType).ToString() + ".Image";
                     datas = Caches.Get(key, CacheTack.Inporc) as Dictionary<string, string>;
@@ -38,7 +38,7 @@ namespace Pismire.Components
                     datas.Add(".jpg", "image/pjpeg");
                     datas.Add(".png", "image/x-png");
 
-                    if (ok)
+                    if (useCache)
                         Caches.Set(key, datas, CacheTack.Inporc);
                 }
 

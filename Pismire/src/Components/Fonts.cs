@@ -12,30 +12,30 @@ namespace Pismire.Components
 
         public static IList<string> Get()
         {
-            IList<string> c = null;
+            IList<string> fonts = null;
             bool hasCache = PismireRuntime.Application.CheckObjectCache(ObjectCache.Low);
             string cacheKey = null;
             if (hasCache)
             {
                 cacheKey = PismireRuntime.Application.CacheName + "_Pismire.Components.Fonts";
-                c = (IList<string>)Caches.Get(cacheKey, CacheTack.Inporc);
+                fonts = (IList<string>)Caches.Get(cacheKey, CacheTack.Inporc);
             }
-            if (c == null)
+            if (fonts == null)
             {
                 string file = PismireRuntime.ConfigPath + "\\Fonts.config";
-                c = new List<string>();
+                fonts = new List<string>();
                 XmlDocument xml = new XmlDocument();
                 xml.Load(file);
                 foreach (XmlNode node in xml.SelectSingleNode("/Fonts").ChildNodes)
                 {
-                    c.Add(node.Attributes["name"].Value);
+                    fonts.Add(node.Attributes["name"].Value);
                 }
                 if (hasCache)
                 {
-                    Caches.Set(cacheKey, c, CacheTack.Inporc);
+                    Caches.Set(cacheKey, fonts, CacheTack.Inporc);
                 }
             }
-            return c;
+            return fonts;
         }
     }
 }

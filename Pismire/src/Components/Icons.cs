@@ -12,7 +12,7 @@ namespace Pismire.Components
         /// <returns></returns>
         public static Dictionary<string, string> Get()
         {
-            Dictionary<string, string> res = null;
+            Dictionary<string, string> icons = null;
 
             bool cache = PismireRuntime.Application.CheckObjectCache(ObjectCache.Low);
 
@@ -22,34 +22,34 @@ namespace Pismire.Components
             {
                 key = PismireRuntime.Application.CacheName + "_Pismire.Components.Icons";
 
-                res = (Dictionary<string, string>)Caches.Get(key, CacheTack.Inporc);
+                icons = (Dictionary<string, string>)Caches.Get(key, CacheTack.Inporc);
             }
 
 
-            if (res == null)
+            if (icons == null)
             {
-                res = new Dictionary<string, string>();
+                icons = new Dictionary<string, string>();
 
                 //取得路径
                 string path = PismireRuntime.Application.PhysicalPath + "\\Common\\Images\\Icon";
 
                 //取得该路径下的文件
-                string[] array = System.IO.Directory.GetFiles(path);
+                string[] files = System.IO.Directory.GetFiles(path);
 
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < files.Length; i++)
                 {
-                    if (array[i].LastIndexOf('.') > -1)
+                    if (files[i].LastIndexOf('.') > -1)
                     {
-                        string extName = array[i].Substring(array[i].LastIndexOf('.')).ToLower();
+                        string extName = files[i].Substring(files[i].LastIndexOf('.')).ToLower();
 
                         if (extName == ".gif" || extName == ".png" || extName == ".jpg")
                         {
                             //取得名称
-                            if (array[i].LastIndexOf(System.IO.Path.DirectorySeparatorChar) > -1)
+                            if (files[i].LastIndexOf(System.IO.Path.DirectorySeparatorChar) > -1)
                             {
-                                string name = array[i].Substring(array[i].LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
+                                string name = files[i].Substring(files[i].LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
 
-                                res.Add(name, name);
+                                icons.Add(name, name);
                             }
 
                         }
@@ -59,11 +59,11 @@ namespace Pismire.Components
 
                 if (cache)
                 {
-                    Caches.Set(key, res, CacheTack.Inporc);
+                    Caches.Set(key, icons, CacheTack.Inporc);
                 }
             }
 
-            return res;
+            return icons;
         }
     }
 }
