@@ -86,7 +86,6 @@ namespace Pismire.Components
                 return (ApplicationType)ApplicationList[applicationName];
             }
 
-            string FilePath = string.Format("{0}\\ApplicationType.config", PismireRuntime.ConfigPath);
             if (!File.Exists(FilePath))
             {
                 return null;
