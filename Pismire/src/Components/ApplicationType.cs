@@ -86,7 +86,6 @@ namespace Pismire.Components
                 return (ApplicationType)ApplicationList[applicationName];
             }
 
-            string FilePath = string.Format("{0}\\ApplicationType.config", PismireRuntime.ConfigPath);
             if (!File.Exists(FilePath))
             {
                 return null;
@@ -210,8 +209,7 @@ namespace Pismire.Components
         //获取特定节点
         private static XmlNode GetApplicationTypeNode(XmlDocument doc, string applicationName)
         {
-            XmlNode applicationNode = doc.SelectSingleNode(string.Format("/ApplicationType/add[@ApplicationName=\"{0}\"]", XmlContent.Encode(applicationName)));
-            return applicationNode;
+            return doc.SelectSingleNode(string.Format("/ApplicationType/add[@ApplicationName=\"{0}\"]", XmlContent.Encode(applicationName)));
         }
 
         #endregion
